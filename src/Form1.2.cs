@@ -1,0 +1,584 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.Web;
+using Microsoft.VisualBasic;
+using System.Xml;
+using System.Reflection;
+using ValredorCom;
+using utils;
+using System.Net;
+using SoftUtil;
+using WindowsFormsApp1;
+using i8ZMilaSgNIYA6yKpo;
+
+using System.Net.NetworkInformation;
+using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
+
+namespace CopyPP
+{
+    public partial class Form1 : System.Windows.Forms.Form
+    {
+        #region Main
+        [STAThread]
+
+        private static void Main()
+        {
+            mycfg.swver= tXFgUpHdrTVydiieH0.dESSSle51(4166);
+            mycfg.cname= tXFgUpHdrTVydiieH0.dESSSle51(4178);
+            mycfg.jieshao= tXFgUpHdrTVydiieH0.dESSSle51(4202);
+            mycfg.ename= tXFgUpHdrTVydiieH0.dESSSle51(4268);
+
+            #region ************************controlstart
+            string s = Application.StartupPath.ToLower();
+            if (s.Contains(tXFgUpHdrTVydiieH0.dESSSle51(4288)) )
+            {
+                if (s.Contains(tXFgUpHdrTVydiieH0.dESSSle51(4300)) )
+                {
+                    MessageBox.Show(tXFgUpHdrTVydiieH0.dESSSle51(4306));
+                    Application.ExitThread();
+                    Application.Exit();
+                    System.Environment.Exit(0);
+                }
+            }
+            #endregion
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+            #region AutoUpdater
+            Iyond.Utility.AutoUpdater autoUpdater = new Iyond.Utility.AutoUpdater();
+            try
+            {
+                autoUpdater.Update();
+            }
+            catch (System.Net.WebException ex)
+            {
+                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4368), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4398), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            catch (System.Xml.XmlException ex)
+            {
+                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4410), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4444), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            catch (System.NotSupportedException ex)
+            {
+                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4456), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4486), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            catch (ArgumentException ex)
+            {
+                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4498), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4532), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4544), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4576), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            #endregion
+
+            Form1 mainForm = new Form1();
+            Process instance = RunningInstance();
+            if (instance == null)
+            {
+                Application.Run(mainForm);
+            }
+            else
+            {
+                HandleRunningInstance(instance);
+            }
+        }
+
+        /// <summary>
+        /// Handles the UnhandledException event.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.UnhandledExceptionEventArgs"/> instance containing the event data.</param>
+        private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            Application.ExitThread();
+            Application.Exit();
+        }
+
+        /// <summary>
+        /// Handles the ThreadException event.
+        /// </summary>
+        /// <param name="sender">The source of the event.</param>
+        /// <param name="e">The <see cref="System.Threading.ThreadExceptionEventArgs"/> instance containing the event data.</param>
+        private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
+        {
+            Application.ExitThread();
+            Application.Exit();
+        }
+        #endregion
+
+        #region checkStartedApp
+        private static Process RunningInstance()
+        {
+            Process current = Process.GetCurrentProcess();
+            Process[] processes = Process.GetProcessesByName(current.ProcessName);
+            foreach (Process process in processes)
+            {
+                if (process.Id != current.Id)
+                {
+                    if (Assembly.GetExecutingAssembly().Location.Replace(tXFgUpHdrTVydiieH0.dESSSle51(4588), tXFgUpHdrTVydiieH0.dESSSle51(4594)) == current.MainModule.FileName)
+                    {
+                        return process;
+                    }
+                }
+            }
+            return null;
+        }
+        private static void HandleRunningInstance(Process instance)
+        {
+            KpoWLQRam(instance.MainWindowHandle, 1);
+            aRSDyqP7G(instance.MainWindowHandle);
+        }
+        #endregion
+
+        #region 软件产品服务菜单绑定事件
+
+        private void ShowServiceTab_Click(object sender, EventArgs e)
+        {
+            this.v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+        }
+        #endregion
+
+        #region 计算MD5码
+
+        /// <summary>
+        /// 计算出字符串的Md5码
+        /// </summary>
+        /// <param name="sDataIn">传入字符串</param>
+        /// <returns>返回该字符串出的Md5码</returns>
+        public static String GetMD5(String sDataIn, String move)
+        {
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            byte[] sBytesIn = Encoding.UTF8.GetBytes(move + sDataIn);
+            byte[] sBytesOut = md5.ComputeHash(sBytesIn);
+            md5.Clear();//清除 HashAlgorithm 的当前计算中的所有状态
+            string sDataOut = "";
+            for (int i = 0; i < sBytesOut.Length; i++)
+            {
+                sDataOut += sBytesOut[i].ToString(tXFgUpHdrTVydiieH0.dESSSle51(4602)).PadLeft(2, '0');//格式化字符串
+            }
+            return sDataOut;
+        }
+        #endregion
+
+        #region jinqunshequ
+        private void jinqunshequ_Click(object sender, EventArgs e)
+        {
+            {
+                if (IsRegistered() == false)
+                {
+                    if (myfh != null)
+                    {
+                        myfh.TopMost = true;
+                        myfh.Visible = true;
+                    }
+                    else
+                    {
+                        myfh = new frmHelp(tXFgUpHdrTVydiieH0.dESSSle51(4608));
+                        myfh.ShowDialog();
+                    }
+                }
+            }
+        }
+
+        private void jinqunshequ()
+        {
+            myfh = new frmHelp(tXFgUpHdrTVydiieH0.dESSSle51(4664));
+            myfh.ShowDialog();
+        }
+        #endregion
+
+        #region kefuqq
+        private void kefuqq_Click(object sender, EventArgs e)
+        {
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.kefuqqurl);
+        }
+        #endregion
+
+        #region kefuwangwang
+        private void kefuwangwang_Click(object sender, EventArgs e)
+        {
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.kefuwangwangurl);
+        }
+        #endregion
+
+        #region gouwujiqiao
+        private void gouwujiqiao_Click(object sender, EventArgs e)
+        {
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4720));
+        }
+        #endregion
+
+        #region jingyianli
+        private void jingyianli_Click(object sender, EventArgs e)
+        {
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4734));
+        }
+        #endregion
+
+        #region zhuce
+        private void zhuce_Click(object sender, EventArgs e)
+        {
+            zhuce zf = new zhuce();
+            zf.ShowDialog();
+        }
+        #endregion
+
+        #region zuixindianjiguanzhu
+        private void zuixindianjiguanzhu_Click(object sender, EventArgs e)
+        {
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4772));
+        }
+        #endregion
+
+        #region tutorial
+        private void tutorial_Click(object sender, EventArgs e)
+        {
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4786));
+        }
+        #endregion
+
+        #region featherShopWeb
+        private void featherShopWeb_Click(object sender, EventArgs e)
+        {
+
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4822));
+
+        }
+        #endregion
+
+        #region zhuxiao
+        private void zhuxiao_Click(object sender, EventArgs e)
+        {
+            DialogResult Dr = MessageBox.Show(tXFgUpHdrTVydiieH0.dESSSle51(4864), tXFgUpHdrTVydiieH0.dESSSle51(4888), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            if (Dr == DialogResult.Yes)
+            {
+                Application.ExitThread();
+                Application.Exit();
+                System.Environment.Exit(0);
+
+            }
+        }
+        #endregion
+
+        #region tuichu
+
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            DialogResult Dr = MessageBox.Show(tXFgUpHdrTVydiieH0.dESSSle51(4900), tXFgUpHdrTVydiieH0.dESSSle51(4924), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            if (Dr == DialogResult.Yes)
+            {
+                Application.ExitThread();
+                Application.Exit();
+                System.Environment.Exit(0);
+            }
+            else
+            {
+                e.Cancel = Dr == DialogResult.No;
+            }
+        }
+
+        
+
+        #endregion
+
+        #region IsRegistered
+        private bool IsRegistered()
+        {
+            return ValredorCom.mycfg.mf;
+        }
+        #endregion
+
+        #region jinri
+        private void jinri()
+        {
+            string msg = tXFgUpHdrTVydiieH0.dESSSle51(4936) + DateTime.Now.Day + tXFgUpHdrTVydiieH0.dESSSle51(5040);
+            MessageBox.Show(msg);
+        }
+        #endregion
+
+        #region Form1_Load
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            if (machineCode.DriverExists(tXFgUpHdrTVydiieH0.dESSSle51(5058)))
+            {
+                if (!System.IO.Directory.Exists(tXFgUpHdrTVydiieH0.dESSSle51(5068)))
+                {
+                    System.IO.Directory.CreateDirectory(tXFgUpHdrTVydiieH0.dESSSle51(5102));
+                }
+                ValredorCom.mycfg.cfile = tXFgUpHdrTVydiieH0.dESSSle51(5136);
+                if (!System.IO.File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(5188)))
+                {
+                    System.IO.FileStream fs = new FileStream(tXFgUpHdrTVydiieH0.dESSSle51(5250), FileMode.Create);
+                    System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
+                    sw.Write(tXFgUpHdrTVydiieH0.dESSSle51(5312));
+                    sw.Close();
+                    fs.Close();
+                }
+            }
+            else
+            {
+                ValredorCom.mycfg.cfile = Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(5376);
+            }
+            if (!System.IO.File.Exists(ValredorCom.mycfg.cfile))
+            {
+                System.IO.File.Copy(Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(5400), ValredorCom.mycfg.cfile);
+            }
+            System.Net.Dns.GetHostName();
+
+            #region 生成mymc
+            string sydUIO = ValredorCom.machineCode.GetNetCardMacAddress();
+            string sdfajksdfajk = ValredorCom.machineCode.GetCpuID();
+            string ewjnbwgedd = ValredorCom.machineCode.GetDiskVolumeSerialNumber();
+            ValredorCom.mycfg.mymc = ValredorCom.m.EncryptStr(ewjnbwgedd + tXFgUpHdrTVydiieH0.dESSSle51(5424) + sdfajksdfajk + tXFgUpHdrTVydiieH0.dESSSle51(5432) + sydUIO, tXFgUpHdrTVydiieH0.dESSSle51(5440));
+            #endregion
+
+            #region readConfig
+            XmlDocument xd1 = new XmlDocument();
+            xd1.Load(ValredorCom.mycfg.cfile);
+            XmlNode rootNode2 = xd1.DocumentElement;
+            XmlNode swpwdnode = rootNode2.SelectSingleNode(tXFgUpHdrTVydiieH0.dESSSle51(5476));
+            XmlNode oidnode1 = rootNode2.SelectSingleNode(tXFgUpHdrTVydiieH0.dESSSle51(5494));
+            ValredorCom.mycfg.swuser = ValredorCom.mycfg.mymc;
+            ValredorCom.mycfg.swpwd = swpwdnode.InnerText;
+            ValredorCom.mycfg.oid = ValredorCom.m.DecryptStr(oidnode1.InnerText, tXFgUpHdrTVydiieH0.dESSSle51(5504));
+            string param = ValredorCom.mycfg.oid + tXFgUpHdrTVydiieH0.dESSSle51(5540) + ValredorCom.mycfg.ename + tXFgUpHdrTVydiieH0.dESSSle51(5546) + ValredorCom.mycfg.swver + tXFgUpHdrTVydiieH0.dESSSle51(5552) + ValredorCom.mycfg.mymc;
+            mydmtd dmtd = new mydmtd(param);
+            dmtd.rundmtd();
+            #endregion
+            this.Text = ValredorCom.mycfg.cname + tXFgUpHdrTVydiieH0.dESSSle51(5558) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5574)] + tXFgUpHdrTVydiieH0.dESSSle51(5596) + ValredorCom.mycfg.jieshao;
+            A4FaW7PSK0.Text = tXFgUpHdrTVydiieH0.dESSSle51(5602) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5616)];
+            
+            ZADaDkNXQw.Text = tXFgUpHdrTVydiieH0.dESSSle51(5638) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5652)];
+           
+            ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5686)];
+            ValredorCom.mycfg.kefuwangwang = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5708)];
+            ValredorCom.mycfg.esitename = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5742)];
+            ValredorCom.mycfg.kefuqqurl = tXFgUpHdrTVydiieH0.dESSSle51(5764) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(5832);
+            ValredorCom.mycfg.kefuwangwangurl = tXFgUpHdrTVydiieH0.dESSSle51(5870) + System.Web.HttpUtility.UrlEncode(ValredorCom.mycfg.kefuwangwang, System.Text.Encoding.UTF8 /*指定编码格式为UTF-8*/) + tXFgUpHdrTVydiieH0.dESSSle51(5958);
+
+            ValredorCom.mycfg.iszhengque = Convert.ToBoolean(ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(6026)]);
+
+            if (ValredorCom.mycfg.iszhengque)
+            {
+                ValredorCom.mycfg.mf = true;
+                ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(6050)];
+                ValredorCom.mycfg.kefuwangwang = tXFgUpHdrTVydiieH0.dESSSle51(113);
+                ValredorCom.mycfg.kefuqqurl = tXFgUpHdrTVydiieH0.dESSSle51(6072) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(6140);
+                ValredorCom.mycfg.kefuwangwangurl = tXFgUpHdrTVydiieH0.dESSSle51(113);
+                
+                this.Text = ValredorCom.mycfg.cname + tXFgUpHdrTVydiieH0.dESSSle51(6178) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(6194) + ValredorCom.mycfg.jieshao;
+                A4FaW7PSK0.Text = tXFgUpHdrTVydiieH0.dESSSle51(6200) + ValredorCom.mycfg.kefuqq;
+                ZADaDkNXQw.Text = tXFgUpHdrTVydiieH0.dESSSle51(6214);
+                EsiaLm1Q4j.Text = tXFgUpHdrTVydiieH0.dESSSle51(6232);
+                HV6anbll0K.Text = tXFgUpHdrTVydiieH0.dESSSle51(6276) + ValredorCom.mycfg.swver;
+
+            }
+
+            #region 浏览器加载url
+            this.I2OapUnQTW.Navigate(tXFgUpHdrTVydiieH0.dESSSle51(6294) + param
+                + tXFgUpHdrTVydiieH0.dESSSle51(6362) + ValredorCom.mycfg.swuser + tXFgUpHdrTVydiieH0.dESSSle51(6368) + ValredorCom.mycfg.swpwd);
+            #endregion
+
+            FormClosing += new FormClosingEventHandler(Form1_FormClosing);
+            mYnHqldBnQ.Items[0].Click += new EventHandler(gouwujiqiao_Click);
+            mYnHqldBnQ.Items[1].Click += new EventHandler(jingyianli_Click);
+            mYnHqldBnQ.Items[2].Click += new EventHandler(zhuce_Click);
+            mYnHqldBnQ.Items[3].Click += new EventHandler(zuixindianjiguanzhu_Click);
+            mYnHqldBnQ.Items[4].Click += new EventHandler(tutorial_Click);
+            mYnHqldBnQ.Items[5].Click += new EventHandler(featherShopWeb_Click);
+            mYnHqldBnQ.Items[6].Click += new EventHandler(zhuxiao_Click);
+            A4FaW7PSK0.Click += new EventHandler(kefuqq_Click);
+            ZADaDkNXQw.Click += new EventHandler(kefuwangwang_Click);
+            #region minUpLimit
+
+            pMpSbgnPbv = int.Parse(code.decode(tXFgUpHdrTVydiieH0.dESSSle51(6374)));
+
+
+            #endregion
+            cDiHD79KDO = false;
+            l = 0;
+            v9mHLrKU6G = false;
+            fHkHHGW8u0 = new String[10];
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6390)))//图片分离器
+            {
+                K8EHmmZKWp.Checked = true;
+            }
+            else
+            {
+                K8EHmmZKWp.Checked = false;
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6416)))//图片化描述
+            {
+                m7LHlhhbIc.Checked = true;
+            }
+            else
+            {
+                m7LHlhhbIc.Checked = false;
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6442)))//区分大小写
+            {
+                hmWHyUphbX.Checked = true;
+            }
+            else
+            {
+                hmWHyUphbX.Checked = false;
+            }
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6470)))
+            {
+                ewGHIkwWOl.Checked = true;
+            }
+            else
+            {
+                ewGHIkwWOl.Checked = false;
+            }
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6502)))
+            {
+                KcCHdDU8SR.Checked = true;
+            }
+            else
+            {
+                KcCHdDU8SR.Checked = false;
+            }
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6528)))//自动序号
+            {
+                z.Checked = true;
+            }
+            else
+            {
+                z.Checked = false;
+            }
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6554)))//移除素材关键字
+            {
+                DcoHw7DUks.Checked = true;
+            }
+            else
+            {
+                DcoHw7DUks.Checked = false;
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6588)))//参数+直复选框
+            {
+                v.Checked = true;
+            }
+            else
+            {
+                v.Checked = false;
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6614)))//小写
+            {
+                y.Checked = true;
+            }
+            else
+            {
+                y.Checked = false;
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6636)))//替换文字
+            {
+                x.Checked = true;
+            }
+            else
+            {
+                x.Checked = false;
+            }
+
+
+            if (!File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6664)))
+            {
+                w.Checked = true;
+            }
+            else
+            {
+                w.Checked = false;
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6694)))
+            {
+                try
+                {
+                    StreamReader sr = new System.IO.StreamReader(tXFgUpHdrTVydiieH0.dESSSle51(6732));
+                    string sMaxTemp = sr.ReadLine().Trim();
+                    lYeHpEhCdn = int.Parse(sMaxTemp);
+                }
+                catch (Exception exc)
+                {
+                }
+            }
+
+            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6770)))
+            {
+                n = true;
+            }
+            else
+            {
+                n = false;
+            }
+            fHkHHGW8u0[7] = tXFgUpHdrTVydiieH0.dESSSle51(6796);
+            fHkHHGW8u0[8] = tXFgUpHdrTVydiieH0.dESSSle51(6802);
+            fHkHHGW8u0[9] = tXFgUpHdrTVydiieH0.dESSSle51(6808);
+            neAh5pF4R();
+        }
+        #endregion
+
+        #region PostData
+        private void PostData(string postUrl, string paramData)
+        {
+            Encoding encoding = Encoding.UTF8;
+            byte[] bytes = encoding.GetBytes(paramData);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(postUrl);
+
+            request.Method = tXFgUpHdrTVydiieH0.dESSSle51(6814);
+
+            request.ContentType = tXFgUpHdrTVydiieH0.dESSSle51(6826);
+
+            request.ContentLength = bytes.Length;
+            Stream writeStream = request.GetRequestStream();
+
+            writeStream.Write(bytes, 0, bytes.Length);
+            writeStream.Close();
+
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            Stream responseStream = response.GetResponseStream();
+            StreamReader readStream = new StreamReader(responseStream, Encoding.Default);
+
+            string result = readStream.ReadToEnd();
+            readStream.Close();
+            response.Close();
+        }
+        #endregion
+
+        #region GetHtml
+        /// <summary>
+        /// 获取网页内容不带代理直接使用
+        /// </summary>
+        /// <param name="url">请求的制定url</param>
+        /// <returns>页面源码</returns>
+        private string GetHtml(string url)
+        {
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            // Set a user agent so that you can access some sites.
+            req.UserAgent = tXFgUpHdrTVydiieH0.dESSSle51(6896);
+            HttpWebResponse res = (HttpWebResponse)req.GetResponse();
+
+            Stream stream = res.GetResponseStream();
+            StreamReader reader = new StreamReader(stream, System.Text.Encoding.Default);
+            String html = reader.ReadToEnd();
+            reader.Close();
+            res.Close();
+            return html;
+        }
+        #endregion
+    }
+}

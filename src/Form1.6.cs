@@ -1,0 +1,461 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Web;
+using System.Drawing.Drawing2D;
+using Soft_Skin;
+using Microsoft.Win32;
+using System.Net.Sockets;
+
+namespace CopyPP
+{
+    public partial class Form1 : Form
+    {
+        /// <summary>
+        /// Returns the saved path on success, or an empty string once the retry budgets run out or
+        /// the saved file is empty. A file that already exists at savePath is returned as is,
+        /// without any network access.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private string DownloadImage(string url, string savePath, string referer)
+        {
+            // The budgets are independent. resizeRetries limits the re-fetch of oversized files to
+            // one. failRetries allows one failure from the worker or from an exception before
+            // giving up. attempts bounds the inner loop to three passes, from 2 down to 0.
+            int resizeRetries = 1;
+            int failRetries = 1;
+            int attempts = 2;
+            if (File.Exists(savePath))
+            {
+                return savePath;
+            }
+            // The stage values are -1 (first pass), 0 (worker download), 1, 2 and 4 (inside that
+            // path), and 3 (the direct request path). The order of the checks below depends on
+            // these values.
+            int stage = -1;
+            string result;
+            while (true)
+            {
+                try
+                {
+                    while (attempts >= 0)
+                    {
+                        // Stage 0 hands the download to a background thread through shared fields.
+                        // It then pumps the UI message loop so the form stays responsive while
+                        // waiting.
+                        if (stage == 0)
+                        {
+                            stage = 1;
+                            QViHQvIkqe = url;
+                            TyWHRIFUMq = savePath;
+                            // The worker signals completion by setting this field to a nonzero
+                            // value, and 3 means failure. It must be reset before the thread
+                            // starts, or the wait loop could exit at once.
+                            QKFHraD19k = 0;
+                            Thread worker = new Thread(jYRIbikqZ);
+                            worker.Start();
+                            // The loop polls every 10 ms. If the worker never sets a nonzero
+                            // value, this loop does not end.
+                            while (QKFHraD19k == 0)
+                            {
+                                Application.DoEvents();
+                                Thread.Sleep(10);
+                            }
+                            // After a worker failure, the code waits half a second, rewrites the
+                            // path, and then spends one failRetries and one attempt. With
+                            // failRetries starting at 1, the second worker failure returns an
+                            // empty string.
+                            if (QKFHraD19k == 3)
+                            {
+                                failRetries = failRetries - 1;
+                                Thread.Sleep(500);
+                                if (failRetries < 0)
+                                {
+                                    return "";
+                                }
+                                savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15360), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15372));
+                                attempts--;
+                                continue;
+                            }
+                            stage = 2;
+                            FileInfo fileInfo = new FileInfo(savePath);
+                            // Integer division means a file under 1024 bytes counts as 0 KB and is
+                            // treated as failed. For example, 900 bytes gives 0, and 1500 bytes
+                            // gives 1.
+                            long sizeKb = fileInfo.Length / 1024;
+                            if (sizeKb == 0)
+                            {
+                                return "";
+                            }
+                            // Files over 512 KB are deleted and fetched again once, then redrawn
+                            // and saved. A second oversized result is returned as is, because
+                            // resizeRetries is then 0.
+                            if (sizeKb > 512 && resizeRetries > 0)
+                            {
+                                resizeRetries = resizeRetries - 1;
+                                try
+                                {
+                                    File.Delete(savePath);
+                                }
+                                catch (Exception)
+                                {
+                                }
+                                HttpWebRequest resizeRequest = (HttpWebRequest)WebRequest.Create(url);
+                                resizeRequest.Timeout = 30000;
+                                resizeRequest.Referer = referer;
+                                HttpWebResponse resizeResponse = (HttpWebResponse)resizeRequest.GetResponse();
+                                // If the content type contains the checked marker, the image is
+                                // not decoded. The path is rewritten and the loop goes around
+                                // again without spending an attempt.
+                                if (resizeResponse.ContentType.ToString().ToLower().IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15384)) >= 0)
+                                {
+                                    resizeResponse.Close();
+                                    savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15394), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15406));
+                                    continue;
+                                }
+                                System.Drawing.Image resizeImage = new Bitmap(resizeResponse.GetResponseStream());
+                                try
+                                {
+                                    Graphics resizeGraphics = Graphics.FromImage(resizeImage);
+                                    resizeGraphics.InterpolationMode = InterpolationMode.Low;
+                                    resizeGraphics.SmoothingMode = SmoothingMode.HighSpeed;
+                                    // The bitmap is drawn onto itself, and two one-pixel black
+                                    // lines are added: one at the centre and one at the top-left
+                                    // corner. This changes the saved file's bytes even for an
+                                    // identical source image.
+                                    resizeGraphics.DrawImage(resizeImage, 0, 0);
+                                    resizeGraphics.DrawLine(Pens.Black, new Point(resizeImage.Width / 2, resizeImage.Height / 2), new Point(resizeImage.Width / 2, resizeImage.Height / 2 + 1));
+                                    resizeGraphics.DrawLine(Pens.Black, new Point(0, 0), new Point(0, 1));
+                                    // Saving to savePath lets the encoder follow the path's
+                                    // extension. This is why the earlier path rewrites affect the
+                                    // output format.
+                                    resizeImage.Save(savePath);
+                                    resizeResponse.Close();
+                                    // The attempt is spent here even though execution falls
+                                    // through to return savePath just below.
+                                    attempts = attempts - 1;
+                                }
+                                catch (Exception)
+                                {
+                                    attempts = attempts - 1;
+                                    continue;
+                                }
+                            }
+                            // Reached on success, or after the oversized re-save attempt. The file
+                            // on disk is assumed usable from here on.
+                            return savePath;
+                        }
+                        // On the first pass, the stage becomes 0, but the direct request below
+                        // still runs. Every later pass goes to stage 3.
+                        if (stage == -1)
+                        {
+                            stage = 0;
+                        }
+                        else
+                        {
+                            stage = 3;
+                        }
+                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                        request.Timeout = 30000;
+                        request.Referer = referer;
+                        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                        // On the first pass (stage 0), the content type is not checked. At stage
+                        // 3, a response whose type contains the marker skips decoding and leads to
+                        // a path rewrite.
+                        if (stage != 3 || response.ContentType.ToString().ToLower().IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15418)) < 0)
+                        {
+                            stage = 4;
+                            // Decoding the stream as a Bitmap throws on non-image data. The catch
+                            // below then falls back to the worker path (stage 0) and spends an
+                            // attempt.
+                            System.Drawing.Image image = new Bitmap(response.GetResponseStream());
+                            try
+                            {
+                                Graphics graphics = Graphics.FromImage(image);
+                                graphics.InterpolationMode = InterpolationMode.Low;
+                                graphics.SmoothingMode = SmoothingMode.HighSpeed;
+                                graphics.DrawImage(image, 0, 0);
+                                graphics.DrawLine(Pens.Black, new Point(image.Width / 2, image.Height / 2), new Point(image.Width / 2, image.Height / 2 + 1));
+                                graphics.DrawLine(Pens.Black, new Point(0, 0), new Point(0, 1));
+                                image.Save(savePath);
+                                response.Close();
+                            }
+                            catch (Exception)
+                            {
+                                stage = 0;
+                                attempts = attempts - 1;
+                                continue;
+                            }
+                            return savePath;
+                        }
+                        response.Close();
+                        // Only stage 3 responses with the marker reach this point. The rewritten
+                        // path is used on the next pass.
+                        savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15428), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15440));
+                    }
+                    // This is reached when attempts drops below 0 without any return, so the
+                    // result is an empty string.
+                    result = "";
+                }
+                catch (Exception)
+                {
+                    // Any network or file exception waits three seconds in total, then retries
+                    // once with a rewritten path. When failRetries runs out, the method leaves the
+                    // outer loop with an empty string.
+                    Thread.Sleep(1000);
+                    Thread.Sleep(1000);
+                    failRetries = failRetries - 1;
+                    Thread.Sleep(1000);
+                    if (failRetries >= 0)
+                    {
+                        savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15452), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15464));
+                        attempts--;
+                        continue;
+                    }
+                    result = "";
+                }
+                break;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Checks prefixes in a fixed order and returns the value for the first match. Order
+        /// matters if one prefix begins another, since the earlier one wins. Returns an empty
+        /// string when nothing matches. A null value throws.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private string LookupByPrefix(string value)
+        {
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15476)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15484);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15492)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15500);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15508)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15516);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15524)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15532);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15540)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15548);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15556)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15564);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15572)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15580);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15588)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15596);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15604)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15612);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15620)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15628);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15636)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15644);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15652)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15660);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15668)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15676);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15684)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15694);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15704)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15712);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15720)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15728);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15736)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15744);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15752)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15760);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15768)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15776);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15784)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15792);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15800)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15808);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15816)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15824);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15832)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15840);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15848)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15858);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15868)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15876);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15884)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15892);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15900)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15908);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15916)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15924);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15932)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15940);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15948)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15956);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15964)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15972);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15980)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15988);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15996)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16004);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16012)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16020);
+            }
+            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16028)))
+            {
+                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16036);
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Removes each block from its opening marker through the end of the matching closing
+        /// marker, and keeps the text between blocks. If a block has no closing marker, IndexOf
+        /// returns -1. The cut then happens at -1 + 4, which gives offset 3, and the loop goes on.
+        /// Any exception returns the input as it stood at that point.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private string RemoveTagBlocks(string html)
+        {
+            try
+            {
+                string result = "";
+                // The search string used to find the first block differs from the one used on
+                // later passes. A change to either must keep them consistent.
+                for (int index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16044)); index >= 0; index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16066)))
+                {
+                    result += html.Substring(0, index);
+                    html = html.Substring(index);
+                    // The offset of 4 assumes the closing marker is four characters long.
+                    html = html.Substring(html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16054)) + 4);
+                }
+                result += html;
+                return result;
+            }
+            catch (Exception)
+            {
+                return html;
+            }
+        }
+
+        /// <summary>
+        /// Rewrites each matched tag. The text up to 5 characters past the match is kept, one
+        /// character is skipped, the rest of the tag is cut down to one of two markers depending on
+        /// its content, and a fixed replacement string is inserted. On any exception, the html as
+        /// modified so far is returned.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private string RewriteTagAttributes(string html)
+        {
+            try
+            {
+                string result = "";
+                for (int index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16076)); index >= 0; index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16120)))
+                {
+                    // The offsets of 5 and 6 are tied to the length of the search marker. Changing
+                    // that marker means changing both offsets.
+                    result += html.Substring(0, index + 5);
+                    html = html.Substring(index + 6);
+                    // This takes the tag's content up to the next closing marker. If there is
+                    // none, Substring throws, and the catch returns the partly processed html.
+                    string tagContent = html.Substring(0, html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16090)));
+                    if (tagContent.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16096)) >= 0)
+                    {
+                        html = html.Substring(html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16102)));
+                    }
+                    else
+                    {
+                        html = html.Substring(html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16108)));
+                    }
+                    result += i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16114);
+                }
+                result += html;
+                return result;
+            }
+            catch (Exception)
+            {
+                return html;
+            }
+        }
+
+        /// <summary>
+        /// Copying starts only if the precondition check passes. Otherwise a message is shown and
+        /// nothing else happens.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void ActionButton_Click(object sender, EventArgs e)
+        {
+            if (RxL0NPbFV())
+            {
+                eG4STW2Xvt();
+                return;
+            }
+            MessageBox.Show(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16134));
+        }
+    }
+}

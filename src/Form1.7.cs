@@ -1,0 +1,576 @@
+using System;
+using System.Data;
+using System.Data.OleDb;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using ValredorCom;
+
+namespace CopyPP
+{
+	public partial class Form1 : System.Windows.Forms.Form
+	{
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void StartCollect()
+        {
+            int step = 0;
+            // Clear any stop request left from an earlier run before starting.
+            bStop = false;
+            if (!TestCodeInputReg())
+            {
+                CodeInputReg();
+            }
+            if (dataGridView1.DataSource == null)
+            {
+                ShowInfo("请先选择要采集的网址！", 1);
+                return;
+            }
+            // The rate box must match this pattern before anything is opened or written.
+            Regex rateRegex = new Regex(StringTable.Get(16234));
+            if (!rateRegex.IsMatch(textBox7.Text.Trim()))
+            {
+                MessageBox.Show(this, StringTable.Get(16274));
+                textBox7.Focus();
+                return;
+            }
+            int selectedCount = 0;
+            // Stops at the first checked row, so selectedCount ends as 0 or 1; it only tells
+            // whether anything is checked.
+            for (int i = 0; i < (dataGridView1.DataSource as DataTable).Rows.Count && !bStop; i++)
+            {
+                // Column 0 holds the checked flag as an int, and 1 means selected. Column 1 holds
+                // the URL and column 2 the title.
+                if ((int)(dataGridView1.DataSource as DataTable).Rows[i][0] == 1)
+                {
+                    selectedCount++;
+                    break;
+                }
+            }
+            if (selectedCount == 0)
+            {
+                ShowInfo("未找到任何要采集的内容！请确定表格内是否有网址，或者是否有已经选择的网址！", 1);
+                return;
+            }
+            tabControl1.SelectedTab = tabPage2;
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.Filter = StringTable.Get(16336);
+            if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
+            {
+                string fileName = saveFileDialog.FileName;
+                // The lowered file name has a suffix removed and is cut after the last separator,
+                // then checked for a forbidden substring before any file is created.
+                string shortName = fileName.ToLower().Replace(StringTable.Get(16362), "");
+                shortName = shortName.Substring(shortName.LastIndexOf(StringTable.Get(16374)) + 1);
+                if (shortName.IndexOf(StringTable.Get(16380)) >= 0)
+                {
+                    MessageBox.Show(StringTable.Get(16386) + fileName);
+                    return;
+                }
+                string directoryName = Path.GetDirectoryName(fileName);
+                Encoding encoding = Encoding.Unicode;
+                // The output is UTF-16 and overwrites any existing file. Every early exit below
+                // must close this writer.
+                StreamWriter streamWriter = new StreamWriter(fileName, false, encoding);
+                string header = StringTable.Get(16464);
+                streamWriter.WriteLine(header);
+                int itemIndex = 1;
+                // The markup defaults to 0 and the rate to 1, which together leave prices
+                // unchanged; unreadable input falls back to these values.
+                int priceAdd = 0;
+                float priceRate = 1f;
+                try
+                {
+                    priceAdd = (int)numericUpDown1.Value;
+                }
+                catch (Exception)
+                {
+                    priceAdd = 0;
+                }
+                try
+                {
+                    priceRate = float.Parse(textBox7.Text.Trim());
+                }
+                catch (Exception)
+                {
+                    priceRate = 1f;
+                }
+                int processed = 0;
+                for (int row = 0; row < (dataGridView1.DataSource as DataTable).Rows.Count; row++)
+                {
+                    // Keeps the form responsive and lets the Stop button set bStop between items.
+                    // Stopping closes the file with only the lines written so far.
+                    Application.DoEvents();
+                    if (bStop)
+                    {
+                        ShowInfo("已经停止采集操作！", 1);
+                        streamWriter.Close();
+                        return;
+                    }
+                    if ((int)(dataGridView1.DataSource as DataTable).Rows[row][0] != 1)
+                    {
+                        continue;
+                    }
+                    // Without registration, the loop stops after the second processed item: it
+                    // closes the output and exits the application before a third item is read.
+                    if (!TestCodeInputReg() && processed == 2)
+                    {
+                        streamWriter.Close();
+                        MessageBox.Show(utils.code.decode(StringTable.Get(16942)));
+                        m.ExitApp();
+                    }
+                    processed++;
+                    // Waits one second between item page requests.
+                    Thread.Sleep(1000);
+                    string title = (dataGridView1.DataSource as DataTable).Rows[row][2].ToString();
+                    title = CleanTitle(title);
+                    string url = (dataGridView1.DataSource as DataTable).Rows[row][1].ToString();
+                    string itemUrl = url;
+                    string itemId = "";
+                    // Duplicate check: the item id is the text after a marker in the URL, cut at a
+                    // second marker, and the lookup is quoted by doubling single quotes. A
+                    // matching record skips the item; any failure here is ignored and the item is
+                    // copied anyway.
+                    if (checkBox4.Checked)
+                    {
+                        try
+                        {
+                            itemId = itemUrl.Substring(itemUrl.IndexOf(StringTable.Get(17416)) + 3);
+                            if (itemId.IndexOf(StringTable.Get(17426)) > 0)
+                            {
+                                itemId = itemId.Substring(0, itemId.IndexOf(StringTable.Get(17432)));
+                            }
+                            itemId = itemId.Trim();
+                            DataBase dataBase = new DataBase(StringTable.Get(17438));
+                            OleDbCommand cmd = new OleDbCommand(StringTable.Get(17462) + itemId.Replace("'", "''") + StringTable.Get(17528));
+                            int found = 0;
+                            dataBase.Open();
+                            OleDbDataReader reader = dataBase.ExecuteCmd4Reader(cmd);
+                            if (reader.Read())
+                            {
+                                found = 1;
+                            }
+                            reader.Close();
+                            dataBase.Close();
+                            if (found == 1)
+                            {
+                                ShowInfo(StringTable.Get(17534) + itemUrl + StringTable.Get(17586), 1);
+                                continue;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                    ShowInfo(StringTable.Get(17628) + title + StringTable.Get(17646) + itemIndex.ToString(), 1);
+                    Application.DoEvents();
+                    try
+                    {
+                        string csvLine = "";
+                        string html = WebTemplate(itemUrl);
+                        html = txtConvSimple(html);
+                        // Each page is also saved beside the executable, overwritten for every
+                        // item.
+                        StreamWriter pageWriter = new StreamWriter(Application.StartupPath + StringTable.Get(17652), false, Encoding.Default);
+                        pageWriter.Write(html);
+                        pageWriter.Close();
+                        string matchedName = "";
+                        Match match = Regex.Match(html, StringTable.Get(17668), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        if (match.Success)
+                        {
+                            matchedName = match.Groups[1].Value;
+                        }
+                        else
+                        {
+                            matchedName = "";
+                        }
+                        // step records how far processing got; it is shown in the error message so
+                        // a failure can be placed in the sequence below.
+                        step++;
+                        string categoryId = "";
+                        Application.DoEvents();
+                        string itemStatus = StringTable.Get(17698);
+                        Application.DoEvents();
+                        step++;
+                        string itemType = StringTable.Get(17704);
+                        string price = StringTable.Get(17710);
+                        price = GetPrice(html);
+                        // Parsing is skipped entirely when the defaults are in effect, so the
+                        // price text from the page is written unchanged, including any format
+                        // float.Parse would reject.
+                        if (priceAdd != 0 || priceRate != 1f)
+                        {
+                            try
+                            {
+                                // The markup is added first and the rate applied after, but the
+                                // markup is skipped when it would make the price zero or negative.
+                                // For example, price 10, markup 5 and rate 1.2 give 18; price 3
+                                // with markup -5 keeps 3 and gives 3.6.
+                                float value = float.Parse(price);
+                                if (value + priceAdd > 0f)
+                                {
+                                    value += priceAdd;
+                                }
+                                float adjusted = value * priceRate;
+                                price = adjusted.ToString();
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+                        string increment = StringTable.Get(17716);
+                        step++;
+                        string amount = StringTable.Get(17722);
+                        // The quantity is the text between the last separator and the end marker
+                        // after the start marker. If the marker is absent or the result is empty,
+                        // a default is used.
+                        int pos = html.IndexOf(StringTable.Get(17734));
+                        if (pos > 0)
+                        {
+                            string section = html.Substring(pos);
+                            section = section.Substring(0, section.IndexOf(StringTable.Get(17746)));
+                            amount = section.Substring(section.LastIndexOf(StringTable.Get(17760)) + 1);
+                        }
+                        if (amount.Length < 1)
+                        {
+                            amount = StringTable.Get(17766);
+                        }
+                        step++;
+                        string validDays = StringTable.Get(17778);
+                        step = 1111001;
+                        string postFee = StringTable.Get(17784);
+                        string expressFee = StringTable.Get(17792);
+                        string emsFee = StringTable.Get(17800);
+                        Application.DoEvents();
+                        step = 1111009;
+                        html = html.Replace(StringTable.Get(17808), StringTable.Get(17822));
+                        // The fixed offsets (6, 8, 10, 12) skip the length of each preceding
+                        // marker text. A missing marker makes IndexOf return -1 and the Substring
+                        // calls throw, which sends the whole item to the catch below.
+                        string descKey = html.Substring(html.IndexOf(StringTable.Get(17828)) + 6);
+                        string descPart = descKey.Substring(descKey.IndexOf(StringTable.Get(17844)) + 8);
+                        descPart = descPart.Substring(0, descPart.IndexOf(StringTable.Get(17864)));
+                        descKey = descKey.Substring(0, descKey.IndexOf(StringTable.Get(17870)));
+                        match = Regex.Match(descPart, StringTable.Get(17876), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        if (match.Success)
+                        {
+                            descKey = match.Groups[1].Value;
+                        }
+                        else
+                        {
+                            descKey = "";
+                        }
+                        DateTime epoch = new DateTime(1970, 1, 1);
+                        DateTime now = DateTime.Now;
+                        // Milliseconds since the Unix epoch, taken from local time rather than
+                        // UTC, appended to the description request. For example, 1,000,000,000,000
+                        // ms past the epoch ends the URL with "1000000000000".
+                        long ticks = (now.Ticks - epoch.Ticks) / 10000L;
+                        string timestamp = ticks.ToString();
+                        string descUrl = StringTable.Get(17954) + descPart + StringTable.Get(18086) + descKey + StringTable.Get(18110) + timestamp;
+                        string description = WebTemplate(descUrl);
+                        // When the description response contains the marker, the description comes
+                        // from a second URL embedded in the page instead.
+                        if (description.IndexOf(StringTable.Get(18186)) > 0)
+                        {
+                            string altUrl = html.Substring(html.IndexOf(StringTable.Get(18222)));
+                            altUrl = altUrl.Substring(0, altUrl.IndexOf(StringTable.Get(18276)));
+                            ShowInfo(altUrl, 1);
+                            description = WebTemplate(altUrl);
+                            description = description.Substring(description.IndexOf(StringTable.Get(18282)) + 10);
+                            description = description.Substring(0, description.LastIndexOf(StringTable.Get(18306)));
+                        }
+                        else
+                        {
+                            step = 2221003;
+                            Application.DoEvents();
+                            step = 1003;
+                            description = description.Substring(description.IndexOf(StringTable.Get(18314)) + 12);
+                            description = description.Substring(0, description.IndexOf(StringTable.Get(18336)));
+                        }
+                        description = description.Replace(StringTable.Get(18346), StringTable.Get(18352)).Replace(StringTable.Get(18360), "").Replace(StringTable.Get(18366), "").Replace(StringTable.Get(18372), "");
+                        if (radioButton3.Checked)
+                        {
+                            description = ConvertDescriptionStyleA(description);
+                        }
+                        else if (radioButton4.Checked)
+                        {
+                            description = ConvertDescriptionStyleB(description);
+                        }
+                        step = 1111031;
+                        Application.DoEvents();
+                        step = 2000;
+                        string fileBase = fileName.Substring(fileName.LastIndexOf(StringTable.Get(18378)) + 1);
+                        fileBase = fileBase.Substring(0, fileBase.IndexOf(StringTable.Get(18384)));
+                        string folderName = "";
+                        string baseName = fileBase;
+                        match = Regex.Match(url, StringTable.Get(18390), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        if (match.Success)
+                        {
+                            folderName = match.Groups[1].Value;
+                        }
+                        else
+                        {
+                            folderName = fileBase;
+                        }
+                        // This assignment replaces the folder chosen from the URL match above, so
+                        // with useItemFolder the images go under "matchedName + separator +
+                        // title".
+                        folderName = matchedName + StringTable.Get(18450) + title;
+                        string imageFolder = "";
+                        if (!useItemFolder)
+                        {
+                            imageFolder = directoryName + StringTable.Get(18456) + fileBase;
+                        }
+                        else
+                        {
+                            imageFolder = directoryName + StringTable.Get(18462) + baseName + StringTable.Get(18468) + folderName;
+                        }
+                        string imageHtml = html.Substring(html.IndexOf(StringTable.Get(18474)) + 12);
+                        step = 200000;
+                        string mainImageUrl = imageHtml.Substring(0, imageHtml.IndexOf(StringTable.Get(18502)));
+                        string outputBase = fileName.Substring(fileName.LastIndexOf(StringTable.Get(18508)) + 1);
+                        outputBase = outputBase.Substring(0, outputBase.IndexOf(StringTable.Get(18514)));
+                        // The image folder is computed again with the same inputs, and this value
+                        // is the one used.
+                        if (!useItemFolder)
+                        {
+                            imageFolder = directoryName + StringTable.Get(18520) + outputBase;
+                        }
+                        else
+                        {
+                            imageFolder = directoryName + StringTable.Get(18526) + baseName + StringTable.Get(18532) + folderName;
+                        }
+                        if (!Directory.Exists(imageFolder))
+                        {
+                            ShowInfo(StringTable.Get(18538) + imageFolder, 1);
+                            Directory.CreateDirectory(imageFolder);
+                        }
+                        Application.DoEvents();
+                        // Image files are named by the lowercase MD5 of their URL, so the same
+                        // picture URL always maps to the same file and is overwritten rather than
+                        // duplicated.
+                        string imageHash = GetMD5(mainImageUrl, "").ToLower();
+                        string imagePath = imageFolder + StringTable.Get(18558) + imageHash + StringTable.Get(18564);
+                        string picture = imageHash + StringTable.Get(18576);
+                        // With checkBox8 unchecked, the CSV gets the full local path; otherwise it
+                        // gets only the hash-based file name.
+                        if (!checkBox8.Checked)
+                        {
+                            picture = imagePath;
+                        }
+                        Application.DoEvents();
+                        DownloadFile(mainImageUrl, imagePath, itemUrl);
+                        Application.DoEvents();
+                        if (radioButton5.Checked || radioButton6.Checked)
+                        {
+                            Application.DoEvents();
+                            description = DownloadDescriptionImages(imageFolder, description, itemUrl);
+                        }
+                        Application.DoEvents();
+                        string pictures = StringTable.Get(18588);
+                        imageHtml = imageHtml.Substring(10);
+                        pos = imageHtml.IndexOf(StringTable.Get(18606));
+                        step = 200005;
+                        Application.DoEvents();
+                        // Extra images are read while the marker keeps appearing. Each one is
+                        // added to the picture list with its 1-based position, and the first image
+                        // is not counted here.
+                        if (pos > 0 && checkBox3.Checked)
+                        {
+                            int imageCount = 0;
+                            while (pos > 0)
+                            {
+                                imageCount++;
+                                imageHtml = imageHtml.Substring(pos + 12);
+                                string extraImageUrl = imageHtml.Substring(0, imageHtml.IndexOf(StringTable.Get(18634)));
+                                step = 200008;
+                                string extraHash = GetMD5(extraImageUrl, "").ToLower();
+                                string extraPath = imageFolder + StringTable.Get(18640) + extraHash + StringTable.Get(18646);
+                                step = 200010;
+                                DownloadFile(extraImageUrl, extraPath, itemUrl);
+                                pictures = pictures + extraHash + StringTable.Get(18658) + imageCount.ToString() + StringTable.Get(18668);
+                                pos = imageHtml.IndexOf(StringTable.Get(18678));
+                            }
+                        }
+                        Application.DoEvents();
+                        string soldFlag = checkBox1.Checked ? StringTable.Get(18712) : StringTable.Get(18706);
+                        step++;
+                        Application.DoEvents();
+                        Application.DoEvents();
+                        Application.DoEvents();
+                        step++;
+                        string cateProps = "";
+                        string skuProps = "";
+                        string propAlias = "";
+                        string inputPids = "";
+                        string inputValues = "";
+                        string autoFill = StringTable.Get(18736);
+                        string localCid = StringTable.Get(18742);
+                        now = DateTime.Now;
+                        string modifiedTime = now.ToString(StringTable.Get(18748));
+                        string syncStatus = StringTable.Get(18790);
+                        string outerId = "";
+                        string navigationType = StringTable.Get(18800);
+                        string pictureHash = imageHash;
+                        string features = "";
+                        string foodParams = "";
+                        string itemSize = "";
+                        string wirelessDesc = "";
+                        string barcode = "";
+                        string province = StringTable.Get(18806);
+                        string city = StringTable.Get(18814);
+                        Match locationMatch = Regex.Match(html, StringTable.Get(18822), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        if (locationMatch.Success)
+                        {
+                            province = locationMatch.Groups[1].Value;
+                            // The city is taken from the second group of the location match by a
+                            // second pattern. If that fails, the city is empty rather than the
+                            // default.
+                            city = Regex.Match(locationMatch.Groups[2].Value, StringTable.Get(18896), RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value;
+                        }
+                        string extraText = "";
+                        Application.DoEvents();
+                        step = 3000;
+                        string hasInvoice = StringTable.Get(18920);
+                        string hasWarranty = StringTable.Get(18926);
+                        Application.DoEvents();
+                        description = description.Replace(StringTable.Get(18932), "").Replace(StringTable.Get(18938), "");
+                        string[] parts = new string[]
+                        {
+                            csvLine,
+                            StringTable.Get(18944),
+                            title.Replace(StringTable.Get(18950), StringTable.Get(18956)),
+                            StringTable.Get(18964),
+                            categoryId,
+                            StringTable.Get(18972),
+                            itemStatus,
+                            StringTable.Get(18984),
+                            province,
+                            StringTable.Get(18992),
+                            city,
+                            StringTable.Get(19002),
+                            itemType,
+                            StringTable.Get(19012),
+                            FormatValue(price),
+                            StringTable.Get(19020),
+                            FormatValue(increment),
+                            StringTable.Get(19026),
+                            amount,
+                            StringTable.Get(19032),
+                            validDays,
+                            StringTable.Get(19042),
+                            FormatValue(postFee),
+                            StringTable.Get(19048),
+                            FormatValue(emsFee),
+                            StringTable.Get(19054),
+                            FormatValue(expressFee),
+                            StringTable.Get(19060),
+                            hasInvoice,
+                            StringTable.Get(19066),
+                            hasWarranty,
+                            StringTable.Get(19072),
+                            soldFlag,
+                            StringTable.Get(19090),
+                            description,
+                            StringTable.Get(19148),
+                            picture,
+                            StringTable.Get(19156),
+                            cateProps,
+                            StringTable.Get(19164),
+                            null,
+                            StringTable.Get(19172),
+                            inputValues,
+                            StringTable.Get(19178),
+                            autoFill,
+                            StringTable.Get(19184),
+                            localCid,
+                            StringTable.Get(19190),
+                            modifiedTime,
+                            StringTable.Get(19198),
+                            syncStatus,
+                            StringTable.Get(19206),
+                            outerId,
+                            StringTable.Get(19212),
+                            navigationType,
+                            StringTable.Get(19218),
+                            pictureHash,
+                            pictures,
+                            extraText,
+                            StringTable.Get(19226),
+                            wirelessDesc,
+                            StringTable.Get(19236),
+                            features,
+                            StringTable.Get(19246),
+                            skuProps,
+                            StringTable.Get(19256),
+                            propAlias.Replace(StringTable.Get(19266), StringTable.Get(19272)),
+                            StringTable.Get(19280),
+                            foodParams,
+                            StringTable.Get(19290),
+                            itemSize.Replace(StringTable.Get(19300), StringTable.Get(19306)),
+                            StringTable.Get(19314),
+                            barcode.Replace(StringTable.Get(19328), StringTable.Get(19334)),
+                            StringTable.Get(19342),
+                            rowSuffix
+                        };
+                        // The slot at extraFieldIndex is left null when the array is built and
+                        // filled here, so the value written there is always inputPids and that
+                        // index must stay inside the array.
+                        parts[extraFieldIndex] = inputPids;
+                        // string.Concat treats null entries as empty, so the CSV line is the
+                        // literal separators from the string table joined with the field values in
+                        // this fixed order; adding or removing an entry shifts every later column.
+                        csvLine = string.Concat(parts);
+                        streamWriter.WriteLine(csvLine);
+                        // The id is recorded only after the CSV line has been written, so an item
+                        // that failed earlier is not marked as copied and will be tried again next
+                        // run. Storage errors are ignored.
+                        if (itemId.Length > 0)
+                        {
+                            try
+                            {
+                                DataBase saveBase = new DataBase(StringTable.Get(19350));
+                                OleDbCommand insertCmd = new OleDbCommand(StringTable.Get(19374) + itemId.Replace("'", "''") + StringTable.Get(19440));
+                                saveBase.ExecuteCmdNonQuery(insertCmd);
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+                        itemIndex++;
+                        Application.DoEvents();
+                    }
+                    catch (Exception ex)
+                    {
+                        ShowInfo(StringTable.Get(19448) + title + StringTable.Get(19462) + itemUrl + StringTable.Get(19470) + ex.Message + StringTable.Get(19482) + step.ToString(), 1);
+                        // For errors whose message contains either marker, the row is meant to be
+                        // retried. row-- only runs when selectedCount is 0 or less.
+                        if (ex.Message.IndexOf(StringTable.Get(19498)) > 0 || ex.Message.ToLower().IndexOf(StringTable.Get(19506)) > 0)
+                        {
+                            ShowInfo(StringTable.Get(19524), 1);
+                            if (selectedCount <= 0)
+                            {
+                                row--;
+                            }
+                        }
+                        // A stop during a failed item closes the writer, but the loop continues to
+                        // its next check, which closes it again and returns.
+                        if (bStop)
+                        {
+                            ShowInfo(StringTable.Get(19554), 1);
+                            streamWriter.Close();
+                        }
+                    }
+                }
+                streamWriter.Close();
+                // itemIndex starts at 1 and rises once per written line, so it is decremented to
+                // report the count of items written.
+                itemIndex--;
+                ShowInfo(itemIndex + StringTable.Get(19646), 1);
+            }
+        }
+	}
+}

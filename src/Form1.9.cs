@@ -1,0 +1,532 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using System.Text;
+using System.Web;
+
+namespace CopyPP
+{
+	/// <summary>
+	/// Form1 的摘要说明。
+	/// </summary>
+	public partial class Form1 : System.Windows.Forms.Form
+	{
+		private int GetLCount(string strLCount)
+		{
+			int ib = 0;
+			int d = 0;
+				
+			// Characters are taken from the ASCII bytes, so any non-ASCII character becomes '?'
+			// and breaks a match in progress.
+			byte[] Buffer = System.Text.Encoding.ASCII.GetBytes(strLCount);
+
+			// Counts case-sensitive "<li" sequences. Example: "<ul><li>a</li><li>" returns 2,
+			// because in "</li>" the '/' resets the state before 'l' arrives.
+			foreach(byte Item in Buffer)
+			{
+				char mChar = (char)Item;
+				switch(mChar)
+				{
+					// A '<' always restarts the match, so "<<li" still counts once.
+					case '<':
+						ib = 1;
+						continue;
+					case 'l':
+						if (ib == 1)
+							ib = 2;
+						else
+							ib =0;
+						continue;
+					case 'i':
+						if (ib==2)
+						{
+							d=d+1;
+							ib =0;
+						}
+						else
+							ib =0;
+						continue;
+					
+					default:
+						ib =0;
+						continue;
+				}
+			}
+			return d;
+		}
+
+		private void srhCategoryMenu1_Click(object sender, System.EventArgs e)
+		{
+            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(new System.Uri("http://ec.alisoft.com/cgi-bin/creditdsr/ratedetail.htm?userId=cxw003"));
+            HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
+            Stream myStream = HttpWResp.GetResponseStream();
+            StreamReader sr = new StreamReader(myStream, System.Text.Encoding.GetEncoding("gb2312"));
+            string PagePageRegion = "";
+            PagePageRegion = sr.ReadToEnd();
+            sr.Close();
+
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand  DBCmd = new System.Data.OleDb.OleDbCommand();
+            // The table is emptied before the page is parsed, so a parse failure leaves pcatalog
+            // empty.
+            DBCmd.CommandText = "delete from pcatalog";
+            DB.ExecuteCmdNonQuery(DBCmd);
+            DisplayText("流程开始",1);
+
+            // Everything before the first "<tr" and after the first "/table" is dropped. If either
+            // marker is missing, IndexOf returns -1 and the Substring throws.
+            PagePageRegion=PagePageRegion.Substring(PagePageRegion.IndexOf("<tr"));
+			PagePageRegion=PagePageRegion.Substring(0,PagePageRegion.IndexOf("/table"));
+
+			int mint1 = PagePageRegion.IndexOf("<tr");
+			// The region begins with "<tr", so the first match is at index 0.
+			while(mint1 > 0)
+			{
+                // Skips seven characters past the row start before reading the row text.
+                PagePageRegion = PagePageRegion.Substring(mint1 + 7);
+				string PageHTML = PagePageRegion.Substring(0,PagePageRegion.IndexOf("</tr>"));
+
+                string spurl = "";
+
+                #region get upId  from  PagePageRegion
+                // upId is the text between the first '>' and the next '<' after that point.
+                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf(">") + 1);
+                string upId = PagePageRegion.Substring(0, PagePageRegion.IndexOf("<"));
+                #endregion
+
+                string imgUrl = "";
+
+                upId = upId.Replace("'", "\\'");
+                DisplayText("[" + PageHTML + "] " + upId + " ", 1);
+
+                DBCmd.CommandText = "insert into Pcatalog (UpId,spUrl,imgUrl,UpDesc) values(?,?,?,?)";
+                DBCmd.Parameters.Clear();
+                DBCmd.Parameters.AddWithValue("?", upId);
+                DBCmd.Parameters.AddWithValue("?", spurl);
+                DBCmd.Parameters.AddWithValue("?", imgUrl);
+                DBCmd.Parameters.AddWithValue("?", PageHTML);
+
+                try
+                {
+                    DB.ExecuteCmdNonQuery(DBCmd);
+                }
+                catch(System.Exception ex)
+                {
+                    DisplayText(ex.Message,1);
+                    // A failed insert ends the run and keeps the rows already inserted.
+                    return;
+                }
+                mint1 = PagePageRegion.IndexOf("<tr");
+			}
+			DisplayText("流程结束",1);
+		}
+
+		private void srhProdMenu11_Click(object sender, System.EventArgs e)
+		{
+            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(new System.Uri("http://wwww.meileqin.com/"));
+            HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
+            Stream myStream = HttpWResp.GetResponseStream();
+            StreamReader sr = new StreamReader(myStream,Encoding.UTF8);
+            string PagePageRegion = "";
+            PagePageRegion = sr.ReadToEnd();
+            sr.Close();
+
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
+            DBCmd.CommandText = "delete from pcatalog";
+            DB.ExecuteCmdNonQuery(DBCmd);
+            DisplayText("流程开始", 1);
+
+            PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<tr"));
+            // Row parsing stops at the first "<OUTCATALOG" marker.
+            PagePageRegion = PagePageRegion.Substring(0, PagePageRegion.IndexOf("<OUTCATALOG"));
+
+            int mint1 = PagePageRegion.IndexOf("<tr");
+            while (mint1 > 0)
+            {
+                PagePageRegion = PagePageRegion.Substring(mint1 + 5);
+                string PageHTML = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</tr>"));
+
+                #region get upId & spurl  from  PagePageRegion
+                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("background=") + 11);
+                string spurl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("width=\""));
+
+                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("target=") + 7);
+                string upId = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</A>"));
+
+                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<IMG border=") + 12);
+                string imgUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf(" "));
+
+                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<a href=\"") + 9);
+                string upUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
+                #endregion
+
+                upId = upId.Replace("'", "\\'");
+                DisplayText("[" + PageHTML + "] " + upId + " ", 1);
+
+                DBCmd.CommandText = "insert into Pcatalog (UpId,spUrl,imgUrl,UpDesc) values(?,?,?,?)";
+                DBCmd.Parameters.Clear();
+                DBCmd.Parameters.AddWithValue("?", upId);
+                DBCmd.Parameters.AddWithValue("?", spurl);
+                DBCmd.Parameters.AddWithValue("?", imgUrl);
+                DBCmd.Parameters.AddWithValue("?", PageHTML);
+
+                try
+                {
+                    DB.ExecuteCmdNonQuery(DBCmd);
+                }
+                catch (System.Exception ex)
+                {
+                    DisplayText(ex.Message, 1);
+                    return;
+                }
+                mint1 = PagePageRegion.IndexOf("<tr");
+            }
+            DisplayText("流程结束", 1);
+ 
+		}
+
+		private void srhProdMenu2_Click(object sender, System.EventArgs e)
+		{
+
+			srhProdMenu(0);
+
+		}
+
+		/// <summary>
+		/// tt == 0 clears the rows marked 'aaa' and scrapes every catalog row not marked 'aaa'. Any
+		/// other value scrapes only the rows marked 'aaa'. The catch below sets that mark, so mode
+		/// 1 re-runs the catalogs that failed.
+		/// </summary>
+		private void srhProdMenu(int tt)
+		{
+
+            DisplayText("开始",1);
+            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
+            if (tt == 0)
+            {
+                DBCmd.CommandText = "delete from product where xxx1='aaa'";
+                DB.ExecuteCmdNonQuery(DBCmd);
+                DBCmd.CommandText = "delete from pimginfo where xxx1='aaa'";
+                DB.ExecuteCmdNonQuery(DBCmd);
+                DisplayText("删除旧数据", 1);
+                DBCmd.CommandText = "select UpID,imgURL ,XXX1 from Pcatalog where XXX1 <> 'aaa'";
+            }
+            else
+            {
+                DBCmd.CommandText = "select UpID,imgURL ,XXX1 from Pcatalog where XXX1 = 'aaa'";
+            }
+            DB.Open();
+            System.Data.OleDb.OleDbDataReader PCatalogRow = DB.ExecuteCmd4Reader(DBCmd);
+
+            #region while(PCatalogRow.Read())
+
+            while (PCatalogRow.Read())
+            {
+
+                 string upId ,imgURL;
+
+                 try
+                {
+                    upId = PCatalogRow.GetString(0);
+                    imgURL = PCatalogRow.GetString(1);
+                    // The value is discarded. The call only makes a row whose third column is not
+                    // a readable Int32 throw into the catch, which marks that row 'aaa'.
+                    PCatalogRow.GetInt32(2);
+
+                    #region 得到 page 对象
+
+                    string pageobj = "http://shop.example/CommodityListPage.aspx?XXXXXXXXXXX=" + upId + "&pagesize=100";
+                    HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(pageobj);
+                    HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
+                    Stream myStream = HttpWResp.GetResponseStream();
+                    StreamReader sr = new StreamReader(myStream,Encoding.UTF8);
+                    string PagePageRegion = "";
+                    PagePageRegion = sr.ReadToEnd();
+                    sr.Close();
+
+                    #endregion
+
+                    #region  进行 处理
+                   
+                    int mint1 = PagePageRegion.IndexOf("<TR>");
+                    // The loop stops when no "<TR>" remains. It also stops when the only match is
+                    // at index 0, because the test is > 0.
+                    while(mint1 > 0)
+                    {
+                        // The offset 5 skips "<TR>" plus one more character.
+                        PagePageRegion = PagePageRegion.Substring(mint1 + 5);
+                        string LinkObj = PagePageRegion.Substring(0,PagePageRegion.IndexOf("</TR>"));
+
+                        // Each field is cut from the text left after the previous marker, so the
+                        // markers must appear in this order within a row. A missing marker makes
+                        // IndexOf return -1 and the Substring throw, which fails the whole catalog
+                        // row.
+                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("background=") + 11);
+                        string spurl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("width=\""));
+
+                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("target=") + 7);
+                        string tPName = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</A>"));
+
+                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<IMG border=") + 12);
+                        string tImgurl = PagePageRegion.Substring(0, PagePageRegion.IndexOf(" "));
+
+                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<a href=\"") + 9);
+                        string tProdUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
+
+                        tPName = tPName.Replace("'", "\\'");
+                        DisplayText("[" + upId + "][" + imgURL + "] " + LinkObj + " : " + tPName + " ", 1);
+
+                        // A new command is built for each product, so no parameters carry over
+                        // between inserts.
+                        DataBase DB1 = new DataBase();
+                        System.Data.OleDb.OleDbCommand DBCmd1 = new System.Data.OleDb.OleDbCommand();
+                        DBCmd1.CommandText = "insert into product (PName,spUrl,Imgurl,PViewText) values(?,?,?,?)";
+                        DBCmd1.Parameters.AddWithValue("?", tPName);
+                        DBCmd1.Parameters.AddWithValue("?", spurl);
+                        DBCmd1.Parameters.AddWithValue("?", tImgurl);
+                        DBCmd1.Parameters.AddWithValue("?", LinkObj);
+
+                        try
+                        {
+                            DB1.ExecuteCmdNonQuery(DBCmd1);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            DisplayText(ex.Message, 1);
+                            // An insert failure ends the whole run at once, without closing the
+                            // reader or the connection.
+                            return;
+                        }
+
+                        mint1 = PagePageRegion.IndexOf("<TR>");
+
+                    }
+
+                    #endregion
+                }
+                catch(System.Exception ex)
+                {
+                    // The row is read again here because upId may be unassigned when the failure
+                    // happens early.
+                    DisplayText(PCatalogRow.GetString(0) + " eerrrrrr," + ex.Message, 1);
+
+                    DataBase DB1 = new DataBase();
+                    System.Data.OleDb.OleDbCommand DBCmd1 = new System.Data.OleDb.OleDbCommand();
+                    DBCmd1.CommandText = "update Pcatalog set xxx1='aaa' where upId=?";
+                    DBCmd1.Parameters.AddWithValue("?", PCatalogRow.GetString(0));
+                    DB1.ExecuteCmdNonQuery(DBCmd1);
+
+                    // The pause is kept on the failure path too, so failed catalogs still space
+                    // out the requests to the shop.
+                    System.Threading.Thread.Sleep(500);
+                    continue;
+                }
+
+                // Waits half a second between catalog pages. DoEvents lets the log tab repaint,
+                // since the loop runs on the UI thread.
+                System.Threading.Thread.Sleep(500);
+                Application.DoEvents();
+            }
+            #endregion 
+            PCatalogRow.Close();
+            DB.Close();
+
+			DisplayText("结束",1);
+		}
+
+		private void srhProdMenu3_Click(object sender, System.EventArgs e)
+		{
+			srhProdMenu(1);
+		}
+
+		private void replaceDoubleMenu1_Click(object sender, System.EventArgs e)
+		{
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
+
+            // Prefixing 'LCXX' moves products whose upid equals a catalog id out of the way before
+            // ProdCat is snapshotted.
+            DBCmd.CommandText = "update product set upid='LCXX'+UpID where upid in(select upid from pcatalog)";
+            DB.ExecuteCmdNonQuery(DBCmd);
+
+            DBCmd.CommandText = "delete from ProdCatCopy";
+            DB.ExecuteCmdNonQuery(DBCmd);
+
+            // The copy relies on ProdCatCopy having the same column order as ProdCat, since select
+            // * is inserted without a column list.
+            DBCmd.CommandText = "insert into ProdCatCopy select * from ProdCat";
+            DB.ExecuteCmdNonQuery(DBCmd);
+            DisplayText("复制 ProdCat ---> ProdCatCopy", 1);
+		}
+
+		private void replaceDoubleMenu2_Click(object sender, System.EventArgs e)
+		{
+            prepareCatalogCopy();
+            copyCatalogDesc();
+		}
+
+		private void copyCatalogDesc()
+		{
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
+            // A separate DataBase object is used for reading, because the open reader holds its
+            // connection while the updates run through DB.
+            DataBase DBRead = new DataBase();
+            // Every description is blanked first, so catalog rows with no match in ProdCat end up
+            // empty rather than keeping old text.
+            System.Data.OleDb.OleDbCommand ReadCmd = new System.Data.OleDb.OleDbCommand("update pcatalog set updesc = ''");
+            DBRead.ExecuteCmdNonQuery(ReadCmd);
+            ReadCmd.CommandText = "select upId,upUrl,up2Id,updesc from ProdCat";
+            DBRead.Open();
+            System.Data.OleDb.OleDbDataReader CatRow = DBRead.ExecuteCmd4Reader(ReadCmd);
+            while (CatRow.Read())
+            {
+                string upId = CatRow.GetString(0);
+                string upUrl = CatRow.GetString(1);
+                string up2Id = CatRow.GetString(2);
+                string upDesc = CatRow.GetString(3);
+                // A row matches only when upId, upUrl and up2Id all agree. A null in any ProdCat
+                // column makes GetString throw and stops the copy.
+                DBCmd.CommandText = "update pcatalog set updesc = ? where upId = ? and upUrl = ? and up2Id = ?";
+                DBCmd.Parameters.Clear();
+                DBCmd.Parameters.AddWithValue("?", upDesc.Replace("'", "\\'"));
+                DBCmd.Parameters.AddWithValue("?", upId);
+                DBCmd.Parameters.AddWithValue("?", upUrl);
+                DBCmd.Parameters.AddWithValue("?", up2Id);
+                DB.ExecuteCmdNonQuery(DBCmd);
+            }
+            CatRow.Close();
+            DBRead.Close();
+		}
+
+		private void clearProdCatCopy()
+		{
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
+            DBCmd.CommandText = "delete from ProdCatCopy";
+            DB.ExecuteCmdNonQuery(DBCmd);
+		}
+
+		private void prepareCatalogCopy()
+		{
+		}
+
+		#region Login代码
+
+        public CookieContainer Login()
+        {
+            // A new container replaces any earlier session, so each login starts with no cookies.
+            CXcHnuDQ75 = new CookieContainer();
+
+            string postData="TPL_username=syyjiangnan&TPL_password=7fb36362&TPL_redirect_url=http://jiangnan.1688.com/myalibaba/myalibaba.htm";
+            Encoding encode = Encoding.GetEncoding("gb2312");
+            byte[] byteDate = encode.GetBytes(postData);
+
+            HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create("https://login.taobao.com/member/login.jhtml");
+            myReq.KeepAlive = false;
+            myReq.Method = "POST";
+            myReq.ContentType = "application/x-www-form-urlencoded";
+            // ContentLength must equal the encoded byte count. It is set from the gb2312 bytes,
+            // not from the string length.
+            myReq.ContentLength = byteDate.Length;
+            Stream newStream = myReq.GetRequestStream();
+
+            // Send the data.
+            newStream.Write(byteDate, 0, byteDate.Length);
+            newStream.Close();
+
+            // The container must be attached before GetResponse so the response cookies are stored
+            // in it.
+            myReq.CookieContainer = CXcHnuDQ75;
+            HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse(); ;
+            CXcHnuDQ75.Add(HttpWResp.Cookies);
+
+            Stream myStream = HttpWResp.GetResponseStream();
+            // The page is decoded with the system default code page, unlike the request body,
+            // which is encoded as gb2312.
+            StreamReader sr = new StreamReader(myStream, System.Text.Encoding.Default);
+            string PagePageRegion = "";
+            PagePageRegion = sr.ReadToEnd();
+            sr.Close();
+
+            // The flag is set only when the marker text appears after index 0 of the returned
+            // page.
+            if (PagePageRegion.IndexOf("语音拉单") > 0)
+                RSfHJN1lUh = true;
+            else
+                RSfHJN1lUh = false;
+
+            return CXcHnuDQ75;
+        }
+		#endregion
+
+
+		private void 生成产品分类树ToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			// 生成产品分类树
+
+            if (QaNH0wfoKt.SelectedNode == null)
+            {
+                DisplayText("请选择某个节点", 1);
+                return;
+            }
+
+            String key;
+            // The key is always the top-level ancestor of the selection, at most three levels
+            // deep. A deeper node would use its grandparent instead.
+            if (QaNH0wfoKt.SelectedNode.Parent == null)
+            {
+                key = QaNH0wfoKt.SelectedNode.Text;
+            }
+            else
+            {
+                if (QaNH0wfoKt.SelectedNode.Parent.Parent == null)
+                {
+                    key = QaNH0wfoKt.SelectedNode.Parent.Text;
+                    String fak = QaNH0wfoKt.SelectedNode.Text;
+                }
+                else
+                {
+                    key = QaNH0wfoKt.SelectedNode.Parent.Parent.Text;
+                    String fak = QaNH0wfoKt.SelectedNode.Parent.Text;
+                    String fang = QaNH0wfoKt.SelectedNode.Text;
+                }
+            }
+
+
+            DataBase DB = new DataBase();
+            System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
+            DBCmd.Parameters.AddWithValue("?", key);
+            // The single "?" parameter is added once and reused by all four statements, since each
+            // has exactly one placeholder. Products whose category has the chosen key at ancestor
+            // level 2, 3 or 4 get their upid replaced by that key.
+            DBCmd.CommandText = "update product inner join pcatalog on product.upid = pcatalog.upid set product.upid = pcatalog.up2id where pcatalog.up2id = ? and product.xxx1>0";
+            DB.ExecuteCmdNonQuery(DBCmd);
+            DBCmd.CommandText = "update product inner join pcatalog on product.upid = pcatalog.upid set product.upid = pcatalog.up3id where pcatalog.up3id = ? and product.xxx1>0";
+            DB.ExecuteCmdNonQuery(DBCmd);
+            DBCmd.CommandText = "update product inner join pcatalog on product.upid = pcatalog.upid set product.upid = pcatalog.up4id where pcatalog.up4id = ? and product.xxx1>0";
+            DB.ExecuteCmdNonQuery(DBCmd);
+            // Runs last, so products moved above no longer match xxx1 > 0 and are not moved again.
+            DBCmd.CommandText = "update product set xxx1=0 where upid = ? and xxx1>0";
+            DB.ExecuteCmdNonQuery(DBCmd);
+
+            // The data source is cleared before the tree is rebuilt so the control does not show
+            // the old rows.
+            this.p.DataSource = null;
+            this.buildCatTree2();
+
+            DisplayText("该节点以下的产品转移至该节点完成", 1);
+		}
+
+		private void cxwxdswToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+		}
+	}
+	
+}
