@@ -32,12 +32,12 @@ namespace CopyPP
 			string sourceCode=textBox1.Text.Trim();	//要发布的代码
 			int step=0;
 			 //关闭任务开始
-			 flag1=false;
+			 stopRequested=false;
 
-			 if (!checkUpgrade())
+			 if (!IsRegistered())
 				{
 					//错误重置为演示版
-					resetToDemo();	
+					jinqunshequ();	
 				}
 
 			// Only the start of the multiplier text is checked. "1.5abc" passes here, and
@@ -53,7 +53,7 @@ namespace CopyPP
 
 			if (sourceCode.Length < 10)
 			{
-				AppendText("请复制要发布的源代码!",1);
+				fPutLineForMsg("请复制要发布的源代码!",1);
 				return;
 			}
 			string allText=sourceCode;
@@ -73,19 +73,19 @@ namespace CopyPP
 			}
 			if (linkCount==0)
 			{
-				AppendText("控制台不在商品详情页，无法获取商品数据，请打开商品详情页再复制代码!",1);
+				fPutLineForMsg("控制台不在商品详情页，无法获取商品数据，请打开商品详情页再复制代码!",1);
 				return;
 			}
 
 			tabControl1.SelectedTab=tabPage4;
-            openFileDialog1.InitialDirectory = "c:\\";
-            openFileDialog1.Filter = "db files (*.txt)|*.txt|All files (*.*)|*.*";;
+            saveFileDialog1.InitialDirectory = "c:\\";
+            saveFileDialog1.Filter = "db files (*.txt)|*.txt|All files (*.*)|*.*";;
 			
 			try 
 			{
-				if (openFileDialog1.ShowDialog(this) == DialogResult.OK)
+				if (saveFileDialog1.ShowDialog(this) == DialogResult.OK)
 				{
-					string saveFileName=openFileDialog1.FileName;
+					string saveFileName=saveFileDialog1.FileName;
 
 
 
@@ -110,20 +110,20 @@ namespace CopyPP
 					writer.WriteLine (header);
 
 
-					// The loop re-reads flag1 after each DoEvents. A stop request made from the UI
+					// The loop re-reads stopRequested after each DoEvents. A stop request made from the UI
 					// while an item is in progress ends the run at the next check and closes the
 					// writer first.
-					for (int i=0;i<lines.Length&&!flag1;i++)
+					for (int i=0;i<lines.Length&&!stopRequested;i++)
 					{
 						int retry=5;
 						//提供暂停和中断的机会
-						if (flag1)
+						if (stopRequested)
 						{
-							AppendText("控制台跳出发布循环",1);
+							fPutLineForMsg("控制台跳出发布循环",1);
 							writer.Close();
 							return;
 						}
-						if (!checkUpgrade()&&(i==2))
+						if (!IsRegistered()&&(i==2))
 						{
 							writer.Close();
 							System.Windows.Forms.MessageBox.Show(utils.code.decode("\u0038\u0066\u003c\u0038\u0038\u002c\u0034\u0037\u0039\u003f\u003a\u0035\u0045\u0040\u003d\u0059\u0059\u0047\u0036\u0057\u002c\u0054\u0053\u004d\u0032\u0048\u0041\u0033\u0044\u0053\u006d\u0060\u002a\u006f\u006f\u0029\u0064\u0064\u0025\u006d\u0022\u003b\u003a\u002a\u0033\u0046\u0038"));
@@ -135,9 +135,9 @@ namespace CopyPP
 					//提供暂停和中断的机会
 						
 						Application.DoEvents();
-						if (flag1)
+						if (stopRequested)
 						{
-							AppendText("控制台感知是否暂停",1);
+							fPutLineForMsg("控制台感知是否暂停",1);
 							writer.Close();
 							return;
 						}
@@ -181,7 +181,7 @@ namespace CopyPP
 									db.Close();
 									if (found==1)
 									{
-										AppendText("URL "+url+" 已经复制过，正在跳过，准备下一个",1);
+										fPutLineForMsg("URL "+url+" 已经复制过，正在跳过，准备下一个",1);
 										continue;
 									}
 				
@@ -191,14 +191,14 @@ namespace CopyPP
 								}
 							}
 							Application.DoEvents();
-							AppendText("正在复制URL "+itemUrl+"，序号<"+i,1);
+							fPutLineForMsg("正在复制URL "+itemUrl+"，序号<"+i,1);
 
 							Application.DoEvents();
 							try 
 							{
 								Application.DoEvents();
 								string csvLine="";
-								string html=baobeizhuanqu(url);
+								string html=GetHtml(url);
 								html=txtConvSimple(html);
 								// The most recent page is overwritten on each item in the startup
 								// folder, so only the last item's HTML remains there.
@@ -232,14 +232,14 @@ namespace CopyPP
 
 								string itemState="1";
 								//替换价格
-								string price=getItemPrice(html);
+								string price=GetPrice(html);
 	
 								step=9900;
 
 								int priceAdd=0;
 								float priceRate=1f;
 								try {
-									priceAdd=(int)numericUpDown2.Value;
+									priceAdd=(int)numericUpDown1.Value;
 								}
 								catch(Exception err01)
 								{
@@ -280,9 +280,9 @@ namespace CopyPP
 								step=9901;
 
 								//产品标题
-								string title=getItemTitle(html);
+								string title=GetMsg(html);
 								step=9902;
-								title=cleanTitle(title);
+								title=FormatTitle(title);
 									
 
 
@@ -360,15 +360,15 @@ namespace CopyPP
 								string timeStamp=millis+"";
 								string[] urlParts={"http://hws.m.taobao.com/cache/wdetail/5.0/?id=",tbodyHead,"&data=",tablePart,"&loc=null&ttid=1,00%40taobao_iphone_2.3.0&isH5201202=true&abCategory=hyb&isRecSimi=true&cy=CN&t=",timeStamp};
 								string detailUrl=string.Concat(urlParts);
-								string detail=baobeizhuanqu(detailUrl);
+								string detail=GetHtml(detailUrl);
 								// The detail request returns one of two response shapes. The
 								// branch picks which markers to cut the property text between.
 								if (detail.IndexOf("price\":")>0)
 								{
 									string nextUrl=html.Substring(html.IndexOf("http://hws.m.taobao.com/"));
 									nextUrl=nextUrl.Substring(0,nextUrl.IndexOf("\""));
-									AppendText(nextUrl,1);
-									detail=baobeizhuanqu(nextUrl);
+									fPutLineForMsg(nextUrl,1);
+									detail=GetHtml(nextUrl);
 									detail=detail.Substring(detail.IndexOf("<script>base.valueYuan = \"")+10);
 									detail=detail.Substring(0,detail.LastIndexOf("元\";"));	
 								}
@@ -390,11 +390,11 @@ namespace CopyPP
 		
 								if (radioButton5.Checked)
 								{
-									detail=formatPropsA(detail);
+									detail=RemoveTagBlocks(detail);
 								}
 								else if (radioButton6.Checked)
 								{
-									detail=formatPropsB(detail);
+									detail=RewriteTagAttributes(detail);
 								}
 								step++;
 								Application.DoEvents();
@@ -446,7 +446,7 @@ namespace CopyPP
 								}
 								if (!Directory.Exists(itemDir))
 								{
-									AppendText("目录不存在，创建 目录"+itemDir,1);
+									fPutLineForMsg("目录不存在，创建 目录"+itemDir,1);
 									//目录不存在
 									Directory.CreateDirectory(itemDir);
 								}
@@ -467,14 +467,14 @@ namespace CopyPP
 								Application.DoEvents();
 
 								//描述
-								saveRemoteFile(descUrl, descFile,url);
+								DownloadImage(descUrl, descFile,url);
 								Application.DoEvents();
 
 								step=200003;
 
 								if (radioButton3.Checked||radioButton4.Checked)
 								{//使用淘宝pc描述转无线描述模式
-									detail=convertToWirelessDesc(itemDir,detail,url);
+									detail=DownloadDescriptionImages(itemDir,detail,url);
 								}
 								step=200004;
 
@@ -509,7 +509,7 @@ namespace CopyPP
 
 										step=200010;
 
-										saveRemoteFile(picUrl, picFile, url);
+										DownloadImage(picUrl, picFile, url);
 
 										pictures = pictures + picMd5 + ":1:" + picIndex + ":|;";
 										pos = descPart.IndexOf(@"//img.taobao.com/imgextra/");
@@ -536,9 +536,9 @@ namespace CopyPP
 								step++;
 								string column38="";
 								step++;
-								if (flag1)
+								if (stopRequested)
 								{
-									AppendText("控制台已暂停，停止复制",1);
+									fPutLineForMsg("控制台已暂停，停止复制",1);
 									writer.Close();
 									return;
 								}
@@ -592,8 +592,8 @@ namespace CopyPP
 								// count stays fixed. pictureMd5 and pictures are joined with no
 								// separator between them.
 								string[] fields={csvLine,"\"",title.Replace("\t"," "),"\"\t",itemName,"\t",titlePattern,"\t",province,"\t",city,"\t",
-									itemState,"\t",toCsvValue(price),"\t",toCsvValue(minOrder),"\t",brand,"\t",grade,"\t",
-									toCsvValue(postFee),"\t",toCsvValue(emsFee),"\t",toCsvValue(expressFee),"\t",customA,"\t",customB,"\t",
+									itemState,"\t",FormatValue(price),"\t",FormatValue(minOrder),"\t",brand,"\t",grade,"\t",
+									FormatValue(postFee),"\t",FormatValue(emsFee),"\t",FormatValue(expressFee),"\t",customA,"\t",customB,"\t",
 									fromPlace,"\t",detail,"\t",descPath,"\t",column38,"\t",column40,"\t",column42,"\t",column44,"\t",column46,"\t",
 									listTime,"\t",column50,"\t",column52,"\t",column54,"\t",pictureMd5,pictures,column58,"\t",column60,"\t",
 									column62,"\t",column64,"\t",column66.Replace("\t"," "),"\t",column68.Replace("\t"," "),"\t",
@@ -621,13 +621,13 @@ namespace CopyPP
 							}
 							catch (Exception err3)
 							{
-								AppendText("URL "+url+" 发布错误，"+err3.Message+" 错误点为"+step,1);
+								fPutLineForMsg("URL "+url+" 发布错误，"+err3.Message+" 错误点为"+step,1);
 
 								// These messages come from the database driver. retry is reset to
 								// 5 at the start of each line.
 								if (err3.Message.IndexOf("未能找到目标表时出错")>0||err3.Message.ToLower().IndexOf("could not find installable isam")>0)
 								{
-									AppendText("初始化页面错误，准备重试",1);
+									fPutLineForMsg("初始化页面错误，准备重试",1);
 								
 									retry--;
 									if (retry<=0)
@@ -636,9 +636,9 @@ namespace CopyPP
 									}
 								}
 			
-								if (flag1)
+								if (stopRequested)
 								{
-									AppendText("控制台操作已暂停，请重新点击操作启动",1);
+									fPutLineForMsg("控制台操作已暂停，请重新点击操作启动",1);
 
 									writer.Close();
 								}
@@ -648,11 +648,11 @@ namespace CopyPP
 						}
 						else
 						{
-							AppendText("URL "+lines[i]+"不是淘宝宝贝链接，正在跳过，准备下一个",1);
+							fPutLineForMsg("URL "+lines[i]+"不是淘宝宝贝链接，正在跳过，准备下一个",1);
 						}
 					}
 					writer.Close();
-					AppendText(doneCount+" 个处理完成",1);
+					fPutLineForMsg(doneCount+" 个处理完成",1);
 				}
 			}
 			catch(Exception err)

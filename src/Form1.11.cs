@@ -101,10 +101,10 @@ namespace CopyPP
         }
        
         /// <summary>
-        /// Collection runs entirely inside RCvSgl7HSY; this handler only starts it.
+        /// Collection runs entirely inside StartCollect; this handler only starts it.
         /// </summary>
         void button1_Click(object sender, System.EventArgs e) {
-            this.RCvSgl7HSY();
+            this.StartCollect();
         }
         /// <summary>
         /// Returns true when no t_copy row matches all three values, meaning the item is new. Null
@@ -165,7 +165,7 @@ namespace CopyPP
                     i = 9004;
                     string s = sm.ToLower();
                     // A link is rewritten only if it names one of these sub-pages and either
-                    // m7LHlhhbIc is checked, or K8EHmmZKWp is checked and the link also contains
+                    // checkBox4 is checked, or checkBox3 is checked and the link also contains
                     // "charset" or "const". Any other link is copied unchanged.
                     if ((s.IndexOf("detail") > 0
                         || s.IndexOf("desc") > 0
@@ -174,7 +174,7 @@ namespace CopyPP
                         || s.IndexOf("view_count") > 0
                         || s.IndexOf("recommend") > 0
                         || s.IndexOf("freight") > 0)
-                        && (this.m7LHlhhbIc.Checked || (this.K8EHmmZKWp.Checked && (s.IndexOf("charset") > 0 || s.IndexOf("const") > 0)))) {
+                        && (this.checkBox4.Checked || (this.checkBox3.Checked && (s.IndexOf("charset") > 0 || s.IndexOf("const") > 0)))) {
                         int ii = sm.IndexOf(">");
                         if (ii > 0) {
                             sm = sm.Substring(0, ii);
@@ -203,11 +203,11 @@ namespace CopyPP
                             // The link is shown in the status first and cleared afterwards. If the
                             // fetch throws, the catch leaves the raw link in the status, and
                             // nothing is added to the output for that link.
-                            ab(@"http://item.taobao.com/item.htm?id="+sm, 1);
+                            fPutLineForMsg(@"http://item.taobao.com/item.htm?id="+sm, 1);
 
-                            string sContent = ErAuRIKlP(sm, sss, sql);
+                            string sContent = DownloadImage(sm, sss, sql);
 
-                            ab("" ,1);
+                            fPutLineForMsg("" ,1);
 
                             // A one-character or empty result adds nothing. Otherwise quotes are
                             // escaped so the content can sit inside a getAlbum(" string literal.
@@ -219,7 +219,7 @@ namespace CopyPP
                             
 
                         } catch (System.Exception) {
-                            ab(sm, 1);
+                            fPutLineForMsg(sm, 1);
                         }
                     }else 
                     {
@@ -233,7 +233,7 @@ namespace CopyPP
             } catch(System.Exception mm) {
                 // The error text is the step number from i followed by the exception message, e.g.
                 // "9003-起...".
-                ab(i.ToString()+"-起"+mm.Message, 1);
+                fPutLineForMsg(i.ToString()+"-起"+mm.Message, 1);
                 rs = m;
             }
             return rs;
@@ -263,7 +263,7 @@ namespace CopyPP
 		/// </summary>
 		void CopyNet_CheckedChanged(object sender, System.EventArgs e)
 		{
-			if (this.K8EHmmZKWp.Checked)
+			if (this.checkBox3.Checked)
 			{
 				System.IO.StreamWriter objWrite = System.IO.File.CreateText(Application.StartupPath + @"\USE_COPY.NET");
 				objWrite.Close();
@@ -276,7 +276,7 @@ namespace CopyPP
 		}
         void CopyNet2_CheckedChanged(object sender, System.EventArgs e)
         {
-            if (m7LHlhhbIc.Checked)
+            if (checkBox4.Checked)
             {
                 System.IO.StreamWriter objWrite = System.IO.File.CreateText(Application.StartupPath + @"\USE_COPY.NET2");
                 objWrite.Close();
@@ -333,7 +333,7 @@ namespace CopyPP
         /// </summary>
         void CheckBox5_ChechdChanged(object sender, System.EventArgs e) {
             try {
-                if (this.hmWHyUphbX.Checked) {
+                if (this.checkBox5.Checked) {
                     System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\TAOBAO.txt", false);
                     objWrite.Close();
                 } else {
@@ -344,7 +344,7 @@ namespace CopyPP
 		}
 		void TaobaoRelate_CheckedChanged(object sender, System.EventArgs e)
 		{
-			if(this.ewGHIkwWOl.Checked)
+			if(this.checkBox6.Checked)
 			{
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\TAOBAORELATE.txt", false);
                 objWrite.Close();
@@ -361,7 +361,7 @@ namespace CopyPP
 		}
 
 		void CaijiMode_CheckedChanged(object sender, System.EventArgs e) {
-            if (this.KcCHdDU8SR.Checked) {
+            if (this.checkBox7.Checked) {
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\CJM.txt", false);
                 objWrite.Close();
             } else {
@@ -370,7 +370,7 @@ namespace CopyPP
             }
 		}
         void TmallShop_CheckedChanged(object sender, System.EventArgs e) {
-            if (this.z.Checked) {
+            if (this.checkBox8.Checked) {
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\TMALLSHOP.txt", false);
                 objWrite.Close();
             } else {
@@ -380,7 +380,7 @@ namespace CopyPP
 		}
 		void RealMatch_CheckedChanged(object sender, System.EventArgs e)
 		{
-            if (this.DcoHw7DUks.Checked) {
+            if (this.checkBox9.Checked) {
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\REALMATCH.txt", false);
                 objWrite.Close();
             } else {
@@ -389,7 +389,7 @@ namespace CopyPP
             }
 		}
         void CaijiToImg_CheckedChanged(object sender, System.EventArgs e) {
-            if (this.y.Checked) {
+            if (this.checkBox11.Checked) {
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\CaijiToImg.txt", false);
                 objWrite.Close();
             } else {
@@ -406,8 +406,8 @@ namespace CopyPP
 
 		}
         void ClearData_Click(object sender, System.EventArgs e) {
-            this.v9MSI8ns9p.SelectedTab = this.DOPSu2IOwX;
-            this.ab("正在采集中写入数据库", 1);
+            this.tabControl1.SelectedTab = this.tabPage2;
+            this.fPutLineForMsg("正在采集中写入数据库", 1);
             // The progress messages are shown while the delete runs, and the view switches tabs
             // before and after it.
             DataBase objDD = new DataBase(@"Data Source=copy.mdb");
@@ -415,11 +415,11 @@ namespace CopyPP
             
             OleDbCommand selc = new OleDbCommand("delete from t_copy where 未发布<　彃MRAN) ");
             objDD.ExecuteCmdNonQuery(selc);
-            this.ab("采集写入完毕", 1);
-            this.v9MSI8ns9p.SelectedTab = this.xiXSPC99KD;
+            this.fPutLineForMsg("采集写入完毕", 1);
+            this.tabControl1.SelectedTab = this.tabPage1;
         }
         void ShopDescBgColor_CheckedChanged(object sender, System.EventArgs e) {
-            if (this.x.Checked) {
+            if (this.checkBox12.Checked) {
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\USE_COPY_SHOPDESCBGCOLOR.txt", false);
                 objWrite.Close();
             } else {
@@ -466,7 +466,7 @@ namespace CopyPP
 					st.WriteLine(str1+"-"+str2);
 					st.Close();
 
-                    this.ab("成功申请【" + str1 + "-" + str2 + "】用户", 1);
+                    this.fPutLineForMsg("成功申请【" + str1 + "-" + str2 + "】用户", 1);
 				} 
 				else if(strHTML.IndexOf("申请过")>=0)
 				{
@@ -474,14 +474,14 @@ namespace CopyPP
 					st.WriteLine(strHTML);
 					st.Close();
 
-                    this.ab("【" + str1 + "-" + str2 + "】用户已经申请过", 1);
+                    this.fPutLineForMsg("【" + str1 + "-" + str2 + "】用户已经申请过", 1);
 				}
 				else 
 				{
 					System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\返回错误信息-" + str1 + @".html", false, System.Text.Encoding.UTF8);
 					st.WriteLine(strHTML);
 					st.Close();
-                    this.ab("请稍后,【" + str1 + "-" + str2 + "】error出现问题", 1);
+                    this.fPutLineForMsg("请稍后,【" + str1 + "-" + str2 + "】error出现问题", 1);
 				}
 			}
 			r.Close();
@@ -489,7 +489,7 @@ namespace CopyPP
 		}
 		void SearchRecommend_CheckedChanged(object sender, System.EventArgs e)
 		{
-			if (this.v.Checked)
+			if (this.checkBox10.Checked)
 			{
 				System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\SearchRecommend.txt", false);
 				objWrite.Close();
@@ -504,7 +504,7 @@ namespace CopyPP
         /// This marker is reversed: the file exists while the box is unchecked.
         /// </summary>
         void PromotIcon_CheckedChanged(object sender, System.EventArgs e) {
-            if (!this.w.Checked) {
+            if (!this.checkBox13.Checked) {
                 System.IO.StreamWriter objWrite = new System.IO.StreamWriter(Application.StartupPath + @"\USE_PromotIcon.txt", false);
                 objWrite.Close();
             } else {

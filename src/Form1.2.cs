@@ -134,8 +134,8 @@ namespace CopyPP
         }
         private static void HandleRunningInstance(Process instance)
         {
-            KpoWLQRam(instance.MainWindowHandle, 1);
-            aRSDyqP7G(instance.MainWindowHandle);
+            ShowWindowAsync(instance.MainWindowHandle, 1);
+            SetForegroundWindow(instance.MainWindowHandle);
         }
         #endregion
 
@@ -143,7 +143,7 @@ namespace CopyPP
 
         private void ShowServiceTab_Click(object sender, EventArgs e)
         {
-            this.v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            this.tabControl1.SelectedTab = tabPage2;
         }
         #endregion
 
@@ -355,9 +355,9 @@ namespace CopyPP
             dmtd.rundmtd();
             #endregion
             this.Text = ValredorCom.mycfg.cname + tXFgUpHdrTVydiieH0.dESSSle51(5558) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5574)] + tXFgUpHdrTVydiieH0.dESSSle51(5596) + ValredorCom.mycfg.jieshao;
-            A4FaW7PSK0.Text = tXFgUpHdrTVydiieH0.dESSSle51(5602) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5616)];
+            toolStripStatusLabel1.Text = tXFgUpHdrTVydiieH0.dESSSle51(5602) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5616)];
             
-            ZADaDkNXQw.Text = tXFgUpHdrTVydiieH0.dESSSle51(5638) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5652)];
+            toolStripStatusLabel2.Text = tXFgUpHdrTVydiieH0.dESSSle51(5638) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5652)];
            
             ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5686)];
             ValredorCom.mycfg.kefuwangwang = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5708)];
@@ -376,132 +376,132 @@ namespace CopyPP
                 ValredorCom.mycfg.kefuwangwangurl = tXFgUpHdrTVydiieH0.dESSSle51(113);
                 
                 this.Text = ValredorCom.mycfg.cname + tXFgUpHdrTVydiieH0.dESSSle51(6178) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(6194) + ValredorCom.mycfg.jieshao;
-                A4FaW7PSK0.Text = tXFgUpHdrTVydiieH0.dESSSle51(6200) + ValredorCom.mycfg.kefuqq;
-                ZADaDkNXQw.Text = tXFgUpHdrTVydiieH0.dESSSle51(6214);
-                EsiaLm1Q4j.Text = tXFgUpHdrTVydiieH0.dESSSle51(6232);
-                HV6anbll0K.Text = tXFgUpHdrTVydiieH0.dESSSle51(6276) + ValredorCom.mycfg.swver;
+                toolStripStatusLabel1.Text = tXFgUpHdrTVydiieH0.dESSSle51(6200) + ValredorCom.mycfg.kefuqq;
+                toolStripStatusLabel2.Text = tXFgUpHdrTVydiieH0.dESSSle51(6214);
+                toolStripStatusLabel3.Text = tXFgUpHdrTVydiieH0.dESSSle51(6232);
+                toolStripStatusLabel4.Text = tXFgUpHdrTVydiieH0.dESSSle51(6276) + ValredorCom.mycfg.swver;
 
             }
 
             #region 浏览器加载url
-            this.I2OapUnQTW.Navigate(tXFgUpHdrTVydiieH0.dESSSle51(6294) + param
+            this.webBrowser1.Navigate(tXFgUpHdrTVydiieH0.dESSSle51(6294) + param
                 + tXFgUpHdrTVydiieH0.dESSSle51(6362) + ValredorCom.mycfg.swuser + tXFgUpHdrTVydiieH0.dESSSle51(6368) + ValredorCom.mycfg.swpwd);
             #endregion
 
             FormClosing += new FormClosingEventHandler(Form1_FormClosing);
-            mYnHqldBnQ.Items[0].Click += new EventHandler(gouwujiqiao_Click);
-            mYnHqldBnQ.Items[1].Click += new EventHandler(jingyianli_Click);
-            mYnHqldBnQ.Items[2].Click += new EventHandler(zhuce_Click);
-            mYnHqldBnQ.Items[3].Click += new EventHandler(zuixindianjiguanzhu_Click);
-            mYnHqldBnQ.Items[4].Click += new EventHandler(tutorial_Click);
-            mYnHqldBnQ.Items[5].Click += new EventHandler(featherShopWeb_Click);
-            mYnHqldBnQ.Items[6].Click += new EventHandler(zhuxiao_Click);
-            A4FaW7PSK0.Click += new EventHandler(kefuqq_Click);
-            ZADaDkNXQw.Click += new EventHandler(kefuwangwang_Click);
+            menuStrip1.Items[0].Click += new EventHandler(gouwujiqiao_Click);
+            menuStrip1.Items[1].Click += new EventHandler(jingyianli_Click);
+            menuStrip1.Items[2].Click += new EventHandler(zhuce_Click);
+            menuStrip1.Items[3].Click += new EventHandler(zuixindianjiguanzhu_Click);
+            menuStrip1.Items[4].Click += new EventHandler(tutorial_Click);
+            menuStrip1.Items[5].Click += new EventHandler(featherShopWeb_Click);
+            menuStrip1.Items[6].Click += new EventHandler(zhuxiao_Click);
+            toolStripStatusLabel1.Click += new EventHandler(kefuqq_Click);
+            toolStripStatusLabel2.Click += new EventHandler(kefuwangwang_Click);
             #region minUpLimit
 
             pMpSbgnPbv = int.Parse(code.decode(tXFgUpHdrTVydiieH0.dESSSle51(6374)));
 
 
             #endregion
-            cDiHD79KDO = false;
+            stopRequested = false;
             l = 0;
             v9mHLrKU6G = false;
             fHkHHGW8u0 = new String[10];
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6390)))//图片分离器
             {
-                K8EHmmZKWp.Checked = true;
+                checkBox3.Checked = true;
             }
             else
             {
-                K8EHmmZKWp.Checked = false;
+                checkBox3.Checked = false;
             }
 
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6416)))//图片化描述
             {
-                m7LHlhhbIc.Checked = true;
+                checkBox4.Checked = true;
             }
             else
             {
-                m7LHlhhbIc.Checked = false;
+                checkBox4.Checked = false;
             }
 
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6442)))//区分大小写
             {
-                hmWHyUphbX.Checked = true;
+                checkBox5.Checked = true;
             }
             else
             {
-                hmWHyUphbX.Checked = false;
+                checkBox5.Checked = false;
             }
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6470)))
             {
-                ewGHIkwWOl.Checked = true;
+                checkBox6.Checked = true;
             }
             else
             {
-                ewGHIkwWOl.Checked = false;
+                checkBox6.Checked = false;
             }
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6502)))
             {
-                KcCHdDU8SR.Checked = true;
+                checkBox7.Checked = true;
             }
             else
             {
-                KcCHdDU8SR.Checked = false;
+                checkBox7.Checked = false;
             }
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6528)))//自动序号
             {
-                z.Checked = true;
+                checkBox8.Checked = true;
             }
             else
             {
-                z.Checked = false;
+                checkBox8.Checked = false;
             }
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6554)))//移除素材关键字
             {
-                DcoHw7DUks.Checked = true;
+                checkBox9.Checked = true;
             }
             else
             {
-                DcoHw7DUks.Checked = false;
+                checkBox9.Checked = false;
             }
 
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6588)))//参数+直复选框
             {
-                v.Checked = true;
+                checkBox10.Checked = true;
             }
             else
             {
-                v.Checked = false;
+                checkBox10.Checked = false;
             }
 
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6614)))//小写
             {
-                y.Checked = true;
+                checkBox11.Checked = true;
             }
             else
             {
-                y.Checked = false;
+                checkBox11.Checked = false;
             }
 
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6636)))//替换文字
             {
-                x.Checked = true;
+                checkBox12.Checked = true;
             }
             else
             {
-                x.Checked = false;
+                checkBox12.Checked = false;
             }
 
 
             if (!File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6664)))
             {
-                w.Checked = true;
+                checkBox13.Checked = true;
             }
             else
             {
-                w.Checked = false;
+                checkBox13.Checked = false;
             }
 
             if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6694)))
@@ -528,7 +528,7 @@ namespace CopyPP
             fHkHHGW8u0[7] = tXFgUpHdrTVydiieH0.dESSSle51(6796);
             fHkHHGW8u0[8] = tXFgUpHdrTVydiieH0.dESSSle51(6802);
             fHkHHGW8u0[9] = tXFgUpHdrTVydiieH0.dESSSle51(6808);
-            neAh5pF4R();
+            fRefreshTree();
         }
         #endregion
 

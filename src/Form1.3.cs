@@ -39,7 +39,7 @@ namespace CopyPP
         /// </summary>
         private void fRefreshTree()
         {
-            QaNH0wfoKt.Nodes.Clear();
+            treeView1.Nodes.Clear();
             DataBase db;
             OleDbCommand dbcmd;
             OleDbDataReader dataReader;
@@ -82,7 +82,7 @@ namespace CopyPP
                 }
                 dataReader2.Close();
                 db2.Close();
-                QaNH0wfoKt.Nodes.Add(node);
+                treeView1.Nodes.Add(node);
             }
             dataReader.Close();
             db.Close();
@@ -99,16 +99,16 @@ namespace CopyPP
             {
                 return;
             }
-            if (h.TextLength > 200000)
+            if (textBox2.TextLength > 200000)
             {
-                h.Text = "";
-                h.Clear();
+                textBox2.Text = "";
+                textBox2.Clear();
             }
             // Every line gets a timestamp prefix and a CRLF ending.
             Msg = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + Msg + "\r\n";
             try
             {
-                h.AppendText(Msg);
+                textBox2.AppendText(Msg);
             }
             catch (Exception e)
             {
@@ -142,7 +142,7 @@ namespace CopyPP
 
         private void fOpenWeb0()
         {
-            System.Diagnostics.Process.Start(IQuHSEtxcS);
+            System.Diagnostics.Process.Start(configText);
         }
 
         private void moveWeb_LinkClicked(object sender, System.EventArgs e)
@@ -175,13 +175,13 @@ namespace CopyPP
         {
             try
             {
-                if (fIsRecord())
+                if (IsRegistered())
                 {
                     fDoDown();
                 }
                 else
                 {
-                    fSetRecord();
+                    jinqunshequ();
                     fDoDown();
                 }
             }
@@ -194,35 +194,35 @@ namespace CopyPP
         private void fDoDown()
         {
             // 代码验证
-            if (jikH1WOMJr.Text.Length < 1)
+            if (textBox4.Text.Length < 1)
             {
                 MessageBox.Show(CopyPP.Resource1.STR_NotInputURL);
-                jikH1WOMJr.Focus();
+                textBox4.Focus();
                 return;
             }
             // The prefix is checked on the untrimmed text, so input with leading whitespace fails
             // here even though it is trimmed on the next use.
-            if (jikH1WOMJr.Text.StartsWith("http://item.taobao.com") == false)
+            if (textBox4.Text.StartsWith("http://item.taobao.com") == false)
             {
                 MessageBox.Show(CopyPP.Resource1.STR_URLError);
-                jikH1WOMJr.Focus();
+                textBox4.Focus();
                 return;
             }
             // ---------------
-            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            tabControl1.SelectedTab = tabPage2;
 
-            string url = jikH1WOMJr.Text.Trim();
+            string url = textBox4.Text.Trim();
             // A fresh container for each download, so cookies from an earlier item page are never
             // sent with this request.
-            this.CXcHnuDQ75 = new CookieContainer();
+            this.cookies = new CookieContainer();
             // The input box is emptied once the URL is taken, so a repeated click without new
             // input stops at the empty-input check.
-            jikH1WOMJr.Text = "";
+            textBox4.Text = "";
 
             // 取得页面
             this.fPutLineForMsg(CopyPP.Resource1.STR_GetNetPage1 + url + CopyPP.Resource1.STR_GetNetPage2, 1);
             HttpWebRequest req0 = (HttpWebRequest)WebRequest.Create(url);
-            req0.CookieContainer = this.CXcHnuDQ75;
+            req0.CookieContainer = this.cookies;
             req0.UserAgent = CopyPP.Resource1.STR_UserAgent;
             HttpWebResponse myResp = (HttpWebResponse)req0.GetResponse();
             Stream resStream = myResp.GetResponseStream();
@@ -254,7 +254,7 @@ namespace CopyPP
             if (itemName.Length < 1)
             {
                 this.fPutLineForMsg(CopyPP.Resource1.STR_FindItemNameFail + url + CopyPP.Resource1.STR_RetryAgain01, 1);
-                v9MSI8ns9p.SelectedTab = xiXSPC99KD;
+                tabControl1.SelectedTab = tabPage1;
                 return;
             }
             // 获取介绍
@@ -263,7 +263,7 @@ namespace CopyPP
             if (intDesc < 0 && intDesc2 < 0)
             {
                 this.fPutLineForMsg(CopyPP.Resource1.STR_FindDescNodeFail + url + CopyPP.Resource1.STR_RetryAgain02, 1);
-                v9MSI8ns9p.SelectedTab = xiXSPC99KD;
+                tabControl1.SelectedTab = tabPage1;
                 return;
             }
             // 截取多余的HTML
@@ -293,7 +293,7 @@ namespace CopyPP
             }
             this.fPutLineForMsg(CopyPP.Resource1.STR_FindDescNode + temp + CopyPP.Resource1.STR_FindNodeSub, 1);
             // 优化文档
-            strWeb = OptimizeHTML_DocType(temp);
+            strWeb = RemoveTagBlocks(temp);
             // 简体化
             strWeb = txtConvSimple(strWeb);
             // This file uses the system default encoding, unlike the two backups above.
@@ -363,7 +363,7 @@ namespace CopyPP
                 // item.
                 InsertCategoryDescImgDate(itemName, CopyPP.Resource1.STR_AllDesc, SectionItemID + CopyPP.Resource1.STR_DescMainText, 99); // 插入默认值
 
-                v9MSI8ns9p.SelectedTab = xiXSPC99KD;
+                tabControl1.SelectedTab = tabPage1;
             }
         }
 
@@ -415,11 +415,11 @@ namespace CopyPP
                 dbcmd.Parameters.AddWithValue("?", SmallIMGHTML);
                 db.ExecuteCmdNonQuery(dbcmd);
                 int i;
-                for (i = 0; i < this.QaNH0wfoKt.Nodes.Count; i++)
+                for (i = 0; i < this.treeView1.Nodes.Count; i++)
                 {
-                    if (this.QaNH0wfoKt.Nodes[i].Text.Equals(temp))
+                    if (this.treeView1.Nodes[i].Text.Equals(temp))
                     {
-                        TreeNode n = this.QaNH0wfoKt.Nodes[i];
+                        TreeNode n = this.treeView1.Nodes[i];
                         int j;
                         for (j = 0; j < n.Nodes.Count; j++)
                         {
@@ -455,11 +455,11 @@ namespace CopyPP
                 dbcmd.Parameters.AddWithValue("?", strImgHTML);
                 db.ExecuteCmdNonQuery(dbcmd);
                 int i;
-                for (i = 0; i < this.QaNH0wfoKt.Nodes.Count; i++)
+                for (i = 0; i < this.treeView1.Nodes.Count; i++)
                 {
-                    if (this.QaNH0wfoKt.Nodes[i].Text.Equals(temp))
+                    if (this.treeView1.Nodes[i].Text.Equals(temp))
                     {
-                        this.QaNH0wfoKt.Nodes[i].Nodes.Add(new TreeNode(temp2));
+                        this.treeView1.Nodes[i].Nodes.Add(new TreeNode(temp2));
                         break;
                     }
                 }
@@ -498,7 +498,7 @@ namespace CopyPP
             dbcmd2.Parameters.AddWithValue("?", Code);
             dbcmd2.Parameters.AddWithValue("?", Name);
             db.ExecuteCmdNonQuery(dbcmd);
-            this.QaNH0wfoKt.Nodes.Add(new TreeNode(Code));
+            this.treeView1.Nodes.Add(new TreeNode(Code));
 
             return (0);
         }
@@ -510,7 +510,7 @@ namespace CopyPP
         /// </summary>
         private void btnClearRec_Click(object sender, System.EventArgs e)
         {
-            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            tabControl1.SelectedTab = tabPage2;
             DataBase db = new DataBase();
             OleDbCommand dbcmd = new OleDbCommand("delete * From comType");
             db.ExecuteCmdNonQuery(dbcmd);
@@ -520,14 +520,14 @@ namespace CopyPP
             this.fPutLineForMsg("清除商品的品牌记录成功 comBigCate", 1);
             dbcmd.CommandText = "delete * From comSmallCate";
             db.ExecuteCmdNonQuery(dbcmd);
-            QaNH0wfoKt.Nodes.Clear();
+            treeView1.Nodes.Clear();
             this.fPutLineForMsg("清除商品的属性记录成功 comSmallCate", 1);
             dbcmd.CommandText = "delete * From comDesc";
             db.ExecuteCmdNonQuery(dbcmd);
-            p.DataSource = null;
+            dataGrid1.DataSource = null;
             this.fPutLineForMsg("清除商品介绍记录成功 comDesc", 1);
             this.fPutLineForMsg("系统物理优化成功", 1);
-            v9MSI8ns9p.SelectedTab = xiXSPC99KD;
+            tabControl1.SelectedTab = tabPage1;
         }
 
         /// <summary>
@@ -536,18 +536,18 @@ namespace CopyPP
         /// </summary>
         private void btnZHTtoJT_Click(object sender, System.EventArgs e)
         {
-            if (!fIsRecord())
+            if (!IsRegistered())
             {
-                fSetRecord();
+                jinqunshequ();
             }
             fChangeToAim(1);
         }
 
         private void btnJTtoZHT_Click(object sender, System.EventArgs e)
         {
-            if (!fIsRecord())
+            if (!IsRegistered())
             {
-                fSetRecord();
+                jinqunshequ();
             }
             fChangeToAim(2);
         }

@@ -31,33 +31,33 @@ namespace CopyPP
             System.Windows.Forms.DataGridTableStyle tableStyle;
             System.Windows.Forms.DataGridBoolColumn checkColumn;
             System.Windows.Forms.DataGridTextBoxColumn urlColumn, titleColumn;
-            cDiHD79KDO = false;
+            stopRequested = false;
 
-            p.DataSource = null;
-            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            dataGrid1.DataSource = null;
+            tabControl1.SelectedTab = tabPage2;
 
-            if (QaNH0wfoKt.SelectedNode == null)
+            if (treeView1.SelectedNode == null)
             {
-                self_log("请先选中树节点",1);
+                fPutLineForMsg("请先选中树节点",1);
                 return;
             }
-            if (QaNH0wfoKt.SelectedNode.Parent == null)
+            if (treeView1.SelectedNode.Parent == null)
             {
                 level = 0;
-                copyName = QaNH0wfoKt.SelectedNode.Text;
+                copyName = treeView1.SelectedNode.Text;
             }
-            else if (QaNH0wfoKt.SelectedNode.Parent.Parent == null)
+            else if (treeView1.SelectedNode.Parent.Parent == null)
             {
                 level = 1;
-                copyName = QaNH0wfoKt.SelectedNode.Parent.Text;
-                tbName = QaNH0wfoKt.SelectedNode.Text;
+                copyName = treeView1.SelectedNode.Parent.Text;
+                tbName = treeView1.SelectedNode.Text;
             }
             else
             {
                 level = 2;
-                copyName = QaNH0wfoKt.SelectedNode.Parent.Parent.Text;
-                tbName = QaNH0wfoKt.SelectedNode.Parent.Text;
-                sellerName = QaNH0wfoKt.SelectedNode.Text;
+                copyName = treeView1.SelectedNode.Parent.Parent.Text;
+                tbName = treeView1.SelectedNode.Parent.Text;
+                sellerName = treeView1.SelectedNode.Text;
             }
 
             DataBase db = new DataBase();
@@ -65,7 +65,7 @@ namespace CopyPP
 
             if (mode == 2)
             {
-                self_log("remove clear borwser data...",1);
+                fPutLineForMsg("remove clear borwser data...",1);
                 if (level == 2)
                 {
                     cmd.CommandText = "delete from copy$list where p$m_copy=" + copyName +" and p$m_tb=" + tbName + " and p$m_seller=" + sellerName + "";
@@ -95,7 +95,7 @@ namespace CopyPP
                 }
             }
 
-            self_log("load cache data...", 1);
+            fPutLineForMsg("load cache data...", 1);
             if (level == 2)
             {
                 cmd.CommandText = "select * from copy$list where p$m_copy=" + copyName + " and p$m_tb=" + tbName + " and p$m_seller=" + sellerName + "";
@@ -111,13 +111,13 @@ namespace CopyPP
 
             db.Open();
             reader = db.ExecuteCmd4Reader(cmd);
-            while (reader.Read() && !cDiHD79KDO)
+            while (reader.Read() && !stopRequested)
             {
                 copyId = reader.GetString(0);
                  tbId = reader.GetString(1);
                   sellerId = reader.GetString(2);
                  itemUrl = reader.GetString(3);
-                self_log("copy goods " + copyId + "-" + sellerId + "...", 1);
+                fPutLineForMsg("copy goods " + copyId + "-" + sellerId + "...", 1);
                 itemDb = new DataBase();
                 itemCmd = new System.Data.OleDb.OleDbCommand("delete from copy$list where p$m_copy=" + copyId + " and p$m_tb=" + tbId + " and p$m_seller=" + sellerId);
                 itemDb.ExecuteCmdNonQuery(itemCmd);
@@ -128,10 +128,10 @@ namespace CopyPP
                 }
                 catch (Exception ex)
                 {
-                    self_log("fail(" + copyId + ":" + sellerId + " - " + ex.Message, 1);
+                    fPutLineForMsg("fail(" + copyId + ":" + sellerId + " - " + ex.Message, 1);
                 }
 
-                if (cDiHD79KDO)
+                if (stopRequested)
                 {
                     break;
                 }
@@ -141,7 +141,7 @@ namespace CopyPP
 
             if (level < 2)
             {
-                self_log("load cache...", 1);
+                fPutLineForMsg("load cache...", 1);
                 if (level == 1)
                 {
                     cmd.CommandText = "select * from copy$1$item where p$m_copy=" + copyName + " and p$m_tb=" + tbName + "";
@@ -160,7 +160,7 @@ namespace CopyPP
                     sellerId = "";
                     itemUrl = reader.GetString(2);
 
-                    self_log("copy goods " + copyId + "-" + tbId + "...", 1);
+                    fPutLineForMsg("copy goods " + copyId + "-" + tbId + "...", 1);
                     itemDb = new DataBase();
                     itemCmd = new System.Data.OleDb.OleDbCommand("delete from copy$1$item where p$m_copy=" + copyId + " and p$m_tb=" + tbId);
                     itemDb.ExecuteCmdNonQuery(itemCmd);
@@ -188,7 +188,7 @@ namespace CopyPP
 
 
 
-            string filter = dQWHvE0fMZ.Text.Trim().Replace(",", " ").Replace("，", " ");
+            string filter = textBox5.Text.Trim().Replace(",", " ").Replace("，", " ");
             if (filter.Length > 0)
             {
                 string[] groups = filter.Split(',');
@@ -225,13 +225,13 @@ namespace CopyPP
             ds = db.ExecuteCmd4DataSet(cmd, "copys");
             ds.Tables[0].DefaultView.AllowNew = false;
 
-            p.TableStyles.Clear();
-            p.DataSource = ds.Tables[0];
+            dataGrid1.TableStyles.Clear();
+            dataGrid1.DataSource = ds.Tables[0];
             tableStyle = new System.Windows.Forms.DataGridTableStyle();
             tableStyle.MappingName = ds.Tables[0].TableName;
             tableStyle.RowHeadersVisible = false;
-            p.TableStyles.Add(tableStyle);
-            p.TableStyles[0].GridColumnStyles.Clear();
+            dataGrid1.TableStyles.Add(tableStyle);
+            dataGrid1.TableStyles[0].GridColumnStyles.Clear();
             checkColumn = new System.Windows.Forms.DataGridBoolColumn();
             checkColumn.MappingName = "p$m";
             checkColumn.Width = 50;
@@ -240,7 +240,7 @@ namespace CopyPP
             checkColumn.AllowNull = false;
             checkColumn.HeaderText = "";
             checkColumn.ReadOnly = false;
-            p.TableStyles[0].GridColumnStyles.Add(checkColumn);
+            dataGrid1.TableStyles[0].GridColumnStyles.Add(checkColumn);
 
             urlColumn = new System.Windows.Forms.DataGridTextBoxColumn();
             urlColumn.MappingName = "p$m_pdurl";
@@ -248,18 +248,18 @@ namespace CopyPP
             urlColumn.ReadOnly = true;
             urlColumn.Width = 0;
             urlColumn.NullText = "";
-            p.TableStyles[0].GridColumnStyles.Add(urlColumn);
+            dataGrid1.TableStyles[0].GridColumnStyles.Add(urlColumn);
 
             titleColumn = new System.Windows.Forms.DataGridTextBoxColumn();
             titleColumn.MappingName = "p$m_title";
             titleColumn.HeaderText = "商品名称";
             titleColumn.ReadOnly = true;
             titleColumn.Width = 289;
-            titleColumn.TextBox.Click += new EventHandler(TitleCell_Click);
-            p.TableStyles[0].GridColumnStyles.Add(titleColumn);
+            titleColumn.TextBox.Click += new EventHandler(DataGridCell_DoubleClick);
+            dataGrid1.TableStyles[0].GridColumnStyles.Add(titleColumn);
 
-            self_log((filter.Length > 0 ? "used filter " + filter + " ; " : "") + "any goods " + ds.Tables[0].Rows.Count.ToString() + "", 1);
-            v9MSI8ns9p.SelectedTab = xiXSPC99KD;
+            fPutLineForMsg((filter.Length > 0 ? "used filter " + filter + " ; " : "") + "any goods " + ds.Tables[0].Rows.Count.ToString() + "", 1);
+            tabControl1.SelectedTab = tabPage1;
         }
 
 
@@ -307,7 +307,7 @@ namespace CopyPP
                 count++;
             }
 
-            self_log("url " + copyId + ":" + sellerId + "," + page + " list -> " + count + "", 1);
+            fPutLineForMsg("url " + copyId + ":" + sellerId + "," + page + " list -> " + count + "", 1);
 
             return int.Parse(total);
         }

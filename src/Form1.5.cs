@@ -31,20 +31,20 @@ namespace CopyPP
 			String html="";
 			try 
 			{
-				// The loop runs only while cDiHD79KDO is false. Every path ends in break, and
+				// The loop runs only while stopRequested is false. Every path ends in break, and
 				// continue is used only to refetch the same page.
-				while(!cDiHD79KDO)
+				while(!stopRequested)
 				{
 					System.Threading.Thread.Sleep(1000);
 					System.Windows.Forms.Application.DoEvents();
 					// A referer longer than 4 characters selects the referer request, so a call
 					// given a short or empty referer uses the plain fetch.
-					if (referer.Length>4) html=GetHtmlWithReferer(pageUrl,referer); else html=GetHtml(pageUrl);
+					if (referer.Length>4) html=GetPage(pageUrl,referer); else html=GetHtml(pageUrl);
 					html=txtConvSimple(html);
 					StreamWriter writer = new StreamWriter(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅒㅆㅅㅒㅘㅚㄴㄱㄳㅟㅆㄶㄸㅃㅏㅂ"),false,System.Text.Encoding.Default);
 					writer.Write(html);
 					writer.Close();
-					if (html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅊㄷㅉㅅㄴㅆㄱㅃ"))>0 || html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄳㄲㅕㅙㅄㄸㅆㅑㄱㅎㄺ"))>0){msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅒㅆㅅㅒㅑㄳㅜㅆㅟㅚㅟㅝㅛㅇㅐㄳㅜㅕㅕㅐㅔㅆ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅐㅄㅆㅚㅆㅔㄷㅃㄷㄳㅜㅕㅕㅐ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅙㅃㅑㅐㅆ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅙㅃㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅂ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅜㅔㅗㅘㅚㄳㄲㅕㅙㅄㅙㅄㅛㄱㅇㅐ"),1);break;}
+					if (html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅊㄷㅉㅅㄴㅆㄱㅃ"))>0 || html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄳㄲㅕㅙㅄㄸㅆㅑㄱㅎㄺ"))>0){fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅒㅆㅅㅒㅑㄳㅜㅆㅟㅚㅟㅝㅛㅇㅐㄳㅜㅕㅕㅐㅔㅆ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅐㅄㅆㅚㅆㅔㄷㅃㄷㄳㅜㅕㅕㅐ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅙㅃㅑㅐㅆ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅙㅃㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅂ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅜㅔㅗㅘㅚㄳㄲㅕㅙㅄㅙㅄㅛㄱㅇㅐ"),1);break;}
 					html=html.Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅄㅐㅚㅎㄴㅊㅆ"),g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅓㅂㅘㅘㅜㅆㅛ"));step=1;
 					int pos;
 					// If the first marker is not found or sits at position 0, the second marker is
@@ -72,7 +72,7 @@ namespace CopyPP
 					pos=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㄹㄶㄳㅟㄱㅗㅚㅕㅔㄲㄲㄳㄺㅅㅕㅆㄳㅚㅐㅘㄱㅓㄷㅕㅔㅆㅓㄱㄱ")); if ( pos < 1) {pos=html.IndexOf (g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄴㄱㄱㅆㄱㄶㅛㄴㄳㅜㄴㅊㅕㅛㅐㅔㅕㅐㅜㅑㅙㅔㅑㅘㅤ"));}
 					// step is reported by the outer catch, so its value shows which parsing stage
 					// failed.
-					if (pos < 1) {msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅝㅆㄷㅚㄳㅚㅐㅜㅔㅆㅔㄷㅃㄳㅛㅕㅆㅔㅆㅟㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗㅛㅑㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㄷㄔㅚㅛㅘㅘㅓㅙㅟㅘㅃ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㅓㄶㅟㅘㅘㅓㅙㅟㅘㅃ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㅆㅉㅆㅆㅘㅖㅔㄷㅐㄱㅕㅗㅙㅄㅙㅄㅛㅇㅐ"),1);break;}
+					if (pos < 1) {fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅝㅆㄷㅚㄳㅚㅐㅜㅔㅆㅔㄷㅃㄳㅛㅕㅆㅔㅆㅟㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗㅛㅑㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㄷㄔㅚㅛㅘㅘㅓㅙㅟㅘㅃ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㅓㄶㅟㅘㅘㅓㅙㅟㅘㅃ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㅆㅉㅆㅆㅘㅖㅔㄷㅐㄱㅕㅗㅙㅄㅙㅄㅛㅇㅐ"),1);break;}
 					html=html.Substring(pos);
 					html=html.Substring(0,html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㄷㅃㅜㅚㅕㅆㄴㄷㄲㅜㄱㅆㅔㅒㄷㅓㅙㅄㅙㅄㅛㅖㅗㄱㅜㅐㅔㅕ")));
 					DataBase db = new DataBase();
@@ -87,7 +87,7 @@ namespace CopyPP
 					// always moves forward.
 					while (pos >0)
 					{
-						if(cDiHD79KDO==true) return;
+						if(stopRequested==true) return;
 						step=12;
 						// Dropping one character past the match keeps the same match from being
 						// found again.
@@ -117,7 +117,7 @@ namespace CopyPP
 							try
 							{db.ExecuteCmdNonQuery(cmd);}
 							catch(Exception e)
-							{if(e.Message.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅈㄱㅜㅈㅊㅕㅑㅛㅘㅐㄷㅙㅏㅔㅆㅐㅒㄱㅄㅙㅄㅔㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅑㅏ"))>0) msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㅤㄲㅕㅞㅇㅐㄱㅏㅞㅤ")+name+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅡㅖㄱㅐㅯㅍㅗㅙㅘㅕㅔㅖㄱㅆ㍍ㅌㅃ"),1); else msgad(e.Message,1);}
+							{if(e.Message.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅈㄱㅜㅈㅊㅕㅑㅛㅘㅐㄷㅙㅏㅔㅆㅐㅒㄱㅄㅙㅄㅔㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅑㅏ"))>0) fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㅤㄲㅕㅞㅇㅐㄱㅏㅞㅤ")+name+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅡㅖㄱㅐㅯㅍㅗㅙㅘㅕㅔㅖㄱㅆ㍍ㅌㅃ"),1); else fPutLineForMsg(e.Message,1);}
 							// added grows even when the insert threw, so the summary can count
 							// failed inserts as added.
 							added++;
@@ -125,14 +125,14 @@ namespace CopyPP
 						pos=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㅜㄴㄱㄶㅜㅚㅕㅆㄴㄕㄲㄴㄳㄴㅕ"));
 					}
 					// existing is shown only when above zero.
-					msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㅡㅖㅖㅐㅘㄱㅗㅔㄴㅆㅀ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅀㅒㅔㄷㅏㄸㅆ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㄱㅏㅀㅞㅛㅇㅐ")+added.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅀㅔㅏ")+(existing>0?existing.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅚㅕㅔㄳㅑㅙㅀㄱㄸㄷㅤ"):""),1);
+					fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㅡㅖㅖㅐㅘㄱㅗㅔㄴㅆㅀ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅀㅒㅔㄷㅏㄸㅆ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㄱㅏㅀㅞㅛㅇㅐ")+added.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅀㅔㅏ")+(existing>0?existing.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅚㅕㅔㄳㅑㅙㅀㄱㄸㄷㅤ"):""),1);
 					System.Threading.Thread.Sleep(500);
 					System.Windows.Forms.Application.DoEvents();
 					System.Threading.Thread.Sleep(500);
 					System.Windows.Forms.Application.DoEvents();
 					// Each following page adds one level of recursion, so stack depth grows with
 					// the number of pages read.
-					if(nextPage.Length > 2 && cDiHD79KDO !=true)
+					if(nextPage.Length > 2 && stopRequested !=true)
 					{
 						index++;
 						System.Threading.Thread.Sleep(500);
@@ -149,7 +149,7 @@ namespace CopyPP
 			{
 				// The step number is prefixed to the message, and the last page text is written to
 				// a file for inspection.
-				msgad(step.ToString()+e5.Message,1);
+				fPutLineForMsg(step.ToString()+e5.Message,1);
 				StreamWriter writer = new StreamWriter(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅐㅜㅃㅛㅑㄶㅚㅓㅌㅘㅇㄷ"),false); writer.WriteLine(html); writer.Close();
 			}
 		}
@@ -161,28 +161,28 @@ namespace CopyPP
 		/// </summary>
 		private void SelectAll_Click(object sender,EventArgs e)
 		{
-			if(!IsVerified()) {Verify();}
-			if(p.DataSource != null)
+			if(!IsRegistered()) {jinqunshequ();}
+			if(dataGrid1.DataSource != null)
 			{
-				for (int i=0;i < ((System.Data.DataTable)p.DataSource).Rows.Count;i++)
+				for (int i=0;i < ((System.Data.DataTable)dataGrid1.DataSource).Rows.Count;i++)
 				{
-					((System.Data.DataTable)p.DataSource).Rows[i][0] = 1;
+					((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] = 1;
 				}return;
-			}msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅟᅣᅃᅟᅣ"),1);return;
+			}fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅟᅣᅃᅟᅣ"),1);return;
 		}
 		/// <summary>
 		/// Sets column 0 to 0 on every row.
 		/// </summary>
 		private void SelectNone_Click(object sender,EventArgs e)
 		{
-			if(!IsVerified()) {Verify();}
-			if(p.DataSource != null)
+			if(!IsRegistered()) {jinqunshequ();}
+			if(dataGrid1.DataSource != null)
 			{
-				for (int i=0;i < ((System.Data.DataTable)p.DataSource).Rows.Count;i++)
+				for (int i=0;i < ((System.Data.DataTable)dataGrid1.DataSource).Rows.Count;i++)
 				{
-					((System.Data.DataTable)p.DataSource).Rows[i][0] = 0;
+					((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] = 0;
 				}return;
-			}msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅤᅡᅟᅣᅃᅟᅣᅥᆩ"),1);return;
+			}fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅤᅡᅟᅣᅃᅟᅣᅥᆩ"),1);return;
 		}
 		/// <summary>
 		/// (v + 1) % 2 flips 0 to 1 and 1 to 0; for example 1 gives 2 % 2 = 0. The (int) cast
@@ -190,14 +190,14 @@ namespace CopyPP
 		/// </summary>
 		private void InvertSelection_Click(object sender,EventArgs e)
 		{
-			if(!IsVerified()) {Verify();}
-			if(p.DataSource != null)
+			if(!IsRegistered()) {jinqunshequ();}
+			if(dataGrid1.DataSource != null)
 			{
-				for (int i=0;i < ((System.Data.DataTable)p.DataSource).Rows.Count;i++)
+				for (int i=0;i < ((System.Data.DataTable)dataGrid1.DataSource).Rows.Count;i++)
 				{
-					((System.Data.DataTable)p.DataSource).Rows[i][0] = ((int)((System.Data.DataTable)p.DataSource).Rows[i][0] + 1) % 2;
+					((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] = ((int)((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] + 1) % 2;
 				}return;
-			}msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅠ"),1);return;
+			}fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅠ"),1);return;
 		}
 		#endregion
 		/// <summary>
@@ -347,7 +347,7 @@ namespace CopyPP
 			// dos starts at -1 when w is checked, so the image path is tried first; otherwise it
 			// starts at 0 and the plain file download is tried first.
 			int dos=-1;
-			if(w.Checked) dos=-1; else dos=0;
+			if(checkBox13.Checked) dos=-1; else dos=0;
 			String result;
 			while(true)
 			{
@@ -494,7 +494,7 @@ namespace CopyPP
 					}
 					catch(Exception e3)
 					{
-						msgad(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅔㅙㅔㅚㅗㅃㅞㅃㄲㅎ")+e3.Message,1);
+						fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅔㅙㅔㅚㅗㅃㅞㅃㄲㅎ")+e3.Message,1);
 					}
 					result=durl;
 				}

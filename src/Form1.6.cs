@@ -55,7 +55,7 @@ namespace CopyPP
                             // value, and 3 means failure. It must be reset before the thread
                             // starts, or the wait loop could exit at once.
                             QKFHraD19k = 0;
-                            Thread worker = new Thread(jYRIbikqZ);
+                            Thread worker = new Thread(DownloadUrl);
                             worker.Start();
                             // The loop polls every 10 ms. If the worker never sets a nonzero
                             // value, this loop does not end.
@@ -450,9 +450,9 @@ namespace CopyPP
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ActionButton_Click(object sender, EventArgs e)
         {
-            if (RxL0NPbFV())
+            if (IsRegistered())
             {
-                eG4STW2Xvt();
+                CopyItems();
                 return;
             }
             MessageBox.Show(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16134));

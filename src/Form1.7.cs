@@ -18,32 +18,32 @@ namespace CopyPP
         {
             int step = 0;
             // Clear any stop request left from an earlier run before starting.
-            bStop = false;
-            if (!TestCodeInputReg())
+            stopRequested = false;
+            if (!IsRegistered())
             {
-                CodeInputReg();
+                jinqunshequ();
             }
-            if (dataGridView1.DataSource == null)
+            if (dataGrid1.DataSource == null)
             {
-                ShowInfo("请先选择要采集的网址！", 1);
+                fPutLineForMsg("请先选择要采集的网址！", 1);
                 return;
             }
             // The rate box must match this pattern before anything is opened or written.
             Regex rateRegex = new Regex(StringTable.Get(16234));
-            if (!rateRegex.IsMatch(textBox7.Text.Trim()))
+            if (!rateRegex.IsMatch(textBox3.Text.Trim()))
             {
                 MessageBox.Show(this, StringTable.Get(16274));
-                textBox7.Focus();
+                textBox3.Focus();
                 return;
             }
             int selectedCount = 0;
             // Stops at the first checked row, so selectedCount ends as 0 or 1; it only tells
             // whether anything is checked.
-            for (int i = 0; i < (dataGridView1.DataSource as DataTable).Rows.Count && !bStop; i++)
+            for (int i = 0; i < (dataGrid1.DataSource as DataTable).Rows.Count && !stopRequested; i++)
             {
                 // Column 0 holds the checked flag as an int, and 1 means selected. Column 1 holds
                 // the URL and column 2 the title.
-                if ((int)(dataGridView1.DataSource as DataTable).Rows[i][0] == 1)
+                if ((int)(dataGrid1.DataSource as DataTable).Rows[i][0] == 1)
                 {
                     selectedCount++;
                     break;
@@ -51,7 +51,7 @@ namespace CopyPP
             }
             if (selectedCount == 0)
             {
-                ShowInfo("未找到任何要采集的内容！请确定表格内是否有网址，或者是否有已经选择的网址！", 1);
+                fPutLineForMsg("未找到任何要采集的内容！请确定表格内是否有网址，或者是否有已经选择的网址！", 1);
                 return;
             }
             tabControl1.SelectedTab = tabPage2;
@@ -91,31 +91,31 @@ namespace CopyPP
                 }
                 try
                 {
-                    priceRate = float.Parse(textBox7.Text.Trim());
+                    priceRate = float.Parse(textBox3.Text.Trim());
                 }
                 catch (Exception)
                 {
                     priceRate = 1f;
                 }
                 int processed = 0;
-                for (int row = 0; row < (dataGridView1.DataSource as DataTable).Rows.Count; row++)
+                for (int row = 0; row < (dataGrid1.DataSource as DataTable).Rows.Count; row++)
                 {
-                    // Keeps the form responsive and lets the Stop button set bStop between items.
+                    // Keeps the form responsive and lets the Stop button set stopRequested between items.
                     // Stopping closes the file with only the lines written so far.
                     Application.DoEvents();
-                    if (bStop)
+                    if (stopRequested)
                     {
-                        ShowInfo("已经停止采集操作！", 1);
+                        fPutLineForMsg("已经停止采集操作！", 1);
                         streamWriter.Close();
                         return;
                     }
-                    if ((int)(dataGridView1.DataSource as DataTable).Rows[row][0] != 1)
+                    if ((int)(dataGrid1.DataSource as DataTable).Rows[row][0] != 1)
                     {
                         continue;
                     }
                     // Without registration, the loop stops after the second processed item: it
                     // closes the output and exits the application before a third item is read.
-                    if (!TestCodeInputReg() && processed == 2)
+                    if (!IsRegistered() && processed == 2)
                     {
                         streamWriter.Close();
                         MessageBox.Show(utils.code.decode(StringTable.Get(16942)));
@@ -124,9 +124,9 @@ namespace CopyPP
                     processed++;
                     // Waits one second between item page requests.
                     Thread.Sleep(1000);
-                    string title = (dataGridView1.DataSource as DataTable).Rows[row][2].ToString();
-                    title = CleanTitle(title);
-                    string url = (dataGridView1.DataSource as DataTable).Rows[row][1].ToString();
+                    string title = (dataGrid1.DataSource as DataTable).Rows[row][2].ToString();
+                    title = FormatTitle(title);
+                    string url = (dataGrid1.DataSource as DataTable).Rows[row][1].ToString();
                     string itemUrl = url;
                     string itemId = "";
                     // Duplicate check: the item id is the text after a marker in the URL, cut at a
@@ -156,7 +156,7 @@ namespace CopyPP
                             dataBase.Close();
                             if (found == 1)
                             {
-                                ShowInfo(StringTable.Get(17534) + itemUrl + StringTable.Get(17586), 1);
+                                fPutLineForMsg(StringTable.Get(17534) + itemUrl + StringTable.Get(17586), 1);
                                 continue;
                             }
                         }
@@ -164,12 +164,12 @@ namespace CopyPP
                         {
                         }
                     }
-                    ShowInfo(StringTable.Get(17628) + title + StringTable.Get(17646) + itemIndex.ToString(), 1);
+                    fPutLineForMsg(StringTable.Get(17628) + title + StringTable.Get(17646) + itemIndex.ToString(), 1);
                     Application.DoEvents();
                     try
                     {
                         string csvLine = "";
-                        string html = WebTemplate(itemUrl);
+                        string html = GetHtml(itemUrl);
                         html = txtConvSimple(html);
                         // Each page is also saved beside the executable, overwritten for every
                         // item.
@@ -270,15 +270,15 @@ namespace CopyPP
                         long ticks = (now.Ticks - epoch.Ticks) / 10000L;
                         string timestamp = ticks.ToString();
                         string descUrl = StringTable.Get(17954) + descPart + StringTable.Get(18086) + descKey + StringTable.Get(18110) + timestamp;
-                        string description = WebTemplate(descUrl);
+                        string description = GetHtml(descUrl);
                         // When the description response contains the marker, the description comes
                         // from a second URL embedded in the page instead.
                         if (description.IndexOf(StringTable.Get(18186)) > 0)
                         {
                             string altUrl = html.Substring(html.IndexOf(StringTable.Get(18222)));
                             altUrl = altUrl.Substring(0, altUrl.IndexOf(StringTable.Get(18276)));
-                            ShowInfo(altUrl, 1);
-                            description = WebTemplate(altUrl);
+                            fPutLineForMsg(altUrl, 1);
+                            description = GetHtml(altUrl);
                             description = description.Substring(description.IndexOf(StringTable.Get(18282)) + 10);
                             description = description.Substring(0, description.LastIndexOf(StringTable.Get(18306)));
                         }
@@ -293,11 +293,11 @@ namespace CopyPP
                         description = description.Replace(StringTable.Get(18346), StringTable.Get(18352)).Replace(StringTable.Get(18360), "").Replace(StringTable.Get(18366), "").Replace(StringTable.Get(18372), "");
                         if (radioButton3.Checked)
                         {
-                            description = ConvertDescriptionStyleA(description);
+                            description = RemoveTagBlocks(description);
                         }
                         else if (radioButton4.Checked)
                         {
-                            description = ConvertDescriptionStyleB(description);
+                            description = RewriteTagAttributes(description);
                         }
                         step = 1111031;
                         Application.DoEvents();
@@ -316,11 +316,11 @@ namespace CopyPP
                             folderName = fileBase;
                         }
                         // This assignment replaces the folder chosen from the URL match above, so
-                        // with useItemFolder the images go under "matchedName + separator +
+                        // with separateFolders the images go under "matchedName + separator +
                         // title".
                         folderName = matchedName + StringTable.Get(18450) + title;
                         string imageFolder = "";
-                        if (!useItemFolder)
+                        if (!separateFolders)
                         {
                             imageFolder = directoryName + StringTable.Get(18456) + fileBase;
                         }
@@ -335,7 +335,7 @@ namespace CopyPP
                         outputBase = outputBase.Substring(0, outputBase.IndexOf(StringTable.Get(18514)));
                         // The image folder is computed again with the same inputs, and this value
                         // is the one used.
-                        if (!useItemFolder)
+                        if (!separateFolders)
                         {
                             imageFolder = directoryName + StringTable.Get(18520) + outputBase;
                         }
@@ -345,7 +345,7 @@ namespace CopyPP
                         }
                         if (!Directory.Exists(imageFolder))
                         {
-                            ShowInfo(StringTable.Get(18538) + imageFolder, 1);
+                            fPutLineForMsg(StringTable.Get(18538) + imageFolder, 1);
                             Directory.CreateDirectory(imageFolder);
                         }
                         Application.DoEvents();
@@ -362,7 +362,7 @@ namespace CopyPP
                             picture = imagePath;
                         }
                         Application.DoEvents();
-                        DownloadFile(mainImageUrl, imagePath, itemUrl);
+                        DownloadImage(mainImageUrl, imagePath, itemUrl);
                         Application.DoEvents();
                         if (radioButton5.Checked || radioButton6.Checked)
                         {
@@ -390,7 +390,7 @@ namespace CopyPP
                                 string extraHash = GetMD5(extraImageUrl, "").ToLower();
                                 string extraPath = imageFolder + StringTable.Get(18640) + extraHash + StringTable.Get(18646);
                                 step = 200010;
-                                DownloadFile(extraImageUrl, extraPath, itemUrl);
+                                DownloadImage(extraImageUrl, extraPath, itemUrl);
                                 pictures = pictures + extraHash + StringTable.Get(18658) + imageCount.ToString() + StringTable.Get(18668);
                                 pos = imageHtml.IndexOf(StringTable.Get(18678));
                             }
@@ -514,7 +514,7 @@ namespace CopyPP
                             StringTable.Get(19314),
                             barcode.Replace(StringTable.Get(19328), StringTable.Get(19334)),
                             StringTable.Get(19342),
-                            rowSuffix
+                            csvTail
                         };
                         // The slot at extraFieldIndex is left null when the array is built and
                         // filled here, so the value written there is always inputPids and that
@@ -545,12 +545,12 @@ namespace CopyPP
                     }
                     catch (Exception ex)
                     {
-                        ShowInfo(StringTable.Get(19448) + title + StringTable.Get(19462) + itemUrl + StringTable.Get(19470) + ex.Message + StringTable.Get(19482) + step.ToString(), 1);
+                        fPutLineForMsg(StringTable.Get(19448) + title + StringTable.Get(19462) + itemUrl + StringTable.Get(19470) + ex.Message + StringTable.Get(19482) + step.ToString(), 1);
                         // For errors whose message contains either marker, the row is meant to be
                         // retried. row-- only runs when selectedCount is 0 or less.
                         if (ex.Message.IndexOf(StringTable.Get(19498)) > 0 || ex.Message.ToLower().IndexOf(StringTable.Get(19506)) > 0)
                         {
-                            ShowInfo(StringTable.Get(19524), 1);
+                            fPutLineForMsg(StringTable.Get(19524), 1);
                             if (selectedCount <= 0)
                             {
                                 row--;
@@ -558,9 +558,9 @@ namespace CopyPP
                         }
                         // A stop during a failed item closes the writer, but the loop continues to
                         // its next check, which closes it again and returns.
-                        if (bStop)
+                        if (stopRequested)
                         {
-                            ShowInfo(StringTable.Get(19554), 1);
+                            fPutLineForMsg(StringTable.Get(19554), 1);
                             streamWriter.Close();
                         }
                     }
@@ -569,7 +569,7 @@ namespace CopyPP
                 // itemIndex starts at 1 and rises once per written line, so it is decremented to
                 // report the count of items written.
                 itemIndex--;
-                ShowInfo(itemIndex + StringTable.Get(19646), 1);
+                fPutLineForMsg(itemIndex + StringTable.Get(19646), 1);
             }
         }
 	}

@@ -445,7 +445,7 @@ namespace CopyPP
                 if (bbArray[gg][2].Equals("2"))
                 {
                     cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0])+"'";
-                    dba.Open();AddLog(cmd.CommandText,3);
+                    dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
@@ -460,7 +460,7 @@ namespace CopyPP
                     for (int hh = 0; hh < ge; hh++)
                     {
                         cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 方案='" + SqlValue(strBBC) + "' AND 宝贝标题='" + SqlValue(bbArray[hh][0]) + "' AND sheetUploadTime='" + SqlValue(bbArray[hh][1]) + "' ORDER BY sheetUploadTime DESC";
-                        dba.Open();AddLog(cmd.CommandText,3);
+                        dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                         OleDbDataReader rd0 = dba.ExecuteCmd4Reader(cmd);
                         if (rd0.Read())
@@ -484,7 +484,7 @@ namespace CopyPP
                         for (int hh = 0; hh < ge; hh++)
                         {
                             cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 方案='" + SqlValue(strBBC) +"' AND 宝贝标题='" +SqlValue(bbArray[hh][0]) +"'";
-                            dba.Open();AddLog(cmd.CommandText,3);
+                            dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                             OleDbDataReader rd0 = dba.ExecuteCmd4Reader(cmd);
                             if (rd0.Read())
@@ -500,7 +500,7 @@ namespace CopyPP
                         }
                     }
                     cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 方案<>'" + SqlValue(strBBC) + "' AND 宝贝属性='" + SqlValue(gridView0) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0]) +"' ORDER BY 日期 DESC";
-                    dba.Open();AddLog(cmd.CommandText,3);
+                    dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                     OleDbDataReader rd1 = dba.ExecuteCmd4Reader(cmd);
                     string strPlan;
@@ -521,22 +521,22 @@ namespace CopyPP
                      }
                      else if (kk[2].IndexOf("☆" + strBBC) < 0 && kk[2].IndexOf("方案 2") < 0 && sg == 0)
                      {
-                         AddLog("kk2:" + kk[2], 3);
+                         fPutLineForMsg("kk2:" + kk[2], 3);
                          kk[2] += "☆" + strBBC + "☆";
-                         AddLog("kk2:" + kk[2], 3);
+                         fPutLineForMsg("kk2:" + kk[2], 3);
                          sg = 1;
                      }
-                     AddLog("kk1:" + kk[1], 3);
+                     fPutLineForMsg("kk1:" + kk[1], 3);
                      // mtime is added to kk[1] only when it is not already there followed by ☆, a
                      // comma or a semicolon.
                      if (kk[1].IndexOf("☆" + mtime + "☆") < 0 && kk[1].IndexOf("☆" + mtime + ",") < 0 && kk[1].IndexOf("☆" + mtime + ";") < 0)
                      {
                          kk[1] += "☆" + mtime + "☆";
-                         AddLog("kk1:" + kk[1], 3);
+                         fPutLineForMsg("kk1:" + kk[1], 3);
                      }
-                     AddLog("kk1:" + kk[1], 3);
+                     fPutLineForMsg("kk1:" + kk[1], 3);
                      kk[1] = kk[1].TrimEnd(new char[]{',',';'}) + "☆" + FormatValue(bbArray[gg][0]) + "," + FormatValue(bbArray[gg][1]) + "☆";
-                     AddLog("kk1:" + kk[1], 3);
+                     fPutLineForMsg("kk1:" + kk[1], 3);
                      // State 6 marks fields given a plan here. The next loop looks these up by id,
                      // using the label as the parameter.
                      bbArray[gg][2] = "6";
@@ -662,7 +662,7 @@ namespace CopyPP
             {
                 // gh records the last step reached. It is written in front of the message so the
                 // log shows where parsing stopped.
-                AddLog(""+gh.ToString()+e1.Message,1);
+                fPutLineForMsg(""+gh.ToString()+e1.Message,1);
             }
             if (sheetName.Equals("推广须知"))
             {

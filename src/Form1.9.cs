@@ -58,7 +58,7 @@ namespace CopyPP
 
 		private void srhCategoryMenu1_Click(object sender, System.EventArgs e)
 		{
-            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            tabControl1.SelectedTab = tabPage2;
             HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(new System.Uri("http://ec.alisoft.com/cgi-bin/creditdsr/ratedetail.htm?userId=cxw003"));
             HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
             Stream myStream = HttpWResp.GetResponseStream();
@@ -73,7 +73,7 @@ namespace CopyPP
             // empty.
             DBCmd.CommandText = "delete from pcatalog";
             DB.ExecuteCmdNonQuery(DBCmd);
-            DisplayText("流程开始",1);
+            fPutLineForMsg("流程开始",1);
 
             // Everything before the first "<tr" and after the first "/table" is dropped. If either
             // marker is missing, IndexOf returns -1 and the Substring throws.
@@ -99,7 +99,7 @@ namespace CopyPP
                 string imgUrl = "";
 
                 upId = upId.Replace("'", "\\'");
-                DisplayText("[" + PageHTML + "] " + upId + " ", 1);
+                fPutLineForMsg("[" + PageHTML + "] " + upId + " ", 1);
 
                 DBCmd.CommandText = "insert into Pcatalog (UpId,spUrl,imgUrl,UpDesc) values(?,?,?,?)";
                 DBCmd.Parameters.Clear();
@@ -114,18 +114,18 @@ namespace CopyPP
                 }
                 catch(System.Exception ex)
                 {
-                    DisplayText(ex.Message,1);
+                    fPutLineForMsg(ex.Message,1);
                     // A failed insert ends the run and keeps the rows already inserted.
                     return;
                 }
                 mint1 = PagePageRegion.IndexOf("<tr");
 			}
-			DisplayText("流程结束",1);
+			fPutLineForMsg("流程结束",1);
 		}
 
 		private void srhProdMenu11_Click(object sender, System.EventArgs e)
 		{
-            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            tabControl1.SelectedTab = tabPage2;
             HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(new System.Uri("http://wwww.meileqin.com/"));
             HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
             Stream myStream = HttpWResp.GetResponseStream();
@@ -138,7 +138,7 @@ namespace CopyPP
             System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
             DBCmd.CommandText = "delete from pcatalog";
             DB.ExecuteCmdNonQuery(DBCmd);
-            DisplayText("流程开始", 1);
+            fPutLineForMsg("流程开始", 1);
 
             PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<tr"));
             // Row parsing stops at the first "<OUTCATALOG" marker.
@@ -165,7 +165,7 @@ namespace CopyPP
                 #endregion
 
                 upId = upId.Replace("'", "\\'");
-                DisplayText("[" + PageHTML + "] " + upId + " ", 1);
+                fPutLineForMsg("[" + PageHTML + "] " + upId + " ", 1);
 
                 DBCmd.CommandText = "insert into Pcatalog (UpId,spUrl,imgUrl,UpDesc) values(?,?,?,?)";
                 DBCmd.Parameters.Clear();
@@ -180,12 +180,12 @@ namespace CopyPP
                 }
                 catch (System.Exception ex)
                 {
-                    DisplayText(ex.Message, 1);
+                    fPutLineForMsg(ex.Message, 1);
                     return;
                 }
                 mint1 = PagePageRegion.IndexOf("<tr");
             }
-            DisplayText("流程结束", 1);
+            fPutLineForMsg("流程结束", 1);
  
 		}
 
@@ -204,8 +204,8 @@ namespace CopyPP
 		private void srhProdMenu(int tt)
 		{
 
-            DisplayText("开始",1);
-            v9MSI8ns9p.SelectedTab = DOPSu2IOwX;
+            fPutLineForMsg("开始",1);
+            tabControl1.SelectedTab = tabPage2;
             DataBase DB = new DataBase();
             System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
             if (tt == 0)
@@ -214,7 +214,7 @@ namespace CopyPP
                 DB.ExecuteCmdNonQuery(DBCmd);
                 DBCmd.CommandText = "delete from pimginfo where xxx1='aaa'";
                 DB.ExecuteCmdNonQuery(DBCmd);
-                DisplayText("删除旧数据", 1);
+                fPutLineForMsg("删除旧数据", 1);
                 DBCmd.CommandText = "select UpID,imgURL ,XXX1 from Pcatalog where XXX1 <> 'aaa'";
             }
             else
@@ -280,7 +280,7 @@ namespace CopyPP
                         string tProdUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
 
                         tPName = tPName.Replace("'", "\\'");
-                        DisplayText("[" + upId + "][" + imgURL + "] " + LinkObj + " : " + tPName + " ", 1);
+                        fPutLineForMsg("[" + upId + "][" + imgURL + "] " + LinkObj + " : " + tPName + " ", 1);
 
                         // A new command is built for each product, so no parameters carry over
                         // between inserts.
@@ -298,7 +298,7 @@ namespace CopyPP
                         }
                         catch (System.Exception ex)
                         {
-                            DisplayText(ex.Message, 1);
+                            fPutLineForMsg(ex.Message, 1);
                             // An insert failure ends the whole run at once, without closing the
                             // reader or the connection.
                             return;
@@ -314,7 +314,7 @@ namespace CopyPP
                 {
                     // The row is read again here because upId may be unassigned when the failure
                     // happens early.
-                    DisplayText(PCatalogRow.GetString(0) + " eerrrrrr," + ex.Message, 1);
+                    fPutLineForMsg(PCatalogRow.GetString(0) + " eerrrrrr," + ex.Message, 1);
 
                     DataBase DB1 = new DataBase();
                     System.Data.OleDb.OleDbCommand DBCmd1 = new System.Data.OleDb.OleDbCommand();
@@ -337,7 +337,7 @@ namespace CopyPP
             PCatalogRow.Close();
             DB.Close();
 
-			DisplayText("结束",1);
+			fPutLineForMsg("结束",1);
 		}
 
 		private void srhProdMenu3_Click(object sender, System.EventArgs e)
@@ -362,7 +362,7 @@ namespace CopyPP
             // * is inserted without a column list.
             DBCmd.CommandText = "insert into ProdCatCopy select * from ProdCat";
             DB.ExecuteCmdNonQuery(DBCmd);
-            DisplayText("复制 ProdCat ---> ProdCatCopy", 1);
+            fPutLineForMsg("复制 ProdCat ---> ProdCatCopy", 1);
 		}
 
 		private void replaceDoubleMenu2_Click(object sender, System.EventArgs e)
@@ -422,7 +422,7 @@ namespace CopyPP
         public CookieContainer Login()
         {
             // A new container replaces any earlier session, so each login starts with no cookies.
-            CXcHnuDQ75 = new CookieContainer();
+            cookies = new CookieContainer();
 
             string postData="TPL_username=syyjiangnan&TPL_password=7fb36362&TPL_redirect_url=http://jiangnan.1688.com/myalibaba/myalibaba.htm";
             Encoding encode = Encoding.GetEncoding("gb2312");
@@ -443,9 +443,9 @@ namespace CopyPP
 
             // The container must be attached before GetResponse so the response cookies are stored
             // in it.
-            myReq.CookieContainer = CXcHnuDQ75;
+            myReq.CookieContainer = cookies;
             HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse(); ;
-            CXcHnuDQ75.Add(HttpWResp.Cookies);
+            cookies.Add(HttpWResp.Cookies);
 
             Stream myStream = HttpWResp.GetResponseStream();
             // The page is decoded with the system default code page, unlike the request body,
@@ -462,7 +462,7 @@ namespace CopyPP
             else
                 RSfHJN1lUh = false;
 
-            return CXcHnuDQ75;
+            return cookies;
         }
 		#endregion
 
@@ -471,31 +471,31 @@ namespace CopyPP
 		{
 			// 生成产品分类树
 
-            if (QaNH0wfoKt.SelectedNode == null)
+            if (treeView1.SelectedNode == null)
             {
-                DisplayText("请选择某个节点", 1);
+                fPutLineForMsg("请选择某个节点", 1);
                 return;
             }
 
             String key;
             // The key is always the top-level ancestor of the selection, at most three levels
             // deep. A deeper node would use its grandparent instead.
-            if (QaNH0wfoKt.SelectedNode.Parent == null)
+            if (treeView1.SelectedNode.Parent == null)
             {
-                key = QaNH0wfoKt.SelectedNode.Text;
+                key = treeView1.SelectedNode.Text;
             }
             else
             {
-                if (QaNH0wfoKt.SelectedNode.Parent.Parent == null)
+                if (treeView1.SelectedNode.Parent.Parent == null)
                 {
-                    key = QaNH0wfoKt.SelectedNode.Parent.Text;
-                    String fak = QaNH0wfoKt.SelectedNode.Text;
+                    key = treeView1.SelectedNode.Parent.Text;
+                    String fak = treeView1.SelectedNode.Text;
                 }
                 else
                 {
-                    key = QaNH0wfoKt.SelectedNode.Parent.Parent.Text;
-                    String fak = QaNH0wfoKt.SelectedNode.Parent.Text;
-                    String fang = QaNH0wfoKt.SelectedNode.Text;
+                    key = treeView1.SelectedNode.Parent.Parent.Text;
+                    String fak = treeView1.SelectedNode.Parent.Text;
+                    String fang = treeView1.SelectedNode.Text;
                 }
             }
 
@@ -518,10 +518,10 @@ namespace CopyPP
 
             // The data source is cleared before the tree is rebuilt so the control does not show
             // the old rows.
-            this.p.DataSource = null;
-            this.buildCatTree2();
+            this.dataGrid1.DataSource = null;
+            this.fRefreshTree();
 
-            DisplayText("该节点以下的产品转移至该节点完成", 1);
+            fPutLineForMsg("该节点以下的产品转移至该节点完成", 1);
 		}
 
 		private void cxwxdswToolStripMenuItem_Click(object sender, EventArgs e)
