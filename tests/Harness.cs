@@ -1,5 +1,11 @@
+extern alias copypp;
+using System;
+using System.Data;
+using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
+using OleDbCommand = copypp::System.Data.OleDb.OleDbCommand;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -9,6 +15,13 @@ namespace CopyPP.Tests
     static class Harness
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        /// <summary>A new Form1 (Form1_Load left out) over a new, empty database.</summary>
+        public static Form1 NewForm()
+        {
+            File.Delete(Path.Combine(Application.StartupPath, "CopyPP.db"));
+            return new Form1();
+        }
 
         public static T Get<T>(object target, string field)
         {
@@ -34,7 +47,35 @@ namespace CopyPP.Tests
 
         public static void Click(object form, string handler)
         {
-            Call(form, handler, form, System.EventArgs.Empty);
+            Call(form, handler, form, EventArgs.Empty);
+        }
+
+        public static string Log(object form)
+        {
+            return Get<TextBox>(form, "textBox2").Text;
+        }
+
+        /// <summary>Runs one statement through the program's DataBase, values as parameters.</summary>
+        public static void Sql(string sql, params object[] values)
+        {
+            OleDbCommand command = new OleDbCommand(sql);
+            foreach (object value in values)
+            {
+                command.Parameters.AddWithValue("?", value);
+            }
+            new DataBase().ExecuteCmdNonQuery(command);
+        }
+
+        /// <summary>The rows of a query, each as its values joined by '|'.</summary>
+        public static string[] Rows(string sql)
+        {
+            DataTable table = new DataBase().Execute4DataSet(sql).Tables[0];
+            string[] rows = new string[table.Rows.Count];
+            for (int i = 0; i < rows.Length; i++)
+            {
+                rows[i] = string.Join("|", table.Rows[i].ItemArray);
+            }
+            return rows;
         }
     }
 }
