@@ -310,7 +310,7 @@ namespace CopyPP
             // Each match keeps the tag text between the angle brackets in group 1, and each entry
             // is stored as "tag^^^value" so both halves can be split apart again on the same
             // delimiter below.
-            for (mat = (Regex.Match(strWeb, @"<(img[^>]*src[^>]*)>", RegexOptions.IgnoreCase | RegexOptions.Singleline)); mat.Success; mat = mat.NextMatch())
+            for (mat = (Regex.Match(strWeb, @"<(img(([^>]*?)\ssrc[\s]*=[\s]*[""']{0,1}([^""'\s>]*)[^>]*))>", RegexOptions.IgnoreCase | RegexOptions.Singleline)); mat.Success; mat = mat.NextMatch())
             {
                 temp = mat.Groups[1].Value;
                 if (mat.Groups[3].Value.Contains("data-ks-lazyload"))

@@ -81,8 +81,8 @@ namespace CopyPP
 			PagePageRegion=PagePageRegion.Substring(0,PagePageRegion.IndexOf("/table"));
 
 			int mint1 = PagePageRegion.IndexOf("<tr");
-			// The region begins with "<tr", so the first match is at index 0.
-			while(mint1 > 0)
+			// The region begins with "<tr", so the first match is at index 0 and is read too.
+			while(mint1 >= 0)
 			{
                 // Skips seven characters past the row start before reading the row text.
                 PagePageRegion = PagePageRegion.Substring(mint1 + 7);
@@ -145,7 +145,7 @@ namespace CopyPP
             PagePageRegion = PagePageRegion.Substring(0, PagePageRegion.IndexOf("<OUTCATALOG"));
 
             int mint1 = PagePageRegion.IndexOf("<tr");
-            while (mint1 > 0)
+            while (mint1 >= 0)
             {
                 PagePageRegion = PagePageRegion.Substring(mint1 + 5);
                 string PageHTML = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</tr>"));
@@ -235,9 +235,6 @@ namespace CopyPP
                 {
                     upId = PCatalogRow.GetString(0);
                     imgURL = PCatalogRow.GetString(1);
-                    // The value is discarded. The call only makes a row whose third column is not
-                    // a readable Int32 throw into the catch, which marks that row 'aaa'.
-                    PCatalogRow.GetInt32(2);
 
                     #region 得到 page 对象
 
