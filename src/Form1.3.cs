@@ -378,14 +378,14 @@ namespace CopyPP
             while (intIndex >= 0)
             {
                 retHTML += html.Substring(0, intIndex);
-                html = html.Substring(intIndex + 2);
+                html = html.Substring(intIndex + 3);
                 intIndex = html.IndexOf(";");
                 if (intIndex < 0) //没找到是结尾
                 {
                     html += ";";
                     intIndex = html.IndexOf(";");
                 }
-                int intValue = int.Parse(html.Substring(0, intIndex));
+                int intValue = int.Parse(html.Substring(0, intIndex), System.Globalization.NumberStyles.HexNumber);
                 retHTML += ((char)intValue).ToString();
                 html = html.Substring(intIndex + 1);
                 intIndex = html.IndexOf("&#x");

@@ -45,8 +45,10 @@ namespace CopyPP.Tests
                 }
                 if (owner != null && owner.GetValue(form) is FileDialog dialog)
                 {
+                    // Clicked from the message loop, not inside this tick, so that a message box the
+                    // click opens is answered by a later tick.
                     Harness.Get<ComboBox>(dialog, "fileNameComboBox").Text = SaveAs;
-                    Harness.Get<Button>(dialog, "openSaveButton").PerformClick();
+                    form.BeginInvoke(new Action(Harness.Get<Button>(dialog, "openSaveButton").PerformClick));
                     continue;
                 }
                 FieldInfo text = form.GetType().GetField("msgbox_text", Hidden);
@@ -126,7 +128,12 @@ namespace CopyPP.Tests
 
         public static T Get<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, Flags).GetValue(target);
+            Type type = target.GetType();
+            while (type.GetField(field, Flags) == null)
+            {
+                type = type.BaseType;
+            }
+            return (T)type.GetField(field, Flags).GetValue(target);
         }
 
         public static void Set(object target, string field, object value)

@@ -48,6 +48,27 @@ namespace CopyPP.Tests
         }
 
         [Fact]
+        public void DownloadNeedsATitleAndADescriptionMarker()
+        {
+            using (Form1 form = NewForm())
+            {
+                ValredorCom.mycfg.mf = true;
+                TextBox box = Get<TextBox>(form, "textBox4");
+                Page("http://item.taobao.com/item.htm?id=1", "<html><head><title>-淘宝网</title></head><body class=\"b\"><div id=\"descdetail-page\"></div></body></html>", "gb2312");
+                Page("http://item.taobao.com/item.htm?id=2", "<html><head><title>&#x4E2D;&#x6587;-淘宝网</title></head><body class=\"b\"></body></html>", "gb2312");
+                Page("http://item.taobao.com/item.htm?id=3", "<html><head><title>&#x4E2D;&#x6587;-淘宝网</title></head><body class=\"b\"><div id=\"descdetail-page\"></div></body></html>", "gb2312");
+                for (int id = 1; id <= 3; id++)
+                {
+                    box.Text = "http://item.taobao.com/item.htm?id=" + id;
+                    Click(form, "btnDownN_Click");
+                }
+                Assert.Contains("未找到商品名称【http://item.taobao.com/item.htm?id=1】", Log(form));
+                Assert.Contains("未找到商品描述【http://item.taobao.com/item.htm?id=2】", Log(form));
+                Assert.Equal(new[] { "中文|http://item.taobao.com/item.htm?id=3" }, Rows("select fCode,fName from comType"));
+            }
+        }
+
+        [Fact]
         public void ConversionButtonsRewriteTheSavedDescription()
         {
             using (Form1 form = NewForm())

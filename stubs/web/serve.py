@@ -2,7 +2,8 @@
 """Stand-in for the web sites the program reads, which these machines can't reach.
 
 An HTTP proxy on 127.0.0.1 that answers every request from a folder of saved pages laid out as
-<folder>/<host>/<path>[?query] (a path ending in / reads index.html). It prints the port it
+<folder>/<host>/<path>[?query] (a path ending in / reads index.html; a page saved without its
+query answers any query, such as one holding a time stamp). It prints the port it
 listens on. Point the program at it with http_proxy=http://127.0.0.1:<port>.
 
     python3 stubs/web/serve.py <folder> [port]
@@ -21,7 +22,7 @@ class SavedPages(BaseHTTPRequestHandler):
         if path.endswith('/'):
             path += 'index.html'
         name = os.path.join(self.server.folder, url.hostname, path.lstrip('/'))
-        if url.query:
+        if url.query and os.path.isfile(name + '?' + unquote(url.query)):
             name += '?' + unquote(url.query)
         if not os.path.isfile(name):
             self.send_error(404)
