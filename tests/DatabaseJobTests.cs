@@ -25,9 +25,9 @@ namespace CopyPP.Tests
         {
             using (Form1 form = NewForm())
             {
-                Sql("insert into comType(fCode,fName,fTop) values('A','a',0),('C','c',0),('B','b',5)");
-                Sql("insert into comBigCate(fBigCateId,fName,fType,fCode,fTop) values('b1','x','B','2',0),('b2','y','B','1',0),('b3','z','B','9',3),('a1','w','A','1',0)");
-                Sql("insert into comSmallCate(fName,fType,fBigCateId,fCode,fTop) values('s1','B','b2','2',0),('s2','B','b2','1',0),('s3','A','b2','1',0)");
+                Sql("insert into comType(fCode,fName,fTop) values(?,?,?),(?,?,?),(?,?,?)", "A", "a", 0, "C", "c", 0, "B", "b", 5);
+                Sql("insert into comBigCate(fBigCateId,fName,fType,fCode,fTop) values(?,?,?,?,?),(?,?,?,?,?),(?,?,?,?,?),(?,?,?,?,?)", "b1", "x", "B", "2", 0, "b2", "y", "B", "1", 0, "b3", "z", "B", "9", 3, "a1", "w", "A", "1", 0);
+                Sql("insert into comSmallCate(fName,fType,fBigCateId,fCode,fTop) values(?,?,?,?,?),(?,?,?,?,?),(?,?,?,?,?)", "s1", "B", "b2", "2", 0, "s2", "B", "b2", "1", 0, "s3", "A", "b2", "1", 0);
                 Call(form, "fRefreshTree");
                 Assert.Equal("B(b3;b2(s2;s1;);b1;);A(a1;);C;", Paths(Get<TreeView>(form, "treeView1").Nodes));
             }
@@ -38,10 +38,10 @@ namespace CopyPP.Tests
         {
             using (Form1 form = NewForm())
             {
-                Sql("insert into comType(fCode) values('A')");
-                Sql("insert into comBigCate(fBigCateId,fType) values('b','A')");
-                Sql("insert into comSmallCate(fName,fType,fBigCateId) values('s','A','b')");
-                Sql("insert into comDesc(fType,fName) values('A','d')");
+                Sql("insert into comType(fCode) values(?)", "A");
+                Sql("insert into comBigCate(fBigCateId,fType) values(?,?)", "b", "A");
+                Sql("insert into comSmallCate(fName,fType,fBigCateId) values(?,?,?)", "s", "A", "b");
+                Sql("insert into comDesc(fType,fName) values(?,?)", "A", "d");
                 Call(form, "fRefreshTree");
                 Get<DataGrid>(form, "dataGrid1").DataSource = new DataTable();
                 Click(form, "btnClearRec_Click");
@@ -61,10 +61,10 @@ namespace CopyPP.Tests
         {
             using (Form1 form = NewForm())
             {
-                Sql("insert into pcatalog(UpId) values('C1')");
-                Sql("insert into product(PName,UpId) values('p1','C1'),('p2','C2')");
-                Sql("insert into ProdCat values('u1','url1','x1','d1'),('u2','url2','x2','d2')");
-                Sql("insert into ProdCatCopy values('old','old','old','old')");
+                Sql("insert into pcatalog(UpId) values(?)", "C1");
+                Sql("insert into product(PName,UpId) values(?,?),(?,?)", "p1", "C1", "p2", "C2");
+                Sql("insert into ProdCat values(?,?,?,?),(?,?,?,?)", "u1", "url1", "x1", "d1", "u2", "url2", "x2", "d2");
+                Sql("insert into ProdCatCopy values(?,?,?,?)", "old", "old", "old", "old");
                 Click(form, "replaceDoubleMenu1_Click");
                 Assert.Equal(new[] { "p1|LCXXC1", "p2|C2" }, Rows("select PName,UpId from product order by PName"));
                 Assert.Equal(Rows("select * from ProdCat order by upId"), Rows("select * from ProdCatCopy order by upId"));
@@ -76,8 +76,8 @@ namespace CopyPP.Tests
         {
             using (Form1 form = NewForm())
             {
-                Sql("insert into pcatalog(UpId,upUrl,up2Id,UpDesc) values('u1','url1','x1','old1'),('u2','url2','x2','old2')");
-                Sql("insert into ProdCat values('u1','url1','x1','new1'),('u2','url2','other','new2')");
+                Sql("insert into pcatalog(UpId,upUrl,up2Id,UpDesc) values(?,?,?,?),(?,?,?,?)", "u1", "url1", "x1", "old1", "u2", "url2", "x2", "old2");
+                Sql("insert into ProdCat values(?,?,?,?),(?,?,?,?)", "u1", "url1", "x1", "new1", "u2", "url2", "other", "new2");
                 Click(form, "replaceDoubleMenu2_Click");
                 Assert.Equal(new[] { "u1|new1", "u2|" }, Rows("select UpId,UpDesc from pcatalog order by UpId"));
             }
@@ -91,14 +91,14 @@ namespace CopyPP.Tests
                 Click(form, "生成产品分类树ToolStripMenuItem_Click");
                 Assert.Contains("请选择某个节点", Log(form));
 
-                Sql("insert into comType(fCode) values('K')");
-                Sql("insert into comBigCate(fBigCateId,fType) values('k1','K')");
-                Sql("insert into pcatalog(UpId,up2Id,up3Id,up4Id) values('c2','K','',''),('c3','','K',''),('c4','','','K'),('c5','Z','','')");
-                Sql("insert into product(PName,UpId,xxx1) values('p2','c2',1),('p3','c3',1),('p4','c4',1),('p5','c5',1),('p6','c2',0)");
+                Sql("insert into comType(fCode) values(?)", "K");
+                Sql("insert into comBigCate(fBigCateId,fType) values(?,?)", "k1", "K");
+                Sql("insert into pcatalog(UpId,up2Id,up3Id,up4Id) values(?,?,?,?),(?,?,?,?),(?,?,?,?),(?,?,?,?)", "c2", "K", "", "", "c3", "", "K", "", "c4", "", "", "K", "c5", "Z", "", "");
+                Sql("insert into product(PName,UpId,xxx1) values(?,?,?),(?,?,?),(?,?,?),(?,?,?),(?,?,?)", "p2", "c2", 1, "p3", "c3", 1, "p4", "c4", 1, "p5", "c5", 1, "p6", "c2", 0);
                 TreeView tree = Get<TreeView>(form, "treeView1");
                 Call(form, "fRefreshTree");
                 tree.SelectedNode = tree.Nodes[0].Nodes[0];
-                Sql("insert into comType(fCode) values('L')");
+                Sql("insert into comType(fCode) values(?)", "L");
                 Click(form, "生成产品分类树ToolStripMenuItem_Click");
                 Assert.Equal(new[] { "p2|K|0", "p3|K|0", "p4|K|0", "p5|c5|1", "p6|c2|0" }, Rows("select PName,UpId,xxx1 from product order by PName"));
                 Assert.Equal(2, tree.Nodes.Count);
@@ -114,7 +114,7 @@ namespace CopyPP.Tests
                 first.Parameters.AddWithValue("?", "1");
                 Exception error = Assert.ThrowsAny<Exception>(() => new DataBase().ExecuteCmds(new[] { first, new OleDbCommand("insert into missing values(1)") }));
                 Assert.Contains("missing", error.Message);
-                Assert.Throws<Exception>(() => new DataBase().ExecuteOleDbs(new[] { "insert into fbok(productid) values('2')", "delete from missing" }));
+                Assert.Throws<Exception>(() => new DataBase().ExecuteOleDbs(new[] { "insert into fbok default values", "delete from missing" }));
                 Assert.Empty(Rows("select * from fbok"));
             }
         }
@@ -124,7 +124,7 @@ namespace CopyPP.Tests
         {
             using (Form1 form = NewForm())
             {
-                Sql("insert into t_copy(content,未发布) values('c',0)");
+                Sql("insert into t_copy(content,未发布) values(?,?)", "c", 0);
                 Assert.ThrowsAny<Exception>(() => Click(form, "ClearData_Click"));
                 Assert.Contains("正在采集中写入数据库", Log(form));
                 Assert.Single(Rows("select * from t_copy"));

@@ -64,6 +64,7 @@ namespace CopyPP.Tests
                 Assert.Equal(new[] { "\"夏季新款\"", "浙江", "杭州", "165", "优衣库" }, new[] { fields[0], fields[3], fields[4], fields[6], fields[8] });
                 string picture = Form1.GetMD5("http://img.example/p1.png", "").ToLower() + ".png";
                 Assert.Contains("<img src='" + picture + "'>颜色:红色", fields[16]);
+                Assert.EndsWith("\\index.htm", fields[17]);
                 Assert.Single(Directory.GetFiles(folder, picture, SearchOption.AllDirectories));
                 Assert.Contains("URL http://www.example.com/item.htm?id=9不是淘宝宝贝链接，正在跳过，准备下一个", Log(form));
                 Assert.Equal(new[] { "123" }, Rows("select productid from fbok"));

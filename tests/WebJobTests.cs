@@ -21,7 +21,7 @@ namespace CopyPP.Tests
                 Click(form, "btnDownN_Click");
                 Assert.Equal(new[] { "连衣裙|" + url }, Rows("select fCode,fName from comType"));
                 Assert.Equal(new[] { "http://img.example/a.jpg|0", "http://img.example/b.jpg|0", "全部描述|99" }, Rows("select fName,fIsHide from comDesc order by rowid"));
-                Assert.Equal("123_描述正文", Rows("select fIMGHtm from comDesc where fIsHide=99")[0]);
+                Assert.Equal("123_描述正文", Rows("select fIMGHtm from comDesc order by rowid")[2]);
                 TreeNode node = Get<TreeView>(form, "treeView1").Nodes[0];
                 Assert.Equal("连衣裙", node.Text);
                 Assert.Equal(3, node.Nodes.Count);
@@ -87,7 +87,7 @@ namespace CopyPP.Tests
         {
             using (Form1 form = NewForm())
             {
-                Sql("insert into pcatalog(UpId) values('old')");
+                Sql("insert into pcatalog(UpId) values(?)", "old");
                 Page("http://ec.alisoft.com/cgi-bin/creditdsr/ratedetail.htm?userId=cxw003",
                     "<html><table><tr><td>甲</td><td>1</td></tr><tr><td>乙</td><td>2</td></tr></table></html>", "gb2312");
                 Click(form, "srhCategoryMenu1_Click");
@@ -116,7 +116,7 @@ namespace CopyPP.Tests
             {
                 string row = "<TR><td background=http://s.example/{0}.gif width=\"1\"><A target={0}</A><IMG border=http://s.example/{0}.jpg x><a href=\"http://s.example/{0}\">p</a></td></TR>";
                 string list = "http://shop.example/CommodityListPage.aspx?XXXXXXXXXXX={0}&pagesize=100";
-                Sql("insert into pcatalog(UpId,imgUrl) values('C1',''),('C2','')");
+                Sql("insert into pcatalog(UpId,imgUrl) values(?,?),(?,?)", "C1", "", "C2", "");
                 Page(string.Format(list, "C1"), "<html><TABLE>" + string.Format(row, "P1") + string.Format(row, "P2") + "</TABLE></html>");
                 Click(form, "srhProdMenu2_Click");
                 Assert.Equal(new[] { "P1|http://s.example/P1.gif |http://s.example/P1.jpg", "P2|http://s.example/P2.gif |http://s.example/P2.jpg" },
@@ -135,7 +135,7 @@ namespace CopyPP.Tests
             {
                 Directory.CreateDirectory(Beside("使用者"));
                 File.Delete(Beside("使用者.txt"));
-                Sql("insert into t_option values('ok1','q1'),('old2','q2'),('bad3','q3')");
+                Sql("insert into t_option values(?,?),(?,?),(?,?)", "ok1", "q1", "old2", "q2", "bad3", "q3");
                 Page("http://service.example/yz.asp?ww=ok1&last=0", "注册成功");
                 Page("http://service.example/yz.asp?ww=old2&last=0", "已经申请过");
                 Page("http://service.example/yz.asp?ww=bad3&last=0", "error");
