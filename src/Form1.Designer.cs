@@ -56,23 +56,23 @@ namespace CopyPP
             this.webBrowser2 = new WebBrowser();
             this.linkLabel1 = new LinkLabel();
 
-            this.toolStripMenuItem1 = new ToolStripMenuItem("购物技巧");
-            this.toolStripMenuItem2 = new ToolStripMenuItem("经验案例");
+            this.toolStripMenuItem1 = new ToolStripMenuItem("技巧");
+            this.toolStripMenuItem2 = new ToolStripMenuItem("案例");
             this.toolStripMenuItem3 = new ToolStripMenuItem("注册");
-            this.toolStripMenuItem4 = new ToolStripMenuItem("最新关注");
+            this.toolStripMenuItem4 = new ToolStripMenuItem("关注");
             this.toolStripMenuItem5 = new ToolStripMenuItem("教程");
-            this.toolStripMenuItem6 = new ToolStripMenuItem("店铺网站");
+            this.toolStripMenuItem6 = new ToolStripMenuItem("网站");
             this.toolStripMenuItem7 = new ToolStripMenuItem("注销");
             this.srhCategoryMenu1 = new ToolStripMenuItem("采集分类", null, new EventHandler(this.srhCategoryMenu1_Click));
-            this.srhProdMenu11 = new ToolStripMenuItem("采集首页分类", null, new EventHandler(this.srhProdMenu11_Click));
+            this.srhProdMenu11 = new ToolStripMenuItem("首页分类", null, new EventHandler(this.srhProdMenu11_Click));
             this.srhProdMenu2 = new ToolStripMenuItem("采集产品", null, new EventHandler(this.srhProdMenu2_Click));
-            this.srhProdMenu3 = new ToolStripMenuItem("重采失败分类", null, new EventHandler(this.srhProdMenu3_Click));
-            this.replaceDoubleMenu1 = new ToolStripMenuItem("复制分类表", null, new EventHandler(this.replaceDoubleMenu1_Click));
-            this.replaceDoubleMenu2 = new ToolStripMenuItem("复制分类描述", null, new EventHandler(this.replaceDoubleMenu2_Click));
-            this.生成产品分类树ToolStripMenuItem = new ToolStripMenuItem("生成产品分类树", null, new EventHandler(this.生成产品分类树ToolStripMenuItem_Click));
-            this.ShowServiceTab = new ToolStripMenuItem("软件服务", null, new EventHandler(this.ShowServiceTab_Click));
-            this.jinqunshequMenu = new ToolStripMenuItem("进群社区", null, new EventHandler(this.jinqunshequ_Click));
-            this.btnAdmin = new ToolStripMenuItem("管理后台", null, new EventHandler(this.btnAdmin_Click));
+            this.srhProdMenu3 = new ToolStripMenuItem("重采失败", null, new EventHandler(this.srhProdMenu3_Click));
+            this.replaceDoubleMenu1 = new ToolStripMenuItem("复制分类", null, new EventHandler(this.replaceDoubleMenu1_Click));
+            this.replaceDoubleMenu2 = new ToolStripMenuItem("复制描述", null, new EventHandler(this.replaceDoubleMenu2_Click));
+            this.生成产品分类树ToolStripMenuItem = new ToolStripMenuItem("分类树", null, new EventHandler(this.生成产品分类树ToolStripMenuItem_Click));
+            this.ShowServiceTab = new ToolStripMenuItem("服务", null, new EventHandler(this.ShowServiceTab_Click));
+            this.jinqunshequMenu = new ToolStripMenuItem("社区", null, new EventHandler(this.jinqunshequ_Click));
+            this.btnAdmin = new ToolStripMenuItem("后台", null, new EventHandler(this.btnAdmin_Click));
             this.menuStrip1.Items.AddRange(new ToolStripItem[] {
                 this.toolStripMenuItem1, this.toolStripMenuItem2, this.toolStripMenuItem3, this.toolStripMenuItem4,
                 this.toolStripMenuItem5, this.toolStripMenuItem6, this.toolStripMenuItem7,
@@ -189,7 +189,7 @@ namespace CopyPP
             this.tabControl1.Dock = DockStyle.Fill;
             this.tabControl1.TabPages.AddRange(new TabPage[] { this.tabPage1, this.tabPage2, this.tabPage3, this.tabPage4 });
 
-            this.ClientSize = new Size(880, 600);
+            this.ClientSize = new Size(1080, 600);
             this.Controls.Add(this.tabControl1);
             this.Controls.Add(this.statusStrip1);
             this.Controls.Add(this.menuStrip1);

@@ -27,7 +27,7 @@ namespace System.Data.OleDb
         {
         }
 
-        public static string DatabaseFile
+        static string DatabaseFile
         {
             get { return Path.Combine(Application.StartupPath, "CopyPP.db"); }
         }
