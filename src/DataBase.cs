@@ -82,9 +82,15 @@ namespace CopyPP
             connection.Open();
             OleDbDataAdapter da = new OleDbDataAdapter(cmd);
             DataSet ds = new DataSet();
-            // If Fill throws, the Close below is skipped and the shared connection stays open.
-            da.Fill(ds, dataMember);
-            connection.Close();
+            // The shared connection is closed even when Fill throws, so a later Open still works.
+            try
+            {
+                da.Fill(ds, dataMember);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return ds;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -95,8 +101,15 @@ namespace CopyPP
             cmd.Connection = conn;
             conn.Open();
             // Returns the first column of the first row, or null when the result is empty.
-            object o = cmd.ExecuteScalar();
-            conn.Close();
+            object o;
+            try
+            {
+                o = cmd.ExecuteScalar();
+            }
+            finally
+            {
+                conn.Close();
+            }
             return o;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -152,10 +165,16 @@ namespace CopyPP
             OleDbConnection conn = new OleDbConnection(connectionString);
             OleDbCommand cmd = new OleDbCommand(strOleDb, conn);
             conn.Open();
-            // If execution throws, the connection is not closed; on success the result is always
-            // 0.
-            cmd.ExecuteNonQuery();
-            conn.Close();
+            // The connection is closed whether or not execution throws; on success the result is
+            // always 0.
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                conn.Close();
+            }
             return 0;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -207,8 +226,14 @@ namespace CopyPP
             conn.Open();
             OleDbDataAdapter da = new OleDbDataAdapter(strOleDb, conn);
             DataSet ds = new DataSet();
-            da.Fill(ds);
-            conn.Close();
+            try
+            {
+                da.Fill(ds);
+            }
+            finally
+            {
+                conn.Close();
+            }
             return ds;
         }
     }

@@ -124,7 +124,7 @@ namespace CopyPP
             {
                 if (process.Id != current.Id)
                 {
-                    if (Assembly.GetExecutingAssembly().Location.Replace(tXFgUpHdrTVydiieH0.dESSSle51(4588), tXFgUpHdrTVydiieH0.dESSSle51(4594)) == current.MainModule.FileName)
+                    if (Assembly.GetExecutingAssembly().Location.Replace(tXFgUpHdrTVydiieH0.dESSSle51(4588), tXFgUpHdrTVydiieH0.dESSSle51(4594)) == process.MainModule.FileName)
                     {
                         return process;
                     }
@@ -510,6 +510,7 @@ namespace CopyPP
                 {
                     StreamReader sr = new System.IO.StreamReader(tXFgUpHdrTVydiieH0.dESSSle51(6732));
                     string sMaxTemp = sr.ReadLine().Trim();
+                    sr.Close();
                     lYeHpEhCdn = int.Parse(sMaxTemp);
                 }
                 catch (Exception exc)

@@ -344,7 +344,7 @@ namespace CopyPP
                         string key4 = key3.Split(new string[] { "^^^" }, StringSplitOptions.RemoveEmptyEntries)[0];
                         string val2 = key3.Split(new string[] { "^^^" }, StringSplitOptions.RemoveEmptyEntries)[1];
                         Match regexSrc2 = Regex.Match(key4, @"src[\s]*=[\s]*[""']{0,1}([^\.^\/][^""^']*)[""']{0,1}", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                        if (regexSrc2.Success && regexSrc2.Groups[2].Value == temp2)
+                        if (regexSrc2.Success && regexSrc2.Groups[1].Value == temp2)
                         {
                             this.fPutLineForMsg(CopyPP.Resource1.STR_ImgInSectionItem + val + "]->[" + val2 + "]", 1);
                             InsertCategoryDescSmallImgDate(itemName, val, val2, key4, 0);
@@ -396,8 +396,7 @@ namespace CopyPP
         /// <summary>
         /// Inserts a row with both the small image URL and its tag HTML, then adds a node under the
         /// matching type and name in the tree. If either tree node is missing, only the database
-        /// changes. Any error, including a failed insert, is ignored without a log line, and the
-        /// tree stays as it was.
+        /// changes. Any error, including a failed insert, is logged, and the tree stays as it was.
         /// </summary>
         private void InsertCategoryDescSmallImgDate(string temp, string temp2, string SmallURL, string SmallIMGHTML, int Hide)
         {
@@ -435,12 +434,13 @@ namespace CopyPP
             }
             catch (Exception e)
             {
+                this.fPutLineForMsg(e.Message, 1);
             }
         }
 
         /// <summary>
         /// Same pattern as above, one level up: the row goes into comDesc, and a child node is
-        /// added under the type node only if one with that exact text exists. Errors are ignored.
+        /// added under the type node only if one with that exact text exists. Errors are logged.
         /// </summary>
         private void InsertCategoryDescImgDate(string temp, string temp2, string strImgHTML, int Hide)
         {
@@ -466,6 +466,7 @@ namespace CopyPP
             }
             catch (Exception e)
             {
+                this.fPutLineForMsg(e.Message, 1);
             }
         }
 

@@ -88,7 +88,7 @@ namespace CopyPP
                     db.ExecuteCmdNonQuery(cmd);
                     cmd.CommandText = "delete from copy$1$item where p$m_copy=" + copyName + "";
                     db.ExecuteCmdNonQuery(cmd);
-                    cmd.CommandText = "delete from copy$user$tbs where convert(int,p$m) !=" + copyName + "";
+                    cmd.CommandText = "delete from copy$user$tbs where convert(int,p$m) =" + copyName + "";
                     db.ExecuteCmdNonQuery(cmd);
                     cmd.CommandText = "delete from copy$user$sellers where p$m_copy =" + copyName + "";
                     db.ExecuteCmdNonQuery(cmd);
@@ -165,7 +165,14 @@ namespace CopyPP
                     itemCmd = new System.Data.OleDb.OleDbCommand("delete from copy$1$item where p$m_copy=" + copyId + " and p$m_tb=" + tbId);
                     itemDb.ExecuteCmdNonQuery(itemCmd);
 
-                    getgoodinfos(level, copyId, tbId, sellerId, itemUrl, 1,"");
+                    try
+                    {
+                        getgoodinfos(level, copyId, tbId, sellerId, itemUrl, 1,"");
+                    }
+                    catch (Exception ex)
+                    {
+                        fPutLineForMsg("fail(" + copyId + ":" + tbId + " - " + ex.Message, 1);
+                    }
                 }
                 reader.Close();
                 db.Close();
@@ -188,7 +195,7 @@ namespace CopyPP
 
 
 
-            string filter = textBox5.Text.Trim().Replace(",", " ").Replace("，", " ");
+            string filter = textBox5.Text.Trim().Replace("，", ",");
             if (filter.Length > 0)
             {
                 string[] groups = filter.Split(',');
@@ -217,7 +224,7 @@ namespace CopyPP
                 }
                 if (where.Length > 0)
                 {
-                    sql = sql + " and (" + where + ")" ;
+                    sql = sql.Replace(" order by p$m", " and (" + where + ") order by p$m");
                 }
             }
 
@@ -293,7 +300,7 @@ namespace CopyPP
                 html = html.Substring(pos + 13);
                 string offerId = html.Substring(0, 32);
 
-                html = html.Substring(html.IndexOf("subject\":") + 7);
+                html = html.Substring(html.IndexOf("subject\":") + 9);
                 string title = html.Substring(0, html.IndexOf("swatchImgUrl")).Trim();
 
                 cmd.CommandText = "insert into copy$list(p$m_copy,p$m_tb,p$m_seller,p$m_title,p$m_pdurl) values(" + copyId + ",?,?,?,?)";

@@ -115,12 +115,9 @@ namespace CopyPP
 							db.Close();
 							cmd.CommandText = g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄳㅑㄳㄳㅚㅖㅐㅘㅄㅑㅀㅇㅐㄴㅡㅖㄱㅐㅯㅍㅗㅙㅇㄴㅚㅆㅌㅥㄳㅑㄳㄳㅚㅕㅐㅓㄷㅉㅒㄷㅔㄴㅄㅐㅑㄸㅚㅟㄴㅜㅀㅇㅐㄴㅡㅖㄱㅐㅯㅍㅗㅙㅇㄴㅚㅥㅞㅇㅗㅙㅆㅕㅛㅛㅑㄷㅘㅚㄷㄸㄱㅏㅏㅘㅔㄸㄴㅘㅕㄷㅖㅘㅖㅑㄱㅗㄷㅔㄸㅚㅎㅐㅐㄳㅜㄴㅚㅕㄱㅕㅔㅏㅂㅆㅌㅃㅒㅕㅞㄷㅏㅄㅑㄶㅚㅓㅥ")+SqlText(src)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅓㅞㄳㅡㄷㅜㅆㅌㅛㅜㅑㅅㅜㄷㄱㅕㅆㅗㅛㅕㅏㄶㅖㄸㅏㄶㅔㄸㅎㅚㅕㅘㅆㅀℌˡʹ")+SqlText(time)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅚㅓㅕㅕㅆㅑㅆ")+SqlText(kind)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅤ")+SqlText(name)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅚㅓㅕㅕㅗㅛㅑㅊㅍㄷㅖㅏㄸㅛㅘㅘㅓㄴㅅㅓㅆ")+SqlText(url);
 							try
-							{db.ExecuteCmdNonQuery(cmd);}
+							{db.ExecuteCmdNonQuery(cmd);added++;}
 							catch(Exception e)
 							{if(e.Message.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅈㄱㅜㅈㅊㅕㅑㅛㅘㅐㄷㅙㅏㅔㅆㅐㅒㄱㅄㅙㅄㅔㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅑㅏ"))>0) fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㅤㄲㅕㅞㅇㅐㄱㅏㅞㅤ")+name+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅡㅖㄱㅐㅯㅍㅗㅙㅘㅕㅔㅖㄱㅆ㍍ㅌㅃ"),1); else fPutLineForMsg(e.Message,1);}
-							// added grows even when the insert threw, so the summary can count
-							// failed inserts as added.
-							added++;
 						}
 						pos=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㅜㄴㄱㄶㅜㅚㅕㅆㄴㄕㄲㄴㄳㄴㅕ"));
 					}
@@ -255,9 +252,9 @@ namespace CopyPP
 				System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
 				if(response.ContentType.ToString().ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅜㄱㄴㄳㅓㄴㄷㅁㅏㄶㄴㄷㅕㅑ"))>=0)
 				{
-					response.Close();
-					// The changed path is written back to TyWHRIFUMq so the caller picks it up
-					// after the wait.
+					// The response stays open, since the picture is read from it below. The
+					// changed path is written back to TyWHRIFUMq so the caller picks it up after
+					// the wait.
 					path=path.Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㅰㅐㅘㅗㄱㅑㅙㅀㅰㅐㅘㅗㄱ"),g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㅞ㍍ㄱㅅㅕㅛㅛㅑ"));
 					TyWHRIFUMq=path;
 				}
@@ -382,9 +379,9 @@ namespace CopyPP
 								try
 								{
 									if(durl.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅅㄳㅜ"))>=0)
-										File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl);
+										File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl,true);
 									else
-									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
+									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl,true);
 								}
 								catch(Exception)
 								{
@@ -449,9 +446,9 @@ namespace CopyPP
 							try
 							{
 								if(durl.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅅㄳㅜ"))>=0)
-									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅊㅛㅚㅎㅑㅙㅜㅅㅛㄳㅅㅕㅘㅗㅜ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
+									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅊㅛㅚㅎㅑㅙㅜㅅㅛㄳㅅㅕㅘㅗㅜ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl,true);
 								else
-									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄹㅎㅓㄓㅙㅒㅗㅏㅜㅙㅐㅗㅗㅛㅏㅘㅚㅖㅘㄱㄳㅘㅛㅐㅔㅚㅘㅘㅟㄷㅠ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl);
+									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄹㅎㅓㄓㅙㅒㅗㅏㅜㅙㅐㅗㅗㅛㅏㅘㅚㅖㅘㄱㄳㅘㅛㅐㅔㅚㅘㅘㅟㄷㅠ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl,true);
 							}
 							catch(Exception)
 							{

@@ -133,6 +133,8 @@ namespace CopyPP
                                     // extension. This is why the earlier path rewrites affect the
                                     // output format.
                                     resizeImage.Save(savePath);
+                                    resizeGraphics.Dispose();
+                                    resizeImage.Dispose();
                                     resizeResponse.Close();
                                     // The attempt is spent here even though execution falls
                                     // through to return savePath just below.
@@ -168,12 +170,12 @@ namespace CopyPP
                         if (stage != 3 || response.ContentType.ToString().ToLower().IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15418)) < 0)
                         {
                             stage = 4;
-                            // Decoding the stream as a Bitmap throws on non-image data. The catch
-                            // below then falls back to the worker path (stage 0) and spends an
-                            // attempt.
-                            System.Drawing.Image image = new Bitmap(response.GetResponseStream());
                             try
                             {
+                                // Decoding the stream as a Bitmap throws on non-image data. The
+                                // catch below then closes the response, falls back to the worker
+                                // path (stage 0) and spends an attempt.
+                                System.Drawing.Image image = new Bitmap(response.GetResponseStream());
                                 Graphics graphics = Graphics.FromImage(image);
                                 graphics.InterpolationMode = InterpolationMode.Low;
                                 graphics.SmoothingMode = SmoothingMode.HighSpeed;
@@ -181,10 +183,13 @@ namespace CopyPP
                                 graphics.DrawLine(Pens.Black, new Point(image.Width / 2, image.Height / 2), new Point(image.Width / 2, image.Height / 2 + 1));
                                 graphics.DrawLine(Pens.Black, new Point(0, 0), new Point(0, 1));
                                 image.Save(savePath);
+                                graphics.Dispose();
+                                image.Dispose();
                                 response.Close();
                             }
                             catch (Exception)
                             {
+                                response.Close();
                                 stage = 0;
                                 attempts = attempts - 1;
                                 continue;
@@ -412,9 +417,9 @@ namespace CopyPP
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string RewriteTagAttributes(string html)
         {
+            string result = "";
             try
             {
-                string result = "";
                 for (int index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16076)); index >= 0; index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16120)))
                 {
                     // The offsets of 5 and 6 are tied to the length of the search marker. Changing
@@ -422,7 +427,8 @@ namespace CopyPP
                     result += html.Substring(0, index + 5);
                     html = html.Substring(index + 6);
                     // This takes the tag's content up to the next closing marker. If there is
-                    // none, Substring throws, and the catch returns the partly processed html.
+                    // none, Substring throws, and the catch returns the rewritten part followed
+                    // by the rest.
                     string tagContent = html.Substring(0, html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16090)));
                     if (tagContent.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16096)) >= 0)
                     {
@@ -439,7 +445,7 @@ namespace CopyPP
             }
             catch (Exception)
             {
-                return html;
+                return result + html;
             }
         }
 

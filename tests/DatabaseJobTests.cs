@@ -106,7 +106,7 @@ namespace CopyPP.Tests
         }
 
         [Fact]
-        public void BatchesRollBackEveryEarlierCommandWhenOneFails()
+        public void FailedStatementsRollBackTheirBatchAndLeaveTheConnectionUsable()
         {
             using (NewForm())
             {
@@ -116,6 +116,9 @@ namespace CopyPP.Tests
                 Assert.Contains("missing", error.Message);
                 Assert.Throws<Exception>(() => new DataBase().ExecuteOleDbs(new[] { "insert into fbok default values", "delete from missing" }));
                 Assert.Empty(Rows("select * from fbok"));
+                DataBase db = new DataBase();
+                Assert.ThrowsAny<Exception>(() => db.ExecuteCmd4DataSet(new OleDbCommand("select * from missing"), "t"));
+                Assert.Empty(db.ExecuteCmd4DataSet(new OleDbCommand("select * from fbok"), "t").Tables[0].Rows);
             }
         }
 

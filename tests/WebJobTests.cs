@@ -20,8 +20,10 @@ namespace CopyPP.Tests
                 Get<TextBox>(form, "textBox4").Text = url;
                 Click(form, "btnDownN_Click");
                 Assert.Equal(new[] { "连衣裙|" + url }, Rows("select fCode,fName from comType"));
-                Assert.Equal(new[] { "http://img.example/a.jpg|0", "http://img.example/b.jpg|0", "全部描述|99" }, Rows("select fName,fIsHide from comDesc order by rowid"));
-                Assert.Equal("123_描述正文", Rows("select fIMGHtm from comDesc order by rowid")[2]);
+                Assert.Equal(new[] { "http://img.example/a.jpg|0", "http://img.example/a.jpg|0", "http://img.example/b.jpg|0", "http://img.example/b.jpg|0", "全部描述|99" },
+                    Rows("select fName,fIsHide from comDesc order by rowid"));
+                Assert.Equal(new[] { "http://img.example/a.jpg", "http://img.example/b.jpg" }, Rows("select fSmallURL from comDesc where fSmallURL is not null order by rowid"));
+                Assert.Equal("123_描述正文", Rows("select fIMGHtm from comDesc order by rowid")[4]);
                 TreeNode node = Get<TreeView>(form, "treeView1").Nodes[0];
                 Assert.Equal("连衣裙", node.Text);
                 Assert.Equal(3, node.Nodes.Count);
