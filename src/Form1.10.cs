@@ -110,12 +110,12 @@ namespace CopyPP
 					writer.WriteLine (header);
 
 
+					int retry=5;
 					// The loop re-reads stopRequested after each DoEvents. A stop request made from the UI
 					// while an item is in progress ends the run at the next check and closes the
 					// writer first.
 					for (int i=0;i<lines.Length&&!stopRequested;i++)
 					{
-						int retry=5;
 						//提供暂停和中断的机会
 						if (stopRequested)
 						{
@@ -155,6 +155,7 @@ namespace CopyPP
 							string productId="";
 							if (checkBox1.Checked)
 							{
+								DataBase db=new DataBase(dbFile);
 								try {
 							
 									// The product id is the text after the first "id=" and up to
@@ -167,7 +168,6 @@ namespace CopyPP
 										productId=productId.Substring(0,productId.IndexOf("&"));
 									}
 									productId=productId.Trim();
-									DataBase db=new DataBase(dbFile);
 									OleDbCommand cmd=new OleDbCommand("select productid from fbok where productid=? limit 0,1");
 									cmd.Parameters.AddWithValue("?", productId);
 									int found=0;
@@ -188,6 +188,7 @@ namespace CopyPP
 								}
 								catch (Exception err00)
 								{
+									db.Close();
 								}
 							}
 							Application.DoEvents();
@@ -226,7 +227,7 @@ namespace CopyPP
 								step=2000;
 				
 								Application.DoEvents();
-								string titlePattern=  "<span class=\"BasicContent_productTitle__\">([^<>]+?)</span>";
+								string titlePattern=  Regex.Match(html, "<span class=\"BasicContent_productTitle__\">([^<>]+?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value;
 								Application.DoEvents();
 								step++;
 
@@ -263,7 +264,8 @@ namespace CopyPP
 										// above zero; the multiplier is always applied. For
 										// example, price 50, add 10 and rate 1.5 give 90, while
 										// price 5, add -8 and rate 2 give 10. A price that does
-										// not parse as a float leaves the text unchanged.
+										// not parse as a float leaves the text unchanged, and the
+										// log says so.
 										float priceValue=float.Parse(price);
 										if (priceValue+priceAdd>0f)
 										{
@@ -274,6 +276,7 @@ namespace CopyPP
 									}
 									catch (Exception err01)
 									{
+										fPutLineForMsg("价格 "+price+" 无法换算，按原价写入",1);
 									}
 								}
 				
@@ -358,12 +361,13 @@ namespace CopyPP
 								// 000 000 ticks past the start becomes 1000.
 								long millis=(now.Ticks-startTime.Ticks)/10000;
 								string timeStamp=millis+"";
-								string[] urlParts={"http://hws.m.taobao.com/cache/wdetail/5.0/?id=",tbodyHead,"&data=",tablePart,"&loc=null&ttid=1,00%40taobao_iphone_2.3.0&isH5201202=true&abCategory=hyb&isRecSimi=true&cy=CN&t=",timeStamp};
+								string[] urlParts={"http://hws.m.taobao.com/cache/wdetail/5.0/?id=",HttpUtility.UrlEncode(tbodyHead),"&data=",HttpUtility.UrlEncode(tablePart),"&loc=null&ttid=1,00%40taobao_iphone_2.3.0&isH5201202=true&abCategory=hyb&isRecSimi=true&cy=CN&t=",timeStamp};
 								string detailUrl=string.Concat(urlParts);
 								string detail=GetHtml(detailUrl);
-								// The detail request returns one of two response shapes. The
-								// branch picks which markers to cut the property text between.
-								if (detail.IndexOf("price\":")>0)
+								// The detail request returns one of two response shapes. Without
+								// the price marker, the property text comes from the page's own
+								// detail link instead.
+								if (detail.IndexOf("price\":")<0)
 								{
 									string nextUrl=html.Substring(html.IndexOf("http://hws.m.taobao.com/"));
 									nextUrl=nextUrl.Substring(0,nextUrl.IndexOf("\""));
@@ -384,9 +388,10 @@ namespace CopyPP
 									
 								}
 
-								// Brackets and quotes are stripped so the property text fits as a
-								// single tab-separated field without quoting.
-								detail=detail.Replace("商品参数：","\r\n").Replace("[","").Replace("]","").Replace("\"","");
+								// Brackets and quotes are stripped and the parameters label becomes
+								// a space, so the property text fits as a single tab-separated field
+								// without quoting.
+								detail=detail.Replace("商品参数："," ").Replace("[","").Replace("]","").Replace("\"","");
 		
 								if (radioButton5.Checked)
 								{
@@ -498,14 +503,15 @@ namespace CopyPP
 										picIndex++;
 										// Skipping 12 characters past the match drops the
 										// "//img.taobao" part, so the next IndexOf search starts
-										// after this image.
+										// after this image; the URL puts scheme and host back.
 										descPart = descPart.Substring(pos + 12);
-										String picUrl = descPart.Substring(0, descPart.IndexOf(@""""));
+										String picUrl = "http://img.taobao" + descPart.Substring(0, descPart.IndexOf(@""""));
 
 										step=200008;
 
 										string picMd5 = GetMD5(picUrl, "").ToLower();
 										String picFile = itemDir + "\\" + picMd5 + "\\" + "index.htm";
+										Directory.CreateDirectory(itemDir + "\\" + picMd5);
 
 										step=200010;
 
@@ -623,14 +629,14 @@ namespace CopyPP
 							{
 								fPutLineForMsg("URL "+url+" 发布错误，"+err3.Message+" 错误点为"+step,1);
 
-								// These messages come from the database driver. retry is reset to
-								// 5 at the start of each line.
+								// These messages come from the database driver. The line is tried
+								// again while the run's five retries last.
 								if (err3.Message.IndexOf("未能找到目标表时出错")>0||err3.Message.ToLower().IndexOf("could not find installable isam")>0)
 								{
 									fPutLineForMsg("初始化页面错误，准备重试",1);
 								
 									retry--;
-									if (retry<=0)
+									if (retry>=0)
 									{
 										i--;
 									}

@@ -17,8 +17,8 @@ namespace CopyPP
 	{
         /// <summary>
         /// Gets the item title from page HTML. It prefers the text after the first link with
-        /// target="_blank", and falls back to the last space-separated word of &lt;title&gt;. It
-        /// returns "" when neither marker is found after position 0.
+        /// target="_blank" whose text holds a "/div", and falls back to the last space-separated
+        /// word of &lt;title&gt;. It returns "" when neither marker is found after position 0.
         /// </summary>
         string GetMsg(string m) {
             string rs = "";
@@ -26,7 +26,7 @@ namespace CopyPP
 			
 			int sIndex = m.IndexOf("target=\"_blank\">");
 
-			if (sIndex > 0) {
+			if (sIndex > 0 && m.Substring(sIndex, m.IndexOf("</a>", sIndex) - sIndex).Contains("/div")) {
 				string s = m.Substring(sIndex);
 				s = s.Substring(0, s.IndexOf("</a>"));
 				s = s.Substring(0, s.LastIndexOf("/div"));
@@ -180,8 +180,8 @@ namespace CopyPP
                             sm = sm.Substring(0, ii);
                         }
                         // The suffix is the text from the last '/', cut at the first ':'. A
-                        // query-style "/?id=" suffix becomes "/01.htm", and any suffix longer than
-                        // 4 characters becomes "/full.htm".
+                        // query-style "/?id=" suffix becomes "/01.htm", and any other suffix longer
+                        // than 4 characters becomes "/full.htm".
                         string iii = sm.Substring(sm.LastIndexOf("/"));
                         int iiii = iii.IndexOf(":");
                         if (iiii > 0) {
@@ -190,7 +190,7 @@ namespace CopyPP
                         if (iii.ToLower().StartsWith("/?id=")) {
                             iii = "/01.htm";
                         }
-                        if (iii.Length > 4) {
+                        else if (iii.Length > 4) {
                             iii = "/full.htm";
                         }
 
@@ -203,7 +203,7 @@ namespace CopyPP
                             // The link is shown in the status first and cleared afterwards. If the
                             // fetch throws, the catch leaves the raw link in the status, and
                             // nothing is added to the output for that link.
-                            fPutLineForMsg(@"http://item.taobao.com/item.htm?id="+sm, 1);
+                            fPutLineForMsg(sm, 1);
 
                             string sContent = DownloadImage(sm, sss, sql);
 
@@ -239,8 +239,9 @@ namespace CopyPP
             return rs;
         }
         /// <summary>
-        /// Removes each occurrence of `to` together with the text up to the following "&lt;/a&gt;".
-        /// The loop ends only when `to` is no longer found.
+        /// Removes each occurrence of `to` together with the text up to and including the following
+        /// "&lt;/a&gt;"; with no "&lt;/a&gt;" after it, only `to` is removed. The loop ends only when `to`
+        /// is no longer found.
         /// </summary>
         string DeleteMSG(string sex, string to)
         {
@@ -253,7 +254,7 @@ namespace CopyPP
                 }
                 string s1 = sex.Substring(0, num);
                 string s2 = sex.Substring(num);
-                sex = s1 + s2.Substring(s2.IndexOf("</a>") + 1);
+                sex = s1 + (s2.IndexOf("</a>") < 0 ? s2.Substring(to.Length) : s2.Substring(s2.IndexOf("</a>") + 4));
             }
             return sex;
         }
@@ -322,7 +323,7 @@ namespace CopyPP
                 }
                 else
                 {
-                    sb.Append("%" + Convert.ToString(b, 16).ToUpper());
+                    sb.Append("%" + b.ToString("X2"));
                 }
             }
             return sb.ToString();
@@ -438,7 +439,8 @@ namespace CopyPP
 		/// <summary>
 		/// Sends one request per t_option row and sorts the reply by its text. Replies containing
 		/// "成功" are appended to 使用者.txt. Replies containing "申请过" are saved under the 使用者 folder,
-		/// one file per 旺旺 value. Any other reply is saved to its own error HTML file.
+		/// one file per 旺旺 value. Any other reply is saved to its own error HTML file, and a row
+		/// whose request fails is logged.
 		/// </summary>
 		private void  RegisterUsers()
 		{
@@ -452,36 +454,44 @@ namespace CopyPP
 				// GetString throws on a DBNull field, so both columns must hold text in every row.
 				string str1 = r.GetString(0);
 				string str2 = r.GetString(1);
-				System.Net.HttpWebRequest HttpWReq = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(@"http://service.example/yz.asp?ww=" + str1 + @"&last=0");
-
-				System.Net.HttpWebResponse HttpWResp = (System.Net.HttpWebResponse)HttpWReq.GetResponse();
-				System.IO.Stream myStream = HttpWResp.GetResponseStream();
-				System.IO.StreamReader sr = new System.IO.StreamReader(myStream, System.Text.Encoding.UTF8);
-				string strHTML = sr.ReadToEnd();
-
-				sr.Close(); HttpWResp.Close();
-				if (strHTML.IndexOf("成功")>=0)
+				// A failed request or write is logged for its row, and the next row goes on.
+				try
 				{
-					System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\使用者.txt", true, System.Text.Encoding.UTF8);
-					st.WriteLine(str1+"-"+str2);
-					st.Close();
+					System.Net.HttpWebRequest HttpWReq = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(@"http://service.example/yz.asp?ww=" + str1 + @"&last=0");
 
-                    this.fPutLineForMsg("成功申请【" + str1 + "-" + str2 + "】用户", 1);
-				} 
-				else if(strHTML.IndexOf("申请过")>=0)
-				{
-					System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\使用者\" +str1+ @".txt", false, System.Text.Encoding.UTF8);
-					st.WriteLine(strHTML);
-					st.Close();
+					System.Net.HttpWebResponse HttpWResp = (System.Net.HttpWebResponse)HttpWReq.GetResponse();
+					System.IO.Stream myStream = HttpWResp.GetResponseStream();
+					System.IO.StreamReader sr = new System.IO.StreamReader(myStream, System.Text.Encoding.UTF8);
+					string strHTML = sr.ReadToEnd();
 
-                    this.fPutLineForMsg("【" + str1 + "-" + str2 + "】用户已经申请过", 1);
+					sr.Close(); HttpWResp.Close();
+					if (strHTML.IndexOf("成功")>=0)
+					{
+						System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\使用者.txt", true, System.Text.Encoding.UTF8);
+						st.WriteLine(str1+"-"+str2);
+						st.Close();
+
+	                    this.fPutLineForMsg("成功申请【" + str1 + "-" + str2 + "】用户", 1);
+					} 
+					else if(strHTML.IndexOf("申请过")>=0)
+					{
+						System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\使用者\" +str1+ @".txt", false, System.Text.Encoding.UTF8);
+						st.WriteLine(strHTML);
+						st.Close();
+
+	                    this.fPutLineForMsg("【" + str1 + "-" + str2 + "】用户已经申请过", 1);
+					}
+					else 
+					{
+						System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\返回错误信息-" + str1 + @".html", false, System.Text.Encoding.UTF8);
+						st.WriteLine(strHTML);
+						st.Close();
+	                    this.fPutLineForMsg("请稍后,【" + str1 + "-" + str2 + "】error出现问题", 1);
+					}
 				}
-				else 
+				catch (System.Exception ex)
 				{
-					System.IO.StreamWriter st = new System.IO.StreamWriter(System.Windows.Forms.Application.StartupPath + @"\返回错误信息-" + str1 + @".html", false, System.Text.Encoding.UTF8);
-					st.WriteLine(strHTML);
-					st.Close();
-                    this.fPutLineForMsg("请稍后,【" + str1 + "-" + str2 + "】error出现问题", 1);
+					this.fPutLineForMsg("请稍后,【" + str1 + "-" + str2 + "】" + ex.Message, 1);
 				}
 			}
 			r.Close();

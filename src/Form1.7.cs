@@ -131,10 +131,11 @@ namespace CopyPP
                     string itemId = "";
                     // Duplicate check: the item id is the text after a marker in the URL, cut at a
                     // second marker, and the lookup is quoted by doubling single quotes. A
-                    // matching record skips the item; any failure here is ignored and the item is
-                    // copied anyway.
+                    // matching record skips the item; any failure here closes the database and the
+                    // item is copied anyway.
                     if (checkBox4.Checked)
                     {
+                        DataBase dataBase = new DataBase(StringTable.Get(17438));
                         try
                         {
                             itemId = itemUrl.Substring(itemUrl.IndexOf(StringTable.Get(17416)) + 3);
@@ -143,7 +144,6 @@ namespace CopyPP
                                 itemId = itemId.Substring(0, itemId.IndexOf(StringTable.Get(17432)));
                             }
                             itemId = itemId.Trim();
-                            DataBase dataBase = new DataBase(StringTable.Get(17438));
                             OleDbCommand cmd = new OleDbCommand(StringTable.Get(17462) + itemId.Replace("'", "''") + StringTable.Get(17528));
                             int found = 0;
                             dataBase.Open();
@@ -162,6 +162,7 @@ namespace CopyPP
                         }
                         catch (Exception)
                         {
+                            dataBase.Close();
                         }
                     }
                     fPutLineForMsg(StringTable.Get(17628) + title + StringTable.Get(17646) + itemIndex.ToString(), 1);
@@ -199,7 +200,8 @@ namespace CopyPP
                         price = GetPrice(html);
                         // Parsing is skipped entirely when the defaults are in effect, so the
                         // price text from the page is written unchanged, including any format
-                        // float.Parse would reject.
+                        // float.Parse would reject. Otherwise such a price is also written
+                        // unchanged, and the log says so.
                         if (priceAdd != 0 || priceRate != 1f)
                         {
                             try
@@ -218,6 +220,7 @@ namespace CopyPP
                             }
                             catch (Exception)
                             {
+                                fPutLineForMsg("价格 " + price + " 无法换算，按原价写入", 1);
                             }
                         }
                         string increment = StringTable.Get(17716);
@@ -546,12 +549,12 @@ namespace CopyPP
                     catch (Exception ex)
                     {
                         fPutLineForMsg(StringTable.Get(19448) + title + StringTable.Get(19462) + itemUrl + StringTable.Get(19470) + ex.Message + StringTable.Get(19482) + step.ToString(), 1);
-                        // For errors whose message contains either marker, the row is meant to be
-                        // retried. row-- only runs when selectedCount is 0 or less.
+                        // For errors whose message contains either marker, the row is retried.
+                        // selectedCount is 1 here and serves as the run's one retry.
                         if (ex.Message.IndexOf(StringTable.Get(19498)) > 0 || ex.Message.ToLower().IndexOf(StringTable.Get(19506)) > 0)
                         {
                             fPutLineForMsg(StringTable.Get(19524), 1);
-                            if (selectedCount <= 0)
+                            if (selectedCount-- > 0)
                             {
                                 row--;
                             }

@@ -84,8 +84,9 @@ namespace CopyPP
                 }
             }catch(Exception e1213)
             {
-            	// Any failure while seeding the tables is swallowed. Parsing still goes ahead, and
+            	// A failure while seeding the tables is logged. Parsing still goes ahead, and
             	// later lookups simply find no rows.
+            	fPutLineForMsg(e1213.Message,1);
             	try{
             	dba.Close();
                     }catch(Exception e213){
@@ -113,10 +114,10 @@ namespace CopyPP
             {
                 m = m.Substring(imId);
                 // The text is consumed forward: m is cut past the next '$'. mData is the part up
-                // to the following '$', which holds "label$value".
+                // to the '$' after the next one, which holds "label$value".
                 gh=2;m= m.Substring(m.IndexOf("$")+1);
                 gh=3;
-                string mData = m.Substring(0, m.IndexOf("$"));
+                string mData = m.Substring(0, m.IndexOf("$", m.IndexOf("$")+1));
                 gh=4;
                 int imId0 = mData.IndexOf("$");
                 gh=5;
@@ -661,8 +662,10 @@ namespace CopyPP
             }catch(Exception e1)
             {
                 // gh records the last step reached. It is written in front of the message so the
-                // log shows where parsing stopped.
+                // log shows where parsing stopped. A lookup that failed leaves dba open, so it is
+                // closed here.
                 fPutLineForMsg(""+gh.ToString()+e1.Message,1);
+                dba.Close();
             }
             if (sheetName.Equals("推广须知"))
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
@@ -98,7 +99,6 @@ namespace CopyPP
 
                 string imgUrl = "";
 
-                upId = upId.Replace("'", "\\'");
                 fPutLineForMsg("[" + PageHTML + "] " + upId + " ", 1);
 
                 DBCmd.CommandText = "insert into Pcatalog (UpId,spUrl,imgUrl,UpDesc) values(?,?,?,?)";
@@ -164,7 +164,6 @@ namespace CopyPP
                 string upUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
                 #endregion
 
-                upId = upId.Replace("'", "\\'");
                 fPutLineForMsg("[" + PageHTML + "] " + upId + " ", 1);
 
                 DBCmd.CommandText = "insert into Pcatalog (UpId,spUrl,imgUrl,UpDesc) values(?,?,?,?)";
@@ -276,7 +275,6 @@ namespace CopyPP
                         PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<a href=\"") + 9);
                         string tProdUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
 
-                        tPName = tPName.Replace("'", "\\'");
                         fPutLineForMsg("[" + upId + "][" + imgURL + "] " + LinkObj + " : " + tPName + " ", 1);
 
                         // A new command is built for each product, so no parameters carry over
@@ -296,8 +294,10 @@ namespace CopyPP
                         catch (System.Exception ex)
                         {
                             fPutLineForMsg(ex.Message, 1);
-                            // An insert failure ends the whole run at once, without closing the
-                            // reader or the connection.
+                            // An insert failure ends the whole run at once, after closing the
+                            // reader and the connection.
+                            PCatalogRow.Close();
+                            DB.Close();
                             return;
                         }
 
@@ -392,7 +392,7 @@ namespace CopyPP
                 // column makes GetString throw and stops the copy.
                 DBCmd.CommandText = "update pcatalog set updesc = ? where upId = ? and upUrl = ? and up2Id = ?";
                 DBCmd.Parameters.Clear();
-                DBCmd.Parameters.AddWithValue("?", upDesc.Replace("'", "\\'"));
+                DBCmd.Parameters.AddWithValue("?", upDesc);
                 DBCmd.Parameters.AddWithValue("?", upId);
                 DBCmd.Parameters.AddWithValue("?", upUrl);
                 DBCmd.Parameters.AddWithValue("?", up2Id);
@@ -421,7 +421,8 @@ namespace CopyPP
             // A new container replaces any earlier session, so each login starts with no cookies.
             cookies = new CookieContainer();
 
-            string postData="TPL_username=syyjiangnan&TPL_password=7fb36362&TPL_redirect_url=http://jiangnan.1688.com/myalibaba/myalibaba.htm";
+            // The account comes from the loginUser and loginPassword settings in CopyPP.exe.config.
+            string postData="TPL_username="+ConfigurationManager.AppSettings["loginUser"]+"&TPL_password="+ConfigurationManager.AppSettings["loginPassword"]+"&TPL_redirect_url=http://jiangnan.1688.com/myalibaba/myalibaba.htm";
             Encoding encode = Encoding.GetEncoding("gb2312");
             byte[] byteDate = encode.GetBytes(postData);
 

@@ -29,14 +29,15 @@ namespace CopyPP.Tests
         static void ItemPages()
         {
             Page(Item, "<html><head><title>红色连衣裙 夏季新款</title></head><body><em class=\"tb-rmb-num\">100</em><ul><li>品牌：优衣库</li><li>所在地：浙江 杭州</li></ul>"
-                + "<table cellspacing=\"0\" cellpadding=\"0\"><tbody>X123<a href=\"/x\">a</a></tbody></table>"
-                + "<div class=\"scroll-wrap\"><a href=\"/d\">d</a><p>点此预览</p></div></body></html>");
-            Page("http://hws.m.taobao.com/cache/wdetail/5.0/", "{\"data\":{\"d\":\"<img src='http://img.example/p1.png'>颜色:红色\",\"x\":1}}");
+                + "<a href=\"/shop\" target=\"_blank\">店铺</a><table cellspacing=\"0\" cellpadding=\"0\"><tbody>X123<a href=\"/x\">a</a></tbody></table>"
+                + "<div class=\"scroll-wrap\"><a href=\"/d\">d</a><p>点此预览</p></div><img src=\"//img.taobao.com/imgextra/p3.png\"></body></html>");
+            Page("http://hws.m.taobao.com/cache/wdetail/5.0/", "{\"price\":{\"d\":\"<img src='http://img.example/p1.png'>商品参数：颜色:红色\",\"x\":1}}");
             using (Bitmap picture = new Bitmap(8, 8))
             using (MemoryStream png = new MemoryStream())
             {
                 picture.Save(png, ImageFormat.Png);
                 Page("http://img.example/p1.png", Encoding.GetEncoding("iso-8859-1").GetString(png.ToArray()), "iso-8859-1");
+                Page("http://img.taobao.com/imgextra/p3.png", Encoding.GetEncoding("iso-8859-1").GetString(png.ToArray()), "iso-8859-1");
             }
         }
 
@@ -54,6 +55,7 @@ namespace CopyPP.Tests
                 Get<NumericUpDown>(form, "numericUpDown1").Value = 10;
                 Get<CheckBox>(form, "checkBox1").Checked = true;
                 Get<RadioButton>(form, "radioButton3").Checked = true;
+                Get<CheckBox>(form, "zhadian").Checked = true;
                 dialogs.SaveAs = Path.Combine(folder, "items.txt");
                 Click(form, "ActionButton_Click");
 
@@ -63,9 +65,12 @@ namespace CopyPP.Tests
                 string[] fields = lines[1].Split('\t');
                 Assert.Equal(new[] { "\"夏季新款\"", "浙江", "杭州", "165", "优衣库" }, new[] { fields[0], fields[3], fields[4], fields[6], fields[8] });
                 string picture = Form1.GetMD5("http://img.example/p1.png", "").ToLower() + ".png";
-                Assert.Contains("<img src='" + picture + "'>颜色:红色", fields[16]);
+                Assert.Contains("<img src='" + picture + "'> 颜色:红色", fields[16]);
                 Assert.EndsWith("\\index.htm", fields[17]);
                 Assert.Single(Directory.GetFiles(folder, picture, SearchOption.AllDirectories));
+                string described = Form1.GetMD5("http://img.taobao.com/imgextra/p3.png", "").ToLower();
+                Assert.Contains(described + ":1:1:|;", lines[1]);
+                Assert.Single(Directory.GetDirectories(folder, described, SearchOption.AllDirectories), d => File.Exists(Path.Combine(d, "index.htm")));
                 Assert.Contains("URL http://www.example.com/item.htm?id=9不是淘宝宝贝链接，正在跳过，准备下一个", Log(form));
                 Assert.Equal(new[] { "123" }, Rows("select productid from fbok"));
 

@@ -137,13 +137,14 @@ namespace CopyPP.Tests
             {
                 Directory.CreateDirectory(Beside("使用者"));
                 File.Delete(Beside("使用者.txt"));
-                Sql("insert into t_option values(?,?),(?,?),(?,?)", "ok1", "q1", "old2", "q2", "bad3", "q3");
+                Sql("insert into t_option values(?,?),(?,?),(?,?),(?,?)", "ok1", "q1", "gone4", "q4", "old2", "q2", "bad3", "q3");
                 Page("http://service.example/yz.asp?ww=ok1&last=0", "注册成功");
                 Page("http://service.example/yz.asp?ww=old2&last=0", "已经申请过");
                 Page("http://service.example/yz.asp?ww=bad3&last=0", "error");
                 Click(form, "Register_Click");
                 WaitForLog(form, "请稍后,【bad3-q3】error出现问题");
                 Assert.Contains("成功申请【ok1-q1】用户", Log(form));
+                Assert.Contains("请稍后,【gone4-q4】", Log(form));
                 Assert.Contains("【old2-q2】用户已经申请过", Log(form));
                 Assert.Equal("ok1-q1", File.ReadAllText(Beside("使用者.txt")).Trim());
                 Assert.Contains("已经申请过", File.ReadAllText(Beside("使用者/old2.txt")));
