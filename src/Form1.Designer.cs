@@ -28,7 +28,7 @@ namespace CopyPP
         /// <summary>
         /// Creates, lays out and wires every control of the form.
         /// </summary>
-        private void dESSSle51()
+        private void InitializeComponent()
         {
             this.components = new Container();
             this.skinEngine1 = new Sunisoft.IrisSkin.SkinEngine();

@@ -14,7 +14,7 @@ namespace CopyPP
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Form1()
 		{
-            dESSSle51();
+            InitializeComponent();
             // Turns off the exception Windows Forms raises when a control is touched from a thread
             // other than the one that created it, so background threads such as workerThread can
             // update controls directly without going through Invoke.
