@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.Runtime.CompilerServices;
-using i8ZMilaSgNIYA6yKpo;
+using HiddenStrings;
 using System.Windows.Forms;
 
 namespace CopyPP
@@ -20,15 +20,15 @@ namespace CopyPP
         /// <summary>
         /// (DataBase.cs)构造函数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase() { connectionString = tXFgUpHdrTVydiieH0.dESSSle51(0) + Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(102); connection = new OleDbConnection(connectionString); }
+        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase() { connectionString = Table.Lookup(0) + Application.StartupPath + Table.Lookup(102); connection = new OleDbConnection(connectionString); }
         /// <summary>
         /// (DataBase.cs)构造函数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase(string conStr) { connectionString = tXFgUpHdrTVydiieH0.dESSSle51(214) + Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(316) + conStr + tXFgUpHdrTVydiieH0.dESSSle51(322); connection = new OleDbConnection(connectionString); }
+        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase(string conStr) { connectionString = Table.Lookup(214) + Application.StartupPath + Table.Lookup(316) + conStr + Table.Lookup(322); connection = new OleDbConnection(connectionString); }
         /// <summary>
         /// (DataBase.cs)构造函数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase(string conStr, string pwd) { connectionString = tXFgUpHdrTVydiieH0.dESSSle51(412) + Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(514) + conStr + tXFgUpHdrTVydiieH0.dESSSle51(520) + pwd; connection = new OleDbConnection(connectionString); }
+        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase(string conStr, string pwd) { connectionString = Table.Lookup(412) + Application.StartupPath + Table.Lookup(514) + conStr + Table.Lookup(520) + pwd; connection = new OleDbConnection(connectionString); }
         /// <summary>
         /// (DataBase.cs)打开数据库
         /// </summary>

@@ -15,7 +15,7 @@ using utils;
 using System.Net;
 using SoftUtil;
 using WindowsFormsApp1;
-using i8ZMilaSgNIYA6yKpo;
+using HiddenStrings;
 
 using System.Net.NetworkInformation;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
@@ -29,18 +29,18 @@ namespace CopyPP
 
         private static void Main()
         {
-            mycfg.swver= tXFgUpHdrTVydiieH0.dESSSle51(4166);
-            mycfg.cname= tXFgUpHdrTVydiieH0.dESSSle51(4178);
-            mycfg.jieshao= tXFgUpHdrTVydiieH0.dESSSle51(4202);
-            mycfg.ename= tXFgUpHdrTVydiieH0.dESSSle51(4268);
+            mycfg.swver= Table.Lookup(4166);
+            mycfg.cname= Table.Lookup(4178);
+            mycfg.jieshao= Table.Lookup(4202);
+            mycfg.ename= Table.Lookup(4268);
 
             #region ************************controlstart
             string s = Application.StartupPath.ToLower();
-            if (s.Contains(tXFgUpHdrTVydiieH0.dESSSle51(4288)) )
+            if (s.Contains(Table.Lookup(4288)) )
             {
-                if (s.Contains(tXFgUpHdrTVydiieH0.dESSSle51(4300)) )
+                if (s.Contains(Table.Lookup(4300)) )
                 {
-                    MessageBox.Show(tXFgUpHdrTVydiieH0.dESSSle51(4306));
+                    MessageBox.Show(Table.Lookup(4306));
                     Application.ExitThread();
                     Application.Exit();
                     System.Environment.Exit(0);
@@ -60,23 +60,23 @@ namespace CopyPP
             }
             catch (System.Net.WebException ex)
             {
-                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4368), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4398), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(Table.Lookup(4368), ex.Message), Table.Lookup(4398), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             catch (System.Xml.XmlException ex)
             {
-                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4410), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4444), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(Table.Lookup(4410), ex.Message), Table.Lookup(4444), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             catch (System.NotSupportedException ex)
             {
-                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4456), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4486), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(Table.Lookup(4456), ex.Message), Table.Lookup(4486), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             catch (ArgumentException ex)
             {
-                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4498), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4532), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(Table.Lookup(4498), ex.Message), Table.Lookup(4532), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(tXFgUpHdrTVydiieH0.dESSSle51(4544), ex.Message), tXFgUpHdrTVydiieH0.dESSSle51(4576), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(Table.Lookup(4544), ex.Message), Table.Lookup(4576), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             #endregion
 
@@ -124,7 +124,7 @@ namespace CopyPP
             {
                 if (process.Id != current.Id)
                 {
-                    if (Assembly.GetExecutingAssembly().Location.Replace(tXFgUpHdrTVydiieH0.dESSSle51(4588), tXFgUpHdrTVydiieH0.dESSSle51(4594)) == process.MainModule.FileName)
+                    if (Assembly.GetExecutingAssembly().Location.Replace(Table.Lookup(4588), Table.Lookup(4594)) == process.MainModule.FileName)
                     {
                         return process;
                     }
@@ -163,7 +163,7 @@ namespace CopyPP
             string sDataOut = "";
             for (int i = 0; i < sBytesOut.Length; i++)
             {
-                sDataOut += sBytesOut[i].ToString(tXFgUpHdrTVydiieH0.dESSSle51(4602)).PadLeft(2, '0');//格式化字符串
+                sDataOut += sBytesOut[i].ToString(Table.Lookup(4602)).PadLeft(2, '0');//格式化字符串
             }
             return sDataOut;
         }
@@ -182,7 +182,7 @@ namespace CopyPP
                     }
                     else
                     {
-                        myfh = new frmHelp(tXFgUpHdrTVydiieH0.dESSSle51(4608));
+                        myfh = new frmHelp(Table.Lookup(4608));
                         myfh.ShowDialog();
                     }
                 }
@@ -191,7 +191,7 @@ namespace CopyPP
 
         private void jinqunshequ()
         {
-            myfh = new frmHelp(tXFgUpHdrTVydiieH0.dESSSle51(4664));
+            myfh = new frmHelp(Table.Lookup(4664));
             myfh.ShowDialog();
         }
         #endregion
@@ -213,14 +213,14 @@ namespace CopyPP
         #region gouwujiqiao
         private void gouwujiqiao_Click(object sender, EventArgs e)
         {
-            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4720));
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + Table.Lookup(4720));
         }
         #endregion
 
         #region jingyianli
         private void jingyianli_Click(object sender, EventArgs e)
         {
-            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4734));
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + Table.Lookup(4734));
         }
         #endregion
 
@@ -235,14 +235,14 @@ namespace CopyPP
         #region zuixindianjiguanzhu
         private void zuixindianjiguanzhu_Click(object sender, EventArgs e)
         {
-            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4772));
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + Table.Lookup(4772));
         }
         #endregion
 
         #region tutorial
         private void tutorial_Click(object sender, EventArgs e)
         {
-            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4786));
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + Table.Lookup(4786));
         }
         #endregion
 
@@ -250,7 +250,7 @@ namespace CopyPP
         private void featherShopWeb_Click(object sender, EventArgs e)
         {
 
-            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + tXFgUpHdrTVydiieH0.dESSSle51(4822));
+            ValredorCom.m.myopenUrl(ValredorCom.mycfg.esitename + Table.Lookup(4822));
 
         }
         #endregion
@@ -258,7 +258,7 @@ namespace CopyPP
         #region zhuxiao
         private void zhuxiao_Click(object sender, EventArgs e)
         {
-            DialogResult Dr = MessageBox.Show(tXFgUpHdrTVydiieH0.dESSSle51(4864), tXFgUpHdrTVydiieH0.dESSSle51(4888), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult Dr = MessageBox.Show(Table.Lookup(4864), Table.Lookup(4888), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (Dr == DialogResult.Yes)
             {
                 Application.ExitThread();
@@ -273,7 +273,7 @@ namespace CopyPP
 
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            DialogResult Dr = MessageBox.Show(tXFgUpHdrTVydiieH0.dESSSle51(4900), tXFgUpHdrTVydiieH0.dESSSle51(4924), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult Dr = MessageBox.Show(Table.Lookup(4900), Table.Lookup(4924), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (Dr == DialogResult.Yes)
             {
                 Application.ExitThread();
@@ -300,7 +300,7 @@ namespace CopyPP
         #region jinri
         private void jinri()
         {
-            string msg = tXFgUpHdrTVydiieH0.dESSSle51(4936) + DateTime.Now.Day + tXFgUpHdrTVydiieH0.dESSSle51(5040);
+            string msg = Table.Lookup(4936) + DateTime.Now.Day + Table.Lookup(5040);
             MessageBox.Show(msg);
         }
         #endregion
@@ -308,29 +308,29 @@ namespace CopyPP
         #region Form1_Load
         private void Form1_Load(object sender, EventArgs e)
         {
-            if (machineCode.DriverExists(tXFgUpHdrTVydiieH0.dESSSle51(5058)))
+            if (machineCode.DriverExists(Table.Lookup(5058)))
             {
-                if (!System.IO.Directory.Exists(tXFgUpHdrTVydiieH0.dESSSle51(5068)))
+                if (!System.IO.Directory.Exists(Table.Lookup(5068)))
                 {
-                    System.IO.Directory.CreateDirectory(tXFgUpHdrTVydiieH0.dESSSle51(5102));
+                    System.IO.Directory.CreateDirectory(Table.Lookup(5102));
                 }
-                ValredorCom.mycfg.cfile = tXFgUpHdrTVydiieH0.dESSSle51(5136);
-                if (!System.IO.File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(5188)))
+                ValredorCom.mycfg.cfile = Table.Lookup(5136);
+                if (!System.IO.File.Exists(Table.Lookup(5188)))
                 {
-                    System.IO.FileStream fs = new FileStream(tXFgUpHdrTVydiieH0.dESSSle51(5250), FileMode.Create);
+                    System.IO.FileStream fs = new FileStream(Table.Lookup(5250), FileMode.Create);
                     System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
-                    sw.Write(tXFgUpHdrTVydiieH0.dESSSle51(5312));
+                    sw.Write(Table.Lookup(5312));
                     sw.Close();
                     fs.Close();
                 }
             }
             else
             {
-                ValredorCom.mycfg.cfile = Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(5376);
+                ValredorCom.mycfg.cfile = Application.StartupPath + Table.Lookup(5376);
             }
             if (!System.IO.File.Exists(ValredorCom.mycfg.cfile))
             {
-                System.IO.File.Copy(Application.StartupPath + tXFgUpHdrTVydiieH0.dESSSle51(5400), ValredorCom.mycfg.cfile);
+                System.IO.File.Copy(Application.StartupPath + Table.Lookup(5400), ValredorCom.mycfg.cfile);
             }
             System.Net.Dns.GetHostName();
 
@@ -338,54 +338,54 @@ namespace CopyPP
             string sydUIO = ValredorCom.machineCode.GetNetCardMacAddress();
             string sdfajksdfajk = ValredorCom.machineCode.GetCpuID();
             string ewjnbwgedd = ValredorCom.machineCode.GetDiskVolumeSerialNumber();
-            ValredorCom.mycfg.mymc = ValredorCom.m.EncryptStr(ewjnbwgedd + tXFgUpHdrTVydiieH0.dESSSle51(5424) + sdfajksdfajk + tXFgUpHdrTVydiieH0.dESSSle51(5432) + sydUIO, tXFgUpHdrTVydiieH0.dESSSle51(5440));
+            ValredorCom.mycfg.mymc = ValredorCom.m.EncryptStr(ewjnbwgedd + Table.Lookup(5424) + sdfajksdfajk + Table.Lookup(5432) + sydUIO, Table.Lookup(5440));
             #endregion
 
             #region readConfig
             XmlDocument xd1 = new XmlDocument();
             xd1.Load(ValredorCom.mycfg.cfile);
             XmlNode rootNode2 = xd1.DocumentElement;
-            XmlNode swpwdnode = rootNode2.SelectSingleNode(tXFgUpHdrTVydiieH0.dESSSle51(5476));
-            XmlNode oidnode1 = rootNode2.SelectSingleNode(tXFgUpHdrTVydiieH0.dESSSle51(5494));
+            XmlNode swpwdnode = rootNode2.SelectSingleNode(Table.Lookup(5476));
+            XmlNode oidnode1 = rootNode2.SelectSingleNode(Table.Lookup(5494));
             ValredorCom.mycfg.swuser = ValredorCom.mycfg.mymc;
             ValredorCom.mycfg.swpwd = swpwdnode.InnerText;
-            ValredorCom.mycfg.oid = ValredorCom.m.DecryptStr(oidnode1.InnerText, tXFgUpHdrTVydiieH0.dESSSle51(5504));
-            string param = ValredorCom.mycfg.oid + tXFgUpHdrTVydiieH0.dESSSle51(5540) + ValredorCom.mycfg.ename + tXFgUpHdrTVydiieH0.dESSSle51(5546) + ValredorCom.mycfg.swver + tXFgUpHdrTVydiieH0.dESSSle51(5552) + ValredorCom.mycfg.mymc;
+            ValredorCom.mycfg.oid = ValredorCom.m.DecryptStr(oidnode1.InnerText, Table.Lookup(5504));
+            string param = ValredorCom.mycfg.oid + Table.Lookup(5540) + ValredorCom.mycfg.ename + Table.Lookup(5546) + ValredorCom.mycfg.swver + Table.Lookup(5552) + ValredorCom.mycfg.mymc;
             mydmtd dmtd = new mydmtd(param);
             dmtd.rundmtd();
             #endregion
-            this.Text = ValredorCom.mycfg.cname + tXFgUpHdrTVydiieH0.dESSSle51(5558) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5574)] + tXFgUpHdrTVydiieH0.dESSSle51(5596) + ValredorCom.mycfg.jieshao;
-            toolStripStatusLabel1.Text = tXFgUpHdrTVydiieH0.dESSSle51(5602) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5616)];
+            this.Text = ValredorCom.mycfg.cname + Table.Lookup(5558) + ValredorCom.mycfg.dmtdcode[Table.Lookup(5574)] + Table.Lookup(5596) + ValredorCom.mycfg.jieshao;
+            toolStripStatusLabel1.Text = Table.Lookup(5602) + ValredorCom.mycfg.dmtdcode[Table.Lookup(5616)];
             
-            toolStripStatusLabel2.Text = tXFgUpHdrTVydiieH0.dESSSle51(5638) + ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5652)];
+            toolStripStatusLabel2.Text = Table.Lookup(5638) + ValredorCom.mycfg.dmtdcode[Table.Lookup(5652)];
            
-            ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5686)];
-            ValredorCom.mycfg.kefuwangwang = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5708)];
-            ValredorCom.mycfg.esitename = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(5742)];
-            ValredorCom.mycfg.kefuqqurl = tXFgUpHdrTVydiieH0.dESSSle51(5764) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(5832);
-            ValredorCom.mycfg.kefuwangwangurl = tXFgUpHdrTVydiieH0.dESSSle51(5870) + System.Web.HttpUtility.UrlEncode(ValredorCom.mycfg.kefuwangwang, System.Text.Encoding.UTF8 /*指定编码格式为UTF-8*/) + tXFgUpHdrTVydiieH0.dESSSle51(5958);
+            ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[Table.Lookup(5686)];
+            ValredorCom.mycfg.kefuwangwang = ValredorCom.mycfg.dmtdcode[Table.Lookup(5708)];
+            ValredorCom.mycfg.esitename = ValredorCom.mycfg.dmtdcode[Table.Lookup(5742)];
+            ValredorCom.mycfg.kefuqqurl = Table.Lookup(5764) + ValredorCom.mycfg.kefuqq + Table.Lookup(5832);
+            ValredorCom.mycfg.kefuwangwangurl = Table.Lookup(5870) + System.Web.HttpUtility.UrlEncode(ValredorCom.mycfg.kefuwangwang, System.Text.Encoding.UTF8 /*指定编码格式为UTF-8*/) + Table.Lookup(5958);
 
-            ValredorCom.mycfg.iszhengque = Convert.ToBoolean(ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(6026)]);
+            ValredorCom.mycfg.iszhengque = Convert.ToBoolean(ValredorCom.mycfg.dmtdcode[Table.Lookup(6026)]);
 
             if (ValredorCom.mycfg.iszhengque)
             {
                 ValredorCom.mycfg.mf = true;
-                ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[tXFgUpHdrTVydiieH0.dESSSle51(6050)];
-                ValredorCom.mycfg.kefuwangwang = tXFgUpHdrTVydiieH0.dESSSle51(113);
-                ValredorCom.mycfg.kefuqqurl = tXFgUpHdrTVydiieH0.dESSSle51(6072) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(6140);
-                ValredorCom.mycfg.kefuwangwangurl = tXFgUpHdrTVydiieH0.dESSSle51(113);
+                ValredorCom.mycfg.kefuqq = ValredorCom.mycfg.dmtdcode[Table.Lookup(6050)];
+                ValredorCom.mycfg.kefuwangwang = Table.Lookup(113);
+                ValredorCom.mycfg.kefuqqurl = Table.Lookup(6072) + ValredorCom.mycfg.kefuqq + Table.Lookup(6140);
+                ValredorCom.mycfg.kefuwangwangurl = Table.Lookup(113);
                 
-                this.Text = ValredorCom.mycfg.cname + tXFgUpHdrTVydiieH0.dESSSle51(6178) + ValredorCom.mycfg.kefuqq + tXFgUpHdrTVydiieH0.dESSSle51(6194) + ValredorCom.mycfg.jieshao;
-                toolStripStatusLabel1.Text = tXFgUpHdrTVydiieH0.dESSSle51(6200) + ValredorCom.mycfg.kefuqq;
-                toolStripStatusLabel2.Text = tXFgUpHdrTVydiieH0.dESSSle51(6214);
-                toolStripStatusLabel3.Text = tXFgUpHdrTVydiieH0.dESSSle51(6232);
-                toolStripStatusLabel4.Text = tXFgUpHdrTVydiieH0.dESSSle51(6276) + ValredorCom.mycfg.swver;
+                this.Text = ValredorCom.mycfg.cname + Table.Lookup(6178) + ValredorCom.mycfg.kefuqq + Table.Lookup(6194) + ValredorCom.mycfg.jieshao;
+                toolStripStatusLabel1.Text = Table.Lookup(6200) + ValredorCom.mycfg.kefuqq;
+                toolStripStatusLabel2.Text = Table.Lookup(6214);
+                toolStripStatusLabel3.Text = Table.Lookup(6232);
+                toolStripStatusLabel4.Text = Table.Lookup(6276) + ValredorCom.mycfg.swver;
 
             }
 
             #region 浏览器加载url
-            this.webBrowser1.Navigate(tXFgUpHdrTVydiieH0.dESSSle51(6294) + param
-                + tXFgUpHdrTVydiieH0.dESSSle51(6362) + ValredorCom.mycfg.swuser + tXFgUpHdrTVydiieH0.dESSSle51(6368) + ValredorCom.mycfg.swpwd);
+            this.webBrowser1.Navigate(Table.Lookup(6294) + param
+                + Table.Lookup(6362) + ValredorCom.mycfg.swuser + Table.Lookup(6368) + ValredorCom.mycfg.swpwd);
             #endregion
 
             FormClosing += new FormClosingEventHandler(Form1_FormClosing);
@@ -400,7 +400,7 @@ namespace CopyPP
             toolStripStatusLabel2.Click += new EventHandler(kefuwangwang_Click);
             #region minUpLimit
 
-            pMpSbgnPbv = int.Parse(code.decode(tXFgUpHdrTVydiieH0.dESSSle51(6374)));
+            pMpSbgnPbv = int.Parse(code.decode(Table.Lookup(6374)));
 
 
             #endregion
@@ -408,7 +408,7 @@ namespace CopyPP
             l = 0;
             v9mHLrKU6G = false;
             fHkHHGW8u0 = new String[10];
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6390)))//图片分离器
+            if (File.Exists(Table.Lookup(6390)))//图片分离器
             {
                 checkBox3.Checked = true;
             }
@@ -417,7 +417,7 @@ namespace CopyPP
                 checkBox3.Checked = false;
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6416)))//图片化描述
+            if (File.Exists(Table.Lookup(6416)))//图片化描述
             {
                 checkBox4.Checked = true;
             }
@@ -426,7 +426,7 @@ namespace CopyPP
                 checkBox4.Checked = false;
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6442)))//区分大小写
+            if (File.Exists(Table.Lookup(6442)))//区分大小写
             {
                 checkBox5.Checked = true;
             }
@@ -434,7 +434,7 @@ namespace CopyPP
             {
                 checkBox5.Checked = false;
             }
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6470)))
+            if (File.Exists(Table.Lookup(6470)))
             {
                 checkBox6.Checked = true;
             }
@@ -442,7 +442,7 @@ namespace CopyPP
             {
                 checkBox6.Checked = false;
             }
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6502)))
+            if (File.Exists(Table.Lookup(6502)))
             {
                 checkBox7.Checked = true;
             }
@@ -450,7 +450,7 @@ namespace CopyPP
             {
                 checkBox7.Checked = false;
             }
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6528)))//自动序号
+            if (File.Exists(Table.Lookup(6528)))//自动序号
             {
                 checkBox8.Checked = true;
             }
@@ -458,7 +458,7 @@ namespace CopyPP
             {
                 checkBox8.Checked = false;
             }
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6554)))//移除素材关键字
+            if (File.Exists(Table.Lookup(6554)))//移除素材关键字
             {
                 checkBox9.Checked = true;
             }
@@ -467,7 +467,7 @@ namespace CopyPP
                 checkBox9.Checked = false;
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6588)))//参数+直复选框
+            if (File.Exists(Table.Lookup(6588)))//参数+直复选框
             {
                 checkBox10.Checked = true;
             }
@@ -476,7 +476,7 @@ namespace CopyPP
                 checkBox10.Checked = false;
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6614)))//小写
+            if (File.Exists(Table.Lookup(6614)))//小写
             {
                 checkBox11.Checked = true;
             }
@@ -485,7 +485,7 @@ namespace CopyPP
                 checkBox11.Checked = false;
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6636)))//替换文字
+            if (File.Exists(Table.Lookup(6636)))//替换文字
             {
                 checkBox12.Checked = true;
             }
@@ -495,7 +495,7 @@ namespace CopyPP
             }
 
 
-            if (!File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6664)))
+            if (!File.Exists(Table.Lookup(6664)))
             {
                 checkBox13.Checked = true;
             }
@@ -504,11 +504,11 @@ namespace CopyPP
                 checkBox13.Checked = false;
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6694)))
+            if (File.Exists(Table.Lookup(6694)))
             {
                 try
                 {
-                    StreamReader sr = new System.IO.StreamReader(tXFgUpHdrTVydiieH0.dESSSle51(6732));
+                    StreamReader sr = new System.IO.StreamReader(Table.Lookup(6732));
                     string sMaxTemp = sr.ReadLine().Trim();
                     sr.Close();
                     lYeHpEhCdn = int.Parse(sMaxTemp);
@@ -518,7 +518,7 @@ namespace CopyPP
                 }
             }
 
-            if (File.Exists(tXFgUpHdrTVydiieH0.dESSSle51(6770)))
+            if (File.Exists(Table.Lookup(6770)))
             {
                 n = true;
             }
@@ -526,9 +526,9 @@ namespace CopyPP
             {
                 n = false;
             }
-            fHkHHGW8u0[7] = tXFgUpHdrTVydiieH0.dESSSle51(6796);
-            fHkHHGW8u0[8] = tXFgUpHdrTVydiieH0.dESSSle51(6802);
-            fHkHHGW8u0[9] = tXFgUpHdrTVydiieH0.dESSSle51(6808);
+            fHkHHGW8u0[7] = Table.Lookup(6796);
+            fHkHHGW8u0[8] = Table.Lookup(6802);
+            fHkHHGW8u0[9] = Table.Lookup(6808);
             fRefreshTree();
         }
         #endregion
@@ -540,9 +540,9 @@ namespace CopyPP
             byte[] bytes = encoding.GetBytes(paramData);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(postUrl);
 
-            request.Method = tXFgUpHdrTVydiieH0.dESSSle51(6814);
+            request.Method = Table.Lookup(6814);
 
-            request.ContentType = tXFgUpHdrTVydiieH0.dESSSle51(6826);
+            request.ContentType = Table.Lookup(6826);
 
             request.ContentLength = bytes.Length;
             Stream writeStream = request.GetRequestStream();
@@ -570,7 +570,7 @@ namespace CopyPP
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
             // Set a user agent so that you can access some sites.
-            req.UserAgent = tXFgUpHdrTVydiieH0.dESSSle51(6896);
+            req.UserAgent = Table.Lookup(6896);
             HttpWebResponse res = (HttpWebResponse)req.GetResponse();
 
             Stream stream = res.GetResponseStream();

@@ -41,15 +41,15 @@ namespace CopyPP
 					// given a short or empty referer uses the plain fetch.
 					if (referer.Length>4) html=GetPage(pageUrl,referer); else html=GetHtml(pageUrl);
 					html=txtConvSimple(html);
-					StreamWriter writer = new StreamWriter(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅒㅆㅅㅒㅘㅚㄴㄱㄳㅟㅆㄶㄸㅃㅏㅂ"),false,System.Text.Encoding.Default);
+					StreamWriter writer = new StreamWriter(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅒㅆㅅㅒㅘㅚㄴㄱㄳㅟㅆㄶㄸㅃㅏㅂ"),false,System.Text.Encoding.Default);
 					writer.Write(html);
 					writer.Close();
-					if (html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅊㄷㅉㅅㄴㅆㄱㅃ"))>0 || html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄳㄲㅕㅙㅄㄸㅆㅑㄱㅎㄺ"))>0){fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅒㅆㅅㅒㅑㄳㅜㅆㅟㅚㅟㅝㅛㅇㅐㄳㅜㅕㅕㅐㅔㅆ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅐㅄㅆㅚㅆㅔㄷㅃㄷㄳㅜㅕㅕㅐ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅙㅃㅑㅐㅆ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅙㅃㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅂ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅜㅔㅗㅘㅚㄳㄲㅕㅙㅄㅙㅄㅛㄱㅇㅐ"),1);break;}
-					html=html.Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅄㅐㅚㅎㄴㅊㅆ"),g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅓㅂㅘㅘㅜㅆㅛ"));step=1;
+					if (html.IndexOf(HiddenStrings.Table.Lookup("ㅊㄷㅉㅅㄴㅆㄱㅃ"))>0 || html.IndexOf(HiddenStrings.Table.Lookup("ㄳㄲㅕㅙㅄㄸㅆㅑㄱㅎㄺ"))>0){fPutLineForMsg(HiddenStrings.Table.Lookup("ㅒㅆㅅㅒㅑㄳㅜㅆㅟㅚㅟㅝㅛㅇㅐㄳㅜㅕㅕㅐㅔㅆ")+src.ToString()+HiddenStrings.Table.Lookup("ㅜㅐㅄㅆㅚㅆㅔㄷㅃㄷㄳㅜㅕㅕㅐ")+time+HiddenStrings.Table.Lookup("ㄱㅙㅃㅑㅐㅆ")+kind+HiddenStrings.Table.Lookup("ㄱㅙㅃㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅂ")+index.ToString()+HiddenStrings.Table.Lookup("ㅜㅜㅔㅗㅘㅚㄳㄲㅕㅙㅄㅙㅄㅛㄱㅇㅐ"),1);break;}
+					html=html.Replace(HiddenStrings.Table.Lookup("ㅄㅐㅚㅎㄴㅊㅆ"),HiddenStrings.Table.Lookup("ㅐㅓㅂㅘㅘㅜㅆㅛ"));step=1;
 					int pos;
 					// If the first marker is not found or sits at position 0, the second marker is
 					// searched for instead.
-					pos=html.LastIndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㄳㄱㄳㄴㅎㅗㅗㅆㄷㅔㅔㄸㅒㅛㅑㄳㄲㅛㄷㅔㅒㅇㅕㄷ"));if(pos<1) pos=html.LastIndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅏㄶㄱㅂㅄㄳㄲㅕㅟㅗㅊㅙㅝㅗㄲㅝㅐㅆㅠㅇㅕ"));step=2;
+					pos=html.LastIndexOf(HiddenStrings.Table.Lookup("ㅜㄳㄱㄳㄴㅎㅗㅗㅆㄷㅔㅔㄸㅒㅛㅑㄳㄲㅛㄷㅔㅒㅇㅕㄷ"));if(pos<1) pos=html.LastIndexOf(HiddenStrings.Table.Lookup("ㅏㄶㄱㅂㅄㄳㄲㅕㅟㅗㅊㅙㅝㅗㄲㅝㅐㅆㅠㅇㅕ"));step=2;
 					String nextPage="";
 					// A match below position 20 is ignored, so nextPage stays empty and no further
 					// page is read.
@@ -57,24 +57,24 @@ namespace CopyPP
 					{
 						step=3;
 						nextPage=html.Substring(0,pos);
-						nextPage=nextPage.Substring(nextPage.LastIndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅂㅐㅓㅜㅃㅐㅅㅘㅗㅕㅛㄷㅑㅔㄸ").ToString()));
+						nextPage=nextPage.Substring(nextPage.LastIndexOf(HiddenStrings.Table.Lookup("ㅂㅐㅓㅜㅃㅐㅅㅘㅗㅕㅛㄷㅑㅔㄸ").ToString()));
 						// When this marker is present the next-page link is discarded, which ends
 						// the paging.
-						if(nextPage.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅈㄱㄱㅜㄲㄱㅃㄸㅆㄷㅔㄸㄴㄳㅓㅔㅃㅏㅂ"))> 0) nextPage=""; else nextPage=nextPage.Substring(0,nextPage.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㅆㅝㅂㅆㄱㅘㅄㅑㅏㄶㅚㅓㅔㄸㄴㅏㅛㅛㅒㄷㅒㅛㅑ")));
+						if(nextPage.IndexOf(HiddenStrings.Table.Lookup("ㅈㄱㄱㅜㄲㄱㅃㄸㅆㄷㅔㄸㄴㄳㅓㅔㅃㅏㅂ"))> 0) nextPage=""; else nextPage=nextPage.Substring(0,nextPage.IndexOf(HiddenStrings.Table.Lookup("ㄷㅆㅝㅂㅆㄱㅘㅄㅑㅏㄶㅚㅓㅔㄸㄴㅏㅛㅛㅒㄷㅒㅛㅑ")));
 					}
 					step=8;
-					pos=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㄳㅒㅆㅒㅔㅆㅓㅔㅔㅈㅈㄱㅛㅛㅘㅎㅎㅙㅙㄶㄴㄱㅘㅆㅔㅏㅏㅛㅏㄶㄷㄱㄳㅗㅚㅚㄱㅜㅏ"));
+					pos=html.IndexOf(HiddenStrings.Table.Lookup("ㄱㄳㄳㄳㅒㅆㅒㅔㅆㅓㅔㅔㅈㅈㄱㅛㅛㅘㅎㅎㅙㅙㄶㄴㄱㅘㅆㅔㅏㅏㅛㅏㄶㄷㄱㄳㅗㅚㅚㄱㅜㅏ"));
 					// retries starts at 2, so a page missing this marker is fetched up to three
 					// times. After that, parsing goes on with the whole page, because a negative
 					// pos skips the trim below.
 					if(pos<0){retries--;if(retries>=0) continue;}
 					if(pos>0)html=html.Substring(pos);step=9;
-					pos=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㄹㄶㄳㅟㄱㅗㅚㅕㅔㄲㄲㄳㄺㅅㅕㅆㄳㅚㅐㅘㄱㅓㄷㅕㅔㅆㅓㄱㄱ")); if ( pos < 1) {pos=html.IndexOf (g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄴㄱㄱㅆㄱㄶㅛㄴㄳㅜㄴㅊㅕㅛㅐㅔㅕㅐㅜㅑㅙㅔㅑㅘㅤ"));}
+					pos=html.IndexOf(HiddenStrings.Table.Lookup("ㄷㄹㄶㄳㅟㄱㅗㅚㅕㅔㄲㄲㄳㄺㅅㅕㅆㄳㅚㅐㅘㄱㅓㄷㅕㅔㅆㅓㄱㄱ")); if ( pos < 1) {pos=html.IndexOf (HiddenStrings.Table.Lookup("ㄴㄱㄱㅆㄱㄶㅛㄴㄳㅜㄴㅊㅕㅛㅐㅔㅕㅐㅜㅑㅙㅔㅑㅘㅤ"));}
 					// step is reported by the outer catch, so its value shows which parsing stage
 					// failed.
-					if (pos < 1) {fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅝㅆㄷㅚㄳㅚㅐㅜㅔㅆㅔㄷㅃㄳㅛㅕㅆㅔㅆㅟㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗㅛㅑㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㄷㄔㅚㅛㅘㅘㅓㅙㅟㅘㅃ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㅓㄶㅟㅘㅘㅓㅙㅟㅘㅃ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㅆㅉㅆㅆㅘㅖㅔㄷㅐㄱㅕㅗㅙㅄㅙㅄㅛㅇㅐ"),1);break;}
+					if (pos < 1) {fPutLineForMsg(HiddenStrings.Table.Lookup("ㅐㄴㄳㅝㅆㄷㅚㄳㅚㅐㅜㅔㅆㅔㄷㅃㄳㅛㅕㅆㅔㅆㅟㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+src.ToString()+HiddenStrings.Table.Lookup("ㅐㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗㅛㅑㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅗ")+time+HiddenStrings.Table.Lookup("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㄷㄔㅚㅛㅘㅘㅓㅙㅟㅘㅃ")+kind+HiddenStrings.Table.Lookup("ㅓㅛㅜㅛㅃㅜㅜㄱㄴㄱㅓㄶㅟㅘㅘㅓㅙㅟㅘㅃ")+index.ToString()+HiddenStrings.Table.Lookup("ㄷㅆㅉㅆㅆㅘㅖㅔㄷㅐㄱㅕㅗㅙㅄㅙㅄㅛㅇㅐ"),1);break;}
 					html=html.Substring(pos);
-					html=html.Substring(0,html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㄷㅃㅜㅚㅕㅆㄴㄷㄲㅜㄱㅆㅔㅒㄷㅓㅙㅄㅙㅄㅛㅖㅗㄱㅜㅐㅔㅕ")));
+					html=html.Substring(0,html.IndexOf(HiddenStrings.Table.Lookup("ㄱㄳㄳㄷㅃㅜㅚㅕㅆㄴㄷㄲㅜㄱㅆㅔㅒㄷㅓㅙㅄㅙㅄㅛㅖㅗㄱㅜㅐㅔㅕ")));
 					DataBase db = new DataBase();
 					OleDbCommand cmd = new OleDbCommand();
 					// Both counters are per page and feed only the summary message.
@@ -92,17 +92,17 @@ namespace CopyPP
 						// Dropping one character past the match keeps the same match from being
 						// found again.
 						html=html.Substring(pos+1);
-						int start=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄸㄸㅜㄲㄱㅃㅑㄳㄲㅛㄷㅔㅔㅐㄳㅜㅚㅕㅔㅆㅐㄴㅏ"));
+						int start=html.IndexOf(HiddenStrings.Table.Lookup("ㄱㄸㄸㅜㄲㄱㅃㅑㄳㄲㅛㄷㅔㅔㅐㄳㅜㅚㅕㅔㅆㅐㄴㅏ"));
 						html=html.Substring(start);
-						String url=html.Substring(0,html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄴㄴㅐㅆㅕㅛㅛㅑㄷㅒㅔㄷㅏㅗㅐㄴㅒㄷㅔㅞㄷㅑㅘㅆㄸㅏㅃㄸㅔㅆㄳㄲㅕㅙㅄㅙㅄㅛㅜㄱㅘㄷㅔ")));
+						String url=html.Substring(0,html.IndexOf(HiddenStrings.Table.Lookup("ㄴㄴㅐㅆㅕㅛㅛㅑㄷㅒㅔㄷㅏㅗㅐㄴㅒㄷㅔㅞㄷㅑㅘㅆㄸㅏㅃㄸㅔㅆㄳㄲㅕㅙㅄㅙㅄㅛㅜㄱㅘㄷㅔ")));
 						step=15;
 						// The +7 skips a fixed-length marker so the title starts at the next
 						// character.
-						html=html.Substring(html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㅜㄴㄱㄶㅜㅚㅕㅆㄴㄕㄲㅜㄴㄔ"))+7);
-						String name=html.Substring(0,html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄷㅆㄷㅕㅆㄷㅆㅑㅏㅂㄱㅎㄺ"))).Trim().Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅔㅐㅏㅜㅃㅏㅀㅇㅏㄴ"),g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㅐㅚㅎㄴㅊ")).Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅘㅏㅙㄱ"),"").Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㅐㅚㅎㅐㅜㅔㅆㄷㅕㅆㅑㅏㄶㅚㅓ"),g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㅐㅕㅐㅜㅘㅆ"));
+						html=html.Substring(html.IndexOf(HiddenStrings.Table.Lookup("ㄱㄳㄳㅜㄴㄱㄶㅜㅚㅕㅆㄴㄕㄲㅜㄴㄔ"))+7);
+						String name=html.Substring(0,html.IndexOf(HiddenStrings.Table.Lookup("ㄷㅆㄷㅕㅆㄷㅆㅑㅏㅂㄱㅎㄺ"))).Trim().Replace(HiddenStrings.Table.Lookup("ㅐㅔㅐㅏㅜㅃㅏㅀㅇㅏㄴ"),HiddenStrings.Table.Lookup("ㅆㅐㅚㅎㄴㅊ")).Replace(HiddenStrings.Table.Lookup("ㅘㅏㅙㄱ"),"").Replace(HiddenStrings.Table.Lookup("ㅆㅐㅚㅎㅐㅜㅔㅆㄷㅕㅆㅑㅏㄶㅚㅓ"),HiddenStrings.Table.Lookup("ㅐㄴㅐㅕㅐㅜㅘㅆ"));
 						// Any row with the same url counts the product as existing and skips the
 						// insert, which is how duplicates are avoided.
-						cmd.CommandText=g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄳㅑㄳㄳㅚㅒㅐㄱㅏㅚㅖㅛㅔㅆㅕㅘㅗㅔㅆㅘㅗㅏㄱㅎㄺㅇㅐㄳㅡㄷㅘㅘㅘㄳㅒㄳㅚㄴㅚㅔㅆㅘㄷㄱㅡㄱㄳㅕㅙㅄㅙㅄㅛㅆㅌㅃㅒㅕㄱㄱㅎㅐㅔㅗㄳㅡㄷㅕㅓㅅㅗㅘㅎㅛㅗㅘㅘㅗㅘㅚㄳㅡㄷㅘㅘㄳㅡㄷㅘㅓㄷㄱㅕㅔㄸㅕㅜㅑㅀㄱㄸㄸㅜㄲㄷㅔㄸㄴㄳㅓㅏㅄㄳㅔㅙㅕㅘㅐㄳㅔㅜㅕㅈㅘㅆㅐㅔㅛㅗㅒㅕㅘㅚㅟㄴㅛㅗㅒㅕㅘㅚㅟㅘㅆㄔㅜㄳㄷㅕㅆㄷㅆㅑㅏㅂㄱㅎㄺㅆㅌㅛㅇㅇㅛㅙㅃㅙㅝㅛㅄㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅆㅌㅥ")+SqlText(url);step=16;
+						cmd.CommandText=HiddenStrings.Table.Lookup("ㄳㅑㄳㄳㅚㅒㅐㄱㅏㅚㅖㅛㅔㅆㅕㅘㅗㅔㅆㅘㅗㅏㄱㅎㄺㅇㅐㄳㅡㄷㅘㅘㅘㄳㅒㄳㅚㄴㅚㅔㅆㅘㄷㄱㅡㄱㄳㅕㅙㅄㅙㅄㅛㅆㅌㅃㅒㅕㄱㄱㅎㅐㅔㅗㄳㅡㄷㅕㅓㅅㅗㅘㅎㅛㅗㅘㅘㅗㅘㅚㄳㅡㄷㅘㅘㄳㅡㄷㅘㅓㄷㄱㅕㅔㄸㅕㅜㅑㅀㄱㄸㄸㅜㄲㄷㅔㄸㄴㄳㅓㅏㅄㄳㅔㅙㅕㅘㅐㄳㅔㅜㅕㅈㅘㅆㅐㅔㅛㅗㅒㅕㅘㅚㅟㄴㅛㅗㅒㅕㅘㅚㅟㅘㅆㄔㅜㄳㄷㅕㅆㄷㅆㅑㅏㅂㄱㅎㄺㅆㅌㅛㅇㅇㅛㅙㅃㅙㅝㅛㅄㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅆㅌㅥ")+SqlText(url);step=16;
 						db.Open();
 						OleDbDataReader reader = db.ExecuteCmd4Reader(cmd);
 						// The reader and connection are closed in both branches before cmd and db
@@ -113,16 +113,16 @@ namespace CopyPP
 						{
 							reader.Close();
 							db.Close();
-							cmd.CommandText = g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄳㅑㄳㄳㅚㅖㅐㅘㅄㅑㅀㅇㅐㄴㅡㅖㄱㅐㅯㅍㅗㅙㅇㄴㅚㅆㅌㅥㄳㅑㄳㄳㅚㅕㅐㅓㄷㅉㅒㄷㅔㄴㅄㅐㅑㄸㅚㅟㄴㅜㅀㅇㅐㄴㅡㅖㄱㅐㅯㅍㅗㅙㅇㄴㅚㅥㅞㅇㅗㅙㅆㅕㅛㅛㅑㄷㅘㅚㄷㄸㄱㅏㅏㅘㅔㄸㄴㅘㅕㄷㅖㅘㅖㅑㄱㅗㄷㅔㄸㅚㅎㅐㅐㄳㅜㄴㅚㅕㄱㅕㅔㅏㅂㅆㅌㅃㅒㅕㅞㄷㅏㅄㅑㄶㅚㅓㅥ")+SqlText(src)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅓㅞㄳㅡㄷㅜㅆㅌㅛㅜㅑㅅㅜㄷㄱㅕㅆㅗㅛㅕㅏㄶㅖㄸㅏㄶㅔㄸㅎㅚㅕㅘㅆㅀℌˡʹ")+SqlText(time)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅚㅓㅕㅕㅆㅑㅆ")+SqlText(kind)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅤ")+SqlText(name)+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅚㅓㅕㅕㅗㅛㅑㅊㅍㄷㅖㅏㄸㅛㅘㅘㅓㄴㅅㅓㅆ")+SqlText(url);
+							cmd.CommandText = HiddenStrings.Table.Lookup("ㄳㅑㄳㄳㅚㅖㅐㅘㅄㅑㅀㅇㅐㄴㅡㅖㄱㅐㅯㅍㅗㅙㅇㄴㅚㅆㅌㅥㄳㅑㄳㄳㅚㅕㅐㅓㄷㅉㅒㄷㅔㄴㅄㅐㅑㄸㅚㅟㄴㅜㅀㅇㅐㄴㅡㅖㄱㅐㅯㅍㅗㅙㅇㄴㅚㅥㅞㅇㅗㅙㅆㅕㅛㅛㅑㄷㅘㅚㄷㄸㄱㅏㅏㅘㅔㄸㄴㅘㅕㄷㅖㅘㅖㅑㄱㅗㄷㅔㄸㅚㅎㅐㅐㄳㅜㄴㅚㅕㄱㅕㅔㅏㅂㅆㅌㅃㅒㅕㅞㄷㅏㅄㅑㄶㅚㅓㅥ")+SqlText(src)+HiddenStrings.Table.Lookup("ㅔㅓㅞㄳㅡㄷㅜㅆㅌㅛㅜㅑㅅㅜㄷㄱㅕㅆㅗㅛㅕㅏㄶㅖㄸㅏㄶㅔㄸㅎㅚㅕㅘㅆㅀℌˡʹ")+SqlText(time)+HiddenStrings.Table.Lookup("ㅚㅓㅕㅕㅆㅑㅆ")+SqlText(kind)+HiddenStrings.Table.Lookup("ㅤ")+SqlText(name)+HiddenStrings.Table.Lookup("ㅚㅓㅕㅕㅗㅛㅑㅊㅍㄷㅖㅏㄸㅛㅘㅘㅓㄴㅅㅓㅆ")+SqlText(url);
 							try
 							{db.ExecuteCmdNonQuery(cmd);added++;}
 							catch(Exception e)
-							{if(e.Message.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅈㄱㅜㅈㅊㅕㅑㅛㅘㅐㄷㅙㅏㅔㅆㅐㅒㄱㅄㅙㅄㅔㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅑㅏ"))>0) fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㅤㄲㅕㅞㅇㅐㄱㅏㅞㅤ")+name+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅡㅖㄱㅐㅯㅍㅗㅙㅘㅕㅔㅖㄱㅆ㍍ㅌㅃ"),1); else fPutLineForMsg(e.Message,1);}
+							{if(e.Message.IndexOf(HiddenStrings.Table.Lookup("ㅕㅆㅑㅏㅈㄱㅜㅈㅊㅕㅑㅛㅘㅐㄷㅙㅏㅔㅆㅐㅒㄱㅄㅙㅄㅔㄳㄲㅕㅙㅄㅙㅄㅛㅖㅗㄱㅜㅑㅏ"))>0) fPutLineForMsg(HiddenStrings.Table.Lookup("ㅆㅤㄲㅕㅞㅇㅐㄱㅏㅞㅤ")+name+HiddenStrings.Table.Lookup("ㅡㅖㄱㅐㅯㅍㅗㅙㅘㅕㅔㅖㄱㅆ㍍ㅌㅃ"),1); else fPutLineForMsg(e.Message,1);}
 						}
-						pos=html.IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㄳㄳㅜㄴㄱㄶㅜㅚㅕㅆㄴㄕㄲㄴㄳㄴㅕ"));
+						pos=html.IndexOf(HiddenStrings.Table.Lookup("ㄱㄳㄳㅜㄴㄱㄶㅜㅚㅕㅆㄴㄕㄲㄴㄳㄴㅕ"));
 					}
 					// existing is shown only when above zero.
-					fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅆㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+src.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+time+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㅡㅖㅖㅐㅘㄱㅗㅔㄴㅆㅀ")+kind+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㄴㄳㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅀㅒㅔㄷㅏㄸㅆ")+index.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㄱㅏㅀㅞㅛㅇㅐ")+added.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅆㅑㅏㅀㅔㅏ")+(existing>0?existing.ToString()+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅚㅕㅔㄳㅑㅙㅀㄱㄸㄷㅤ"):""),1);
+					fPutLineForMsg(HiddenStrings.Table.Lookup("ㅆㄴㄳㅝㅆㅚㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+src.ToString()+HiddenStrings.Table.Lookup("ㅜㄳㅕㄴㅄㅕㅘㅓㅘㅐㄳㅔㅜㅊㅗㄱㅗ")+time+HiddenStrings.Table.Lookup("ㅐㄴㅡㅖㅖㅐㅘㄱㅗㅔㄴㅆㅀ")+kind+HiddenStrings.Table.Lookup("ㅐㄴㄳㅅㅘㅙㅒㅋㅃㄷㅅㅔㅆㅓㅜㅀㅒㅔㄷㅏㄸㅆ")+index.ToString()+HiddenStrings.Table.Lookup("ㅑㅙㅀㄱㅏㅀㅞㅛㅇㅐ")+added.ToString()+HiddenStrings.Table.Lookup("ㅕㅆㅑㅏㅀㅔㅏ")+(existing>0?existing.ToString()+HiddenStrings.Table.Lookup("ㅔㅚㅕㅔㄳㅑㅙㅀㄱㄸㄷㅤ"):""),1);
 					System.Threading.Thread.Sleep(500);
 					System.Windows.Forms.Application.DoEvents();
 					System.Threading.Thread.Sleep(500);
@@ -147,7 +147,7 @@ namespace CopyPP
 				// The step number is prefixed to the message, and the last page text is written to
 				// a file for inspection.
 				fPutLineForMsg(step.ToString()+e5.Message,1);
-				StreamWriter writer = new StreamWriter(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔㅐㅜㅃㅛㅑㄶㅚㅓㅌㅘㅇㄷ"),false); writer.WriteLine(html); writer.Close();
+				StreamWriter writer = new StreamWriter(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅔㅐㅜㅃㅛㅑㄶㅚㅓㅌㅘㅇㄷ"),false); writer.WriteLine(html); writer.Close();
 			}
 		}
 		#endregion		
@@ -165,7 +165,7 @@ namespace CopyPP
 				{
 					((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] = 1;
 				}return;
-			}fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅟᅣᅃᅟᅣ"),1);return;
+			}fPutLineForMsg(HiddenStrings.Table.Lookup("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅟᅣᅃᅟᅣ"),1);return;
 		}
 		/// <summary>
 		/// Sets column 0 to 0 on every row.
@@ -179,7 +179,7 @@ namespace CopyPP
 				{
 					((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] = 0;
 				}return;
-			}fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅤᅡᅟᅣᅃᅟᅣᅥᆩ"),1);return;
+			}fPutLineForMsg(HiddenStrings.Table.Lookup("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅤᅡᅟᅣᅃᅟᅣᅥᆩ"),1);return;
 		}
 		/// <summary>
 		/// (v + 1) % 2 flips 0 to 1 and 1 to 0; for example 1 gives 2 % 2 = 0. The (int) cast
@@ -194,7 +194,7 @@ namespace CopyPP
 				{
 					((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] = ((int)((System.Data.DataTable)dataGrid1.DataSource).Rows[i][0] + 1) % 2;
 				}return;
-			}fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅠ"),1);return;
+			}fPutLineForMsg(HiddenStrings.Table.Lookup("ᅷᄽᄽᅷᄾᄉᄾᆬᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄾᅠ"),1);return;
 		}
 		#endregion
 		/// <summary>
@@ -204,7 +204,7 @@ namespace CopyPP
 		{
 			return 
 				System.Text.Encoding.ASCII.GetString
-				(System.Text.Encoding.GetEncoding(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ᅷᄽᄽᅷᅠᄉᄾᆩᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄽᅟᅡᅃᅟᅣ"))
+				(System.Text.Encoding.GetEncoding(HiddenStrings.Table.Lookup("ᅷᄽᄽᅷᅠᄉᄾᆩᆵᆵᆧᄻᅷᅷᅷᄻᄃᅷᄽᅟᅡᅃᅟᅣ"))
 				.GetBytes(str));
 		}
 
@@ -250,12 +250,12 @@ namespace CopyPP
 				request.Timeout = 30000;
 				request.Referer=referer;
 				System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
-				if(response.ContentType.ToString().ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅜㅜㄱㄴㄳㅓㄴㄷㅁㅏㄶㄴㄷㅕㅑ"))>=0)
+				if(response.ContentType.ToString().ToLower().IndexOf(HiddenStrings.Table.Lookup("ㅜㅜㄱㄴㄳㅓㄴㄷㅁㅏㄶㄴㄷㅕㅑ"))>=0)
 				{
 					// The response stays open, since the picture is read from it below. The
 					// changed path is written back to TyWHRIFUMq so the caller picks it up after
 					// the wait.
-					path=path.Replace(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㅰㅐㅘㅗㄱㅑㅙㅀㅰㅐㅘㅗㄱ"),g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅙㅀㅞ㍍ㄱㅅㅕㅛㅛㅑ"));
+					path=path.Replace(HiddenStrings.Table.Lookup("ㅑㅙㅀㅰㅐㅘㅗㄱㅑㅙㅀㅰㅐㅘㅗㄱ"),HiddenStrings.Table.Lookup("ㅑㅙㅀㅞ㍍ㄱㅅㅕㅛㅛㅑ"));
 					TyWHRIFUMq=path;
 				}
 				Bitmap img=new Bitmap(response.GetResponseStream());
@@ -278,7 +278,7 @@ namespace CopyPP
 					// the saved picture differs from the source at those points.
 					gp.DrawLine(Pens.Black,new Point(img.Width/2,img.Height/2),new Point(img.Width/2,img.Height/2+1));
 					gp.DrawLine(Pens.Black,new Point(0,0),new Point(0,1));
-					if(path.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅟㅚㅐ"))>=0)
+					if(path.ToLower().IndexOf(HiddenStrings.Table.Lookup("ㅟㅚㅐ"))>=0)
 						img.Save(path,System.Drawing.Imaging.ImageFormat.Gif);
 						else
 						img.Save(path,System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -308,7 +308,7 @@ namespace CopyPP
 						gp.DrawImage (img, 0, 0);  
 						gp.DrawLine(Pens.Black,new Point(img.Width/2,img.Height/2),new Point(img.Width/2,img.Height/2+1));
 						gp.DrawLine(Pens.Black,new Point(0,0),new Point(0,1));
-						if(path.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅟㅚㅘ"))>=0)
+						if(path.ToLower().IndexOf(HiddenStrings.Table.Lookup("ㅟㅚㅘ"))>=0)
 							img2.Save(path,System.Drawing.Imaging.ImageFormat.Gif);
 						else
 							img2.Save(path,System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -335,7 +335,7 @@ namespace CopyPP
 		/// </summary>
 		private String subPic(String surl,String durl,string referer)
 		{
-			durl=durl.Replace(@"\",g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔ"));
+			durl=durl.Replace(@"\",HiddenStrings.Table.Lookup("ㅔ"));
 			int reps = 1;
 			int tries=1;
 			// repf of 2 allows three failed attempts before the fallback copy below.
@@ -378,10 +378,10 @@ namespace CopyPP
 							{
 								try
 								{
-									if(durl.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅅㄳㅜ"))>=0)
-										File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl,true);
+									if(durl.ToLower().IndexOf(HiddenStrings.Table.Lookup("ㄱㅅㄳㅜ"))>=0)
+										File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl,true);
 									else
-									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl,true);
+									File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅉㅔㅘㅔㅚㅗㅛㅏㅎㄷㅘㅀㅜㅠㅞㅀㄴㅄㅔㅌㄳㅟㅏㄶㅚㅉㅒㅖㅄ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl,true);
 								}
 								catch(Exception)
 								{
@@ -445,10 +445,10 @@ namespace CopyPP
 						{
 							try
 							{
-								if(durl.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅅㄳㅜ"))>=0)
-									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅊㅛㅚㅎㅑㅙㅜㅅㅛㄳㅅㅕㅘㅗㅜ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl,true);
+								if(durl.ToLower().IndexOf(HiddenStrings.Table.Lookup("ㄱㅅㄳㅜ"))>=0)
+									File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅊㅛㅚㅎㅑㅙㅜㅅㅛㄳㅅㅕㅘㅗㅜ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl,true);
 								else
-									File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄹㅎㅓㄓㅙㅒㅗㅏㅜㅙㅐㅗㅗㅛㅏㅘㅚㅖㅘㄱㄳㅘㅛㅐㅔㅚㅘㅘㅟㄷㅠ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl,true);
+									File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㄹㅎㅓㄓㅙㅒㅗㅏㅜㅙㅐㅗㅗㅛㅏㅘㅚㅖㅘㄱㄳㅘㅛㅐㅔㅚㅘㅘㅟㄷㅠ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㅦㅂㅅㅜㅙㅜㅄㅅㅢㄳ"),durl,true);
 							}
 							catch(Exception)
 							{
@@ -484,14 +484,14 @@ namespace CopyPP
 					// Reached once repf drops below 0; copies the fallback picture over durl.
 					try
 					{
-						if(durl.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅅㄳ"))>=0)
-							File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅏㄴㅗㅂ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
+						if(durl.ToLower().IndexOf(HiddenStrings.Table.Lookup("ㄱㅅㄳ"))>=0)
+							File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅑㅏㄴㅗㅂ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
 						else
-							File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅋㅘㅞㅖㅓㅕㅛㅏㅚㅖㅐㅜ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
+							File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅋㅘㅞㅖㅓㅕㅛㅏㅚㅖㅐㅜ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
 					}
 					catch(Exception e3)
 					{
-						fPutLineForMsg(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅕㅔㅙㅔㅚㅗㅃㅞㅃㄲㅎ")+e3.Message,1);
+						fPutLineForMsg(HiddenStrings.Table.Lookup("ㅕㅔㅙㅔㅚㅗㅃㅞㅃㄲㅎ")+e3.Message,1);
 					}
 					result=durl;
 				}
@@ -505,16 +505,16 @@ namespace CopyPP
 					System.Threading.Thread.Sleep(1000);
 					if(tries>=0)
 					{
-						durl=durl.Replace(@"\",g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅔ"));
+						durl=durl.Replace(@"\",HiddenStrings.Table.Lookup("ㅔ"));
 						repf--;
 						continue;
 					}
 					try
 					{
-						if(durl.ToLower().IndexOf(g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㄱㅅㄳ"))>=0)
-							File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅑㅏㄴㅗㅂ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
+						if(durl.ToLower().IndexOf(HiddenStrings.Table.Lookup("ㄱㅅㄳ"))>=0)
+							File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅑㅏㄴㅗㅂ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
 						else
-							File.Copy(System.Windows.Forms.Application.StartupPath+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅋㅘㅞㅖㅓㅕㅛㅏㅚㅖㅐㅜ")+g7SSggyoE.fwIi0ZcbvJ5irEtr.wwFnvmcP129("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
+							File.Copy(System.Windows.Forms.Application.StartupPath+HiddenStrings.Table.Lookup("ㅋㅘㅞㅖㅓㅕㅛㅏㅚㅖㅐㅜ")+HiddenStrings.Table.Lookup("ㅐㅘㅏㄶㄷㅐㅛㅘㅓㅚㅗㅗㅇㅖㅐㅏㅗㅔㄷㅖ"),durl);
 					}
 					catch(Exception)
 					{

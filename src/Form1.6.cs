@@ -76,7 +76,7 @@ namespace CopyPP
                                 {
                                     return "";
                                 }
-                                savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15360), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15372));
+                                savePath = savePath.Replace(HiddenStrings.Table.Lookup(15360), HiddenStrings.Table.Lookup(15372));
                                 attempts--;
                                 continue;
                             }
@@ -110,10 +110,10 @@ namespace CopyPP
                                 // If the content type contains the checked marker, the image is
                                 // not decoded. The path is rewritten and the loop goes around
                                 // again without spending an attempt.
-                                if (resizeResponse.ContentType.ToString().ToLower().IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15384)) >= 0)
+                                if (resizeResponse.ContentType.ToString().ToLower().IndexOf(HiddenStrings.Table.Lookup(15384)) >= 0)
                                 {
                                     resizeResponse.Close();
-                                    savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15394), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15406));
+                                    savePath = savePath.Replace(HiddenStrings.Table.Lookup(15394), HiddenStrings.Table.Lookup(15406));
                                     continue;
                                 }
                                 System.Drawing.Image resizeImage = new Bitmap(resizeResponse.GetResponseStream());
@@ -167,7 +167,7 @@ namespace CopyPP
                         // On the first pass (stage 0), the content type is not checked. At stage
                         // 3, a response whose type contains the marker skips decoding and leads to
                         // a path rewrite.
-                        if (stage != 3 || response.ContentType.ToString().ToLower().IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15418)) < 0)
+                        if (stage != 3 || response.ContentType.ToString().ToLower().IndexOf(HiddenStrings.Table.Lookup(15418)) < 0)
                         {
                             stage = 4;
                             try
@@ -199,7 +199,7 @@ namespace CopyPP
                         response.Close();
                         // Only stage 3 responses with the marker reach this point. The rewritten
                         // path is used on the next pass.
-                        savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15428), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15440));
+                        savePath = savePath.Replace(HiddenStrings.Table.Lookup(15428), HiddenStrings.Table.Lookup(15440));
                     }
                     // This is reached when attempts drops below 0 without any return, so the
                     // result is an empty string.
@@ -216,7 +216,7 @@ namespace CopyPP
                     Thread.Sleep(1000);
                     if (failRetries >= 0)
                     {
-                        savePath = savePath.Replace(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15452), i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15464));
+                        savePath = savePath.Replace(HiddenStrings.Table.Lookup(15452), HiddenStrings.Table.Lookup(15464));
                         attempts--;
                         continue;
                     }
@@ -235,145 +235,145 @@ namespace CopyPP
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string LookupByPrefix(string value)
         {
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15476)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15476)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15484);
+                return HiddenStrings.Table.Lookup(15484);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15492)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15492)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15500);
+                return HiddenStrings.Table.Lookup(15500);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15508)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15508)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15516);
+                return HiddenStrings.Table.Lookup(15516);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15524)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15524)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15532);
+                return HiddenStrings.Table.Lookup(15532);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15540)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15540)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15548);
+                return HiddenStrings.Table.Lookup(15548);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15556)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15556)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15564);
+                return HiddenStrings.Table.Lookup(15564);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15572)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15572)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15580);
+                return HiddenStrings.Table.Lookup(15580);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15588)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15588)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15596);
+                return HiddenStrings.Table.Lookup(15596);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15604)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15604)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15612);
+                return HiddenStrings.Table.Lookup(15612);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15620)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15620)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15628);
+                return HiddenStrings.Table.Lookup(15628);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15636)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15636)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15644);
+                return HiddenStrings.Table.Lookup(15644);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15652)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15652)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15660);
+                return HiddenStrings.Table.Lookup(15660);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15668)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15668)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15676);
+                return HiddenStrings.Table.Lookup(15676);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15684)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15684)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15694);
+                return HiddenStrings.Table.Lookup(15694);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15704)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15704)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15712);
+                return HiddenStrings.Table.Lookup(15712);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15720)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15720)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15728);
+                return HiddenStrings.Table.Lookup(15728);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15736)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15736)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15744);
+                return HiddenStrings.Table.Lookup(15744);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15752)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15752)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15760);
+                return HiddenStrings.Table.Lookup(15760);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15768)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15768)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15776);
+                return HiddenStrings.Table.Lookup(15776);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15784)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15784)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15792);
+                return HiddenStrings.Table.Lookup(15792);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15800)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15800)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15808);
+                return HiddenStrings.Table.Lookup(15808);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15816)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15816)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15824);
+                return HiddenStrings.Table.Lookup(15824);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15832)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15832)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15840);
+                return HiddenStrings.Table.Lookup(15840);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15848)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15848)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15858);
+                return HiddenStrings.Table.Lookup(15858);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15868)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15868)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15876);
+                return HiddenStrings.Table.Lookup(15876);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15884)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15884)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15892);
+                return HiddenStrings.Table.Lookup(15892);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15900)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15900)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15908);
+                return HiddenStrings.Table.Lookup(15908);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15916)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15916)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15924);
+                return HiddenStrings.Table.Lookup(15924);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15932)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15932)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15940);
+                return HiddenStrings.Table.Lookup(15940);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15948)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15948)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15956);
+                return HiddenStrings.Table.Lookup(15956);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15964)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15964)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15972);
+                return HiddenStrings.Table.Lookup(15972);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15980)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15980)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15988);
+                return HiddenStrings.Table.Lookup(15988);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(15996)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(15996)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16004);
+                return HiddenStrings.Table.Lookup(16004);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16012)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(16012)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16020);
+                return HiddenStrings.Table.Lookup(16020);
             }
-            if (value.StartsWith(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16028)))
+            if (value.StartsWith(HiddenStrings.Table.Lookup(16028)))
             {
-                return i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16036);
+                return HiddenStrings.Table.Lookup(16036);
             }
             return "";
         }
@@ -392,12 +392,12 @@ namespace CopyPP
                 string result = "";
                 // The search string used to find the first block differs from the one used on
                 // later passes. A change to either must keep them consistent.
-                for (int index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16044)); index >= 0; index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16066)))
+                for (int index = html.IndexOf(HiddenStrings.Table.Lookup(16044)); index >= 0; index = html.IndexOf(HiddenStrings.Table.Lookup(16066)))
                 {
                     result += html.Substring(0, index);
                     html = html.Substring(index);
                     // The offset of 4 assumes the closing marker is four characters long.
-                    html = html.Substring(html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16054)) + 4);
+                    html = html.Substring(html.IndexOf(HiddenStrings.Table.Lookup(16054)) + 4);
                 }
                 result += html;
                 return result;
@@ -420,7 +420,7 @@ namespace CopyPP
             string result = "";
             try
             {
-                for (int index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16076)); index >= 0; index = html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16120)))
+                for (int index = html.IndexOf(HiddenStrings.Table.Lookup(16076)); index >= 0; index = html.IndexOf(HiddenStrings.Table.Lookup(16120)))
                 {
                     // The offsets of 5 and 6 are tied to the length of the search marker. Changing
                     // that marker means changing both offsets.
@@ -429,16 +429,16 @@ namespace CopyPP
                     // This takes the tag's content up to the next closing marker. If there is
                     // none, Substring throws, and the catch returns the rewritten part followed
                     // by the rest.
-                    string tagContent = html.Substring(0, html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16090)));
-                    if (tagContent.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16096)) >= 0)
+                    string tagContent = html.Substring(0, html.IndexOf(HiddenStrings.Table.Lookup(16090)));
+                    if (tagContent.IndexOf(HiddenStrings.Table.Lookup(16096)) >= 0)
                     {
-                        html = html.Substring(html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16102)));
+                        html = html.Substring(html.IndexOf(HiddenStrings.Table.Lookup(16102)));
                     }
                     else
                     {
-                        html = html.Substring(html.IndexOf(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16108)));
+                        html = html.Substring(html.IndexOf(HiddenStrings.Table.Lookup(16108)));
                     }
-                    result += i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16114);
+                    result += HiddenStrings.Table.Lookup(16114);
                 }
                 result += html;
                 return result;
@@ -461,7 +461,7 @@ namespace CopyPP
                 CopyItems();
                 return;
             }
-            MessageBox.Show(i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(16134));
+            MessageBox.Show(HiddenStrings.Table.Lookup(16134));
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using ValredorCom;
+using HiddenStrings;
 
 namespace CopyPP
 {
@@ -29,10 +30,10 @@ namespace CopyPP
                 return;
             }
             // The rate box must match this pattern before anything is opened or written.
-            Regex rateRegex = new Regex(StringTable.Get(16234));
+            Regex rateRegex = new Regex(Table.Lookup(16234));
             if (!rateRegex.IsMatch(textBox3.Text.Trim()))
             {
-                MessageBox.Show(this, StringTable.Get(16274));
+                MessageBox.Show(this, Table.Lookup(16274));
                 textBox3.Focus();
                 return;
             }
@@ -56,17 +57,17 @@ namespace CopyPP
             }
             tabControl1.SelectedTab = tabPage2;
             SaveFileDialog saveFileDialog = new SaveFileDialog();
-            saveFileDialog.Filter = StringTable.Get(16336);
+            saveFileDialog.Filter = Table.Lookup(16336);
             if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
             {
                 string fileName = saveFileDialog.FileName;
                 // The lowered file name has a suffix removed and is cut after the last separator,
                 // then checked for a forbidden substring before any file is created.
-                string shortName = fileName.ToLower().Replace(StringTable.Get(16362), "");
-                shortName = shortName.Substring(shortName.LastIndexOf(StringTable.Get(16374)) + 1);
-                if (shortName.IndexOf(StringTable.Get(16380)) >= 0)
+                string shortName = fileName.ToLower().Replace(Table.Lookup(16362), "");
+                shortName = shortName.Substring(shortName.LastIndexOf(Table.Lookup(16374)) + 1);
+                if (shortName.IndexOf(Table.Lookup(16380)) >= 0)
                 {
-                    MessageBox.Show(StringTable.Get(16386) + fileName);
+                    MessageBox.Show(Table.Lookup(16386) + fileName);
                     return;
                 }
                 string directoryName = Path.GetDirectoryName(fileName);
@@ -74,7 +75,7 @@ namespace CopyPP
                 // The output is UTF-16 and overwrites any existing file. Every early exit below
                 // must close this writer.
                 StreamWriter streamWriter = new StreamWriter(fileName, false, encoding);
-                string header = StringTable.Get(16464);
+                string header = Table.Lookup(16464);
                 streamWriter.WriteLine(header);
                 int itemIndex = 1;
                 // The markup defaults to 0 and the rate to 1, which together leave prices
@@ -118,7 +119,7 @@ namespace CopyPP
                     if (!IsRegistered() && processed == 2)
                     {
                         streamWriter.Close();
-                        MessageBox.Show(utils.code.decode(StringTable.Get(16942)));
+                        MessageBox.Show(utils.code.decode(Table.Lookup(16942)));
                         m.ExitApp();
                     }
                     processed++;
@@ -135,16 +136,16 @@ namespace CopyPP
                     // item is copied anyway.
                     if (checkBox4.Checked)
                     {
-                        DataBase dataBase = new DataBase(StringTable.Get(17438));
+                        DataBase dataBase = new DataBase(Table.Lookup(17438));
                         try
                         {
-                            itemId = itemUrl.Substring(itemUrl.IndexOf(StringTable.Get(17416)) + 3);
-                            if (itemId.IndexOf(StringTable.Get(17426)) > 0)
+                            itemId = itemUrl.Substring(itemUrl.IndexOf(Table.Lookup(17416)) + 3);
+                            if (itemId.IndexOf(Table.Lookup(17426)) > 0)
                             {
-                                itemId = itemId.Substring(0, itemId.IndexOf(StringTable.Get(17432)));
+                                itemId = itemId.Substring(0, itemId.IndexOf(Table.Lookup(17432)));
                             }
                             itemId = itemId.Trim();
-                            OleDbCommand cmd = new OleDbCommand(StringTable.Get(17462) + itemId.Replace("'", "''") + StringTable.Get(17528));
+                            OleDbCommand cmd = new OleDbCommand(Table.Lookup(17462) + itemId.Replace("'", "''") + Table.Lookup(17528));
                             int found = 0;
                             dataBase.Open();
                             OleDbDataReader reader = dataBase.ExecuteCmd4Reader(cmd);
@@ -156,7 +157,7 @@ namespace CopyPP
                             dataBase.Close();
                             if (found == 1)
                             {
-                                fPutLineForMsg(StringTable.Get(17534) + itemUrl + StringTable.Get(17586), 1);
+                                fPutLineForMsg(Table.Lookup(17534) + itemUrl + Table.Lookup(17586), 1);
                                 continue;
                             }
                         }
@@ -165,7 +166,7 @@ namespace CopyPP
                             dataBase.Close();
                         }
                     }
-                    fPutLineForMsg(StringTable.Get(17628) + title + StringTable.Get(17646) + itemIndex.ToString(), 1);
+                    fPutLineForMsg(Table.Lookup(17628) + title + Table.Lookup(17646) + itemIndex.ToString(), 1);
                     Application.DoEvents();
                     try
                     {
@@ -174,11 +175,11 @@ namespace CopyPP
                         html = txtConvSimple(html);
                         // Each page is also saved beside the executable, overwritten for every
                         // item.
-                        StreamWriter pageWriter = new StreamWriter(Application.StartupPath + StringTable.Get(17652), false, Encoding.Default);
+                        StreamWriter pageWriter = new StreamWriter(Application.StartupPath + Table.Lookup(17652), false, Encoding.Default);
                         pageWriter.Write(html);
                         pageWriter.Close();
                         string matchedName = "";
-                        Match match = Regex.Match(html, StringTable.Get(17668), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        Match match = Regex.Match(html, Table.Lookup(17668), RegexOptions.IgnoreCase | RegexOptions.Singleline);
                         if (match.Success)
                         {
                             matchedName = match.Groups[1].Value;
@@ -192,11 +193,11 @@ namespace CopyPP
                         step++;
                         string categoryId = "";
                         Application.DoEvents();
-                        string itemStatus = StringTable.Get(17698);
+                        string itemStatus = Table.Lookup(17698);
                         Application.DoEvents();
                         step++;
-                        string itemType = StringTable.Get(17704);
-                        string price = StringTable.Get(17710);
+                        string itemType = Table.Lookup(17704);
+                        string price = Table.Lookup(17710);
                         price = GetPrice(html);
                         // Parsing is skipped entirely when the defaults are in effect, so the
                         // price text from the page is written unchanged, including any format
@@ -223,40 +224,40 @@ namespace CopyPP
                                 fPutLineForMsg("价格 " + price + " 无法换算，按原价写入", 1);
                             }
                         }
-                        string increment = StringTable.Get(17716);
+                        string increment = Table.Lookup(17716);
                         step++;
-                        string amount = StringTable.Get(17722);
+                        string amount = Table.Lookup(17722);
                         // The quantity is the text between the last separator and the end marker
                         // after the start marker. If the marker is absent or the result is empty,
                         // a default is used.
-                        int pos = html.IndexOf(StringTable.Get(17734));
+                        int pos = html.IndexOf(Table.Lookup(17734));
                         if (pos > 0)
                         {
                             string section = html.Substring(pos);
-                            section = section.Substring(0, section.IndexOf(StringTable.Get(17746)));
-                            amount = section.Substring(section.LastIndexOf(StringTable.Get(17760)) + 1);
+                            section = section.Substring(0, section.IndexOf(Table.Lookup(17746)));
+                            amount = section.Substring(section.LastIndexOf(Table.Lookup(17760)) + 1);
                         }
                         if (amount.Length < 1)
                         {
-                            amount = StringTable.Get(17766);
+                            amount = Table.Lookup(17766);
                         }
                         step++;
-                        string validDays = StringTable.Get(17778);
+                        string validDays = Table.Lookup(17778);
                         step = 1111001;
-                        string postFee = StringTable.Get(17784);
-                        string expressFee = StringTable.Get(17792);
-                        string emsFee = StringTable.Get(17800);
+                        string postFee = Table.Lookup(17784);
+                        string expressFee = Table.Lookup(17792);
+                        string emsFee = Table.Lookup(17800);
                         Application.DoEvents();
                         step = 1111009;
-                        html = html.Replace(StringTable.Get(17808), StringTable.Get(17822));
+                        html = html.Replace(Table.Lookup(17808), Table.Lookup(17822));
                         // The fixed offsets (6, 8, 10, 12) skip the length of each preceding
                         // marker text. A missing marker makes IndexOf return -1 and the Substring
                         // calls throw, which sends the whole item to the catch below.
-                        string descKey = html.Substring(html.IndexOf(StringTable.Get(17828)) + 6);
-                        string descPart = descKey.Substring(descKey.IndexOf(StringTable.Get(17844)) + 8);
-                        descPart = descPart.Substring(0, descPart.IndexOf(StringTable.Get(17864)));
-                        descKey = descKey.Substring(0, descKey.IndexOf(StringTable.Get(17870)));
-                        match = Regex.Match(descPart, StringTable.Get(17876), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        string descKey = html.Substring(html.IndexOf(Table.Lookup(17828)) + 6);
+                        string descPart = descKey.Substring(descKey.IndexOf(Table.Lookup(17844)) + 8);
+                        descPart = descPart.Substring(0, descPart.IndexOf(Table.Lookup(17864)));
+                        descKey = descKey.Substring(0, descKey.IndexOf(Table.Lookup(17870)));
+                        match = Regex.Match(descPart, Table.Lookup(17876), RegexOptions.IgnoreCase | RegexOptions.Singleline);
                         if (match.Success)
                         {
                             descKey = match.Groups[1].Value;
@@ -272,28 +273,28 @@ namespace CopyPP
                         // ms past the epoch ends the URL with "1000000000000".
                         long ticks = (now.Ticks - epoch.Ticks) / 10000L;
                         string timestamp = ticks.ToString();
-                        string descUrl = StringTable.Get(17954) + descPart + StringTable.Get(18086) + descKey + StringTable.Get(18110) + timestamp;
+                        string descUrl = Table.Lookup(17954) + descPart + Table.Lookup(18086) + descKey + Table.Lookup(18110) + timestamp;
                         string description = GetHtml(descUrl);
                         // When the description response contains the marker, the description comes
                         // from a second URL embedded in the page instead.
-                        if (description.IndexOf(StringTable.Get(18186)) > 0)
+                        if (description.IndexOf(Table.Lookup(18186)) > 0)
                         {
-                            string altUrl = html.Substring(html.IndexOf(StringTable.Get(18222)));
-                            altUrl = altUrl.Substring(0, altUrl.IndexOf(StringTable.Get(18276)));
+                            string altUrl = html.Substring(html.IndexOf(Table.Lookup(18222)));
+                            altUrl = altUrl.Substring(0, altUrl.IndexOf(Table.Lookup(18276)));
                             fPutLineForMsg(altUrl, 1);
                             description = GetHtml(altUrl);
-                            description = description.Substring(description.IndexOf(StringTable.Get(18282)) + 10);
-                            description = description.Substring(0, description.LastIndexOf(StringTable.Get(18306)));
+                            description = description.Substring(description.IndexOf(Table.Lookup(18282)) + 10);
+                            description = description.Substring(0, description.LastIndexOf(Table.Lookup(18306)));
                         }
                         else
                         {
                             step = 2221003;
                             Application.DoEvents();
                             step = 1003;
-                            description = description.Substring(description.IndexOf(StringTable.Get(18314)) + 12);
-                            description = description.Substring(0, description.IndexOf(StringTable.Get(18336)));
+                            description = description.Substring(description.IndexOf(Table.Lookup(18314)) + 12);
+                            description = description.Substring(0, description.IndexOf(Table.Lookup(18336)));
                         }
-                        description = description.Replace(StringTable.Get(18346), StringTable.Get(18352)).Replace(StringTable.Get(18360), "").Replace(StringTable.Get(18366), "").Replace(StringTable.Get(18372), "");
+                        description = description.Replace(Table.Lookup(18346), Table.Lookup(18352)).Replace(Table.Lookup(18360), "").Replace(Table.Lookup(18366), "").Replace(Table.Lookup(18372), "");
                         if (radioButton3.Checked)
                         {
                             description = RemoveTagBlocks(description);
@@ -305,11 +306,11 @@ namespace CopyPP
                         step = 1111031;
                         Application.DoEvents();
                         step = 2000;
-                        string fileBase = fileName.Substring(fileName.LastIndexOf(StringTable.Get(18378)) + 1);
-                        fileBase = fileBase.Substring(0, fileBase.IndexOf(StringTable.Get(18384)));
+                        string fileBase = fileName.Substring(fileName.LastIndexOf(Table.Lookup(18378)) + 1);
+                        fileBase = fileBase.Substring(0, fileBase.IndexOf(Table.Lookup(18384)));
                         string folderName = "";
                         string baseName = fileBase;
-                        match = Regex.Match(url, StringTable.Get(18390), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        match = Regex.Match(url, Table.Lookup(18390), RegexOptions.IgnoreCase | RegexOptions.Singleline);
                         if (match.Success)
                         {
                             folderName = match.Groups[1].Value;
@@ -321,34 +322,34 @@ namespace CopyPP
                         // This assignment replaces the folder chosen from the URL match above, so
                         // with separateFolders the images go under "matchedName + separator +
                         // title".
-                        folderName = matchedName + StringTable.Get(18450) + title;
+                        folderName = matchedName + Table.Lookup(18450) + title;
                         string imageFolder = "";
                         if (!separateFolders)
                         {
-                            imageFolder = directoryName + StringTable.Get(18456) + fileBase;
+                            imageFolder = directoryName + Table.Lookup(18456) + fileBase;
                         }
                         else
                         {
-                            imageFolder = directoryName + StringTable.Get(18462) + baseName + StringTable.Get(18468) + folderName;
+                            imageFolder = directoryName + Table.Lookup(18462) + baseName + Table.Lookup(18468) + folderName;
                         }
-                        string imageHtml = html.Substring(html.IndexOf(StringTable.Get(18474)) + 12);
+                        string imageHtml = html.Substring(html.IndexOf(Table.Lookup(18474)) + 12);
                         step = 200000;
-                        string mainImageUrl = imageHtml.Substring(0, imageHtml.IndexOf(StringTable.Get(18502)));
-                        string outputBase = fileName.Substring(fileName.LastIndexOf(StringTable.Get(18508)) + 1);
-                        outputBase = outputBase.Substring(0, outputBase.IndexOf(StringTable.Get(18514)));
+                        string mainImageUrl = imageHtml.Substring(0, imageHtml.IndexOf(Table.Lookup(18502)));
+                        string outputBase = fileName.Substring(fileName.LastIndexOf(Table.Lookup(18508)) + 1);
+                        outputBase = outputBase.Substring(0, outputBase.IndexOf(Table.Lookup(18514)));
                         // The image folder is computed again with the same inputs, and this value
                         // is the one used.
                         if (!separateFolders)
                         {
-                            imageFolder = directoryName + StringTable.Get(18520) + outputBase;
+                            imageFolder = directoryName + Table.Lookup(18520) + outputBase;
                         }
                         else
                         {
-                            imageFolder = directoryName + StringTable.Get(18526) + baseName + StringTable.Get(18532) + folderName;
+                            imageFolder = directoryName + Table.Lookup(18526) + baseName + Table.Lookup(18532) + folderName;
                         }
                         if (!Directory.Exists(imageFolder))
                         {
-                            fPutLineForMsg(StringTable.Get(18538) + imageFolder, 1);
+                            fPutLineForMsg(Table.Lookup(18538) + imageFolder, 1);
                             Directory.CreateDirectory(imageFolder);
                         }
                         Application.DoEvents();
@@ -356,8 +357,8 @@ namespace CopyPP
                         // picture URL always maps to the same file and is overwritten rather than
                         // duplicated.
                         string imageHash = GetMD5(mainImageUrl, "").ToLower();
-                        string imagePath = imageFolder + StringTable.Get(18558) + imageHash + StringTable.Get(18564);
-                        string picture = imageHash + StringTable.Get(18576);
+                        string imagePath = imageFolder + Table.Lookup(18558) + imageHash + Table.Lookup(18564);
+                        string picture = imageHash + Table.Lookup(18576);
                         // With checkBox8 unchecked, the CSV gets the full local path; otherwise it
                         // gets only the hash-based file name.
                         if (!checkBox8.Checked)
@@ -373,9 +374,9 @@ namespace CopyPP
                             description = DownloadDescriptionImages(imageFolder, description, itemUrl);
                         }
                         Application.DoEvents();
-                        string pictures = StringTable.Get(18588);
+                        string pictures = Table.Lookup(18588);
                         imageHtml = imageHtml.Substring(10);
-                        pos = imageHtml.IndexOf(StringTable.Get(18606));
+                        pos = imageHtml.IndexOf(Table.Lookup(18606));
                         step = 200005;
                         Application.DoEvents();
                         // Extra images are read while the marker keeps appearing. Each one is
@@ -388,18 +389,18 @@ namespace CopyPP
                             {
                                 imageCount++;
                                 imageHtml = imageHtml.Substring(pos + 12);
-                                string extraImageUrl = imageHtml.Substring(0, imageHtml.IndexOf(StringTable.Get(18634)));
+                                string extraImageUrl = imageHtml.Substring(0, imageHtml.IndexOf(Table.Lookup(18634)));
                                 step = 200008;
                                 string extraHash = GetMD5(extraImageUrl, "").ToLower();
-                                string extraPath = imageFolder + StringTable.Get(18640) + extraHash + StringTable.Get(18646);
+                                string extraPath = imageFolder + Table.Lookup(18640) + extraHash + Table.Lookup(18646);
                                 step = 200010;
                                 DownloadImage(extraImageUrl, extraPath, itemUrl);
-                                pictures = pictures + extraHash + StringTable.Get(18658) + imageCount.ToString() + StringTable.Get(18668);
-                                pos = imageHtml.IndexOf(StringTable.Get(18678));
+                                pictures = pictures + extraHash + Table.Lookup(18658) + imageCount.ToString() + Table.Lookup(18668);
+                                pos = imageHtml.IndexOf(Table.Lookup(18678));
                             }
                         }
                         Application.DoEvents();
-                        string soldFlag = checkBox1.Checked ? StringTable.Get(18712) : StringTable.Get(18706);
+                        string soldFlag = checkBox1.Checked ? Table.Lookup(18712) : Table.Lookup(18706);
                         step++;
                         Application.DoEvents();
                         Application.DoEvents();
@@ -410,113 +411,113 @@ namespace CopyPP
                         string propAlias = "";
                         string inputPids = "";
                         string inputValues = "";
-                        string autoFill = StringTable.Get(18736);
-                        string localCid = StringTable.Get(18742);
+                        string autoFill = Table.Lookup(18736);
+                        string localCid = Table.Lookup(18742);
                         now = DateTime.Now;
-                        string modifiedTime = now.ToString(StringTable.Get(18748));
-                        string syncStatus = StringTable.Get(18790);
+                        string modifiedTime = now.ToString(Table.Lookup(18748));
+                        string syncStatus = Table.Lookup(18790);
                         string outerId = "";
-                        string navigationType = StringTable.Get(18800);
+                        string navigationType = Table.Lookup(18800);
                         string pictureHash = imageHash;
                         string features = "";
                         string foodParams = "";
                         string itemSize = "";
                         string wirelessDesc = "";
                         string barcode = "";
-                        string province = StringTable.Get(18806);
-                        string city = StringTable.Get(18814);
-                        Match locationMatch = Regex.Match(html, StringTable.Get(18822), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        string province = Table.Lookup(18806);
+                        string city = Table.Lookup(18814);
+                        Match locationMatch = Regex.Match(html, Table.Lookup(18822), RegexOptions.IgnoreCase | RegexOptions.Singleline);
                         if (locationMatch.Success)
                         {
                             province = locationMatch.Groups[1].Value;
                             // The city is taken from the second group of the location match by a
                             // second pattern. If that fails, the city is empty rather than the
                             // default.
-                            city = Regex.Match(locationMatch.Groups[2].Value, StringTable.Get(18896), RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value;
+                            city = Regex.Match(locationMatch.Groups[2].Value, Table.Lookup(18896), RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value;
                         }
                         string extraText = "";
                         Application.DoEvents();
                         step = 3000;
-                        string hasInvoice = StringTable.Get(18920);
-                        string hasWarranty = StringTable.Get(18926);
+                        string hasInvoice = Table.Lookup(18920);
+                        string hasWarranty = Table.Lookup(18926);
                         Application.DoEvents();
-                        description = description.Replace(StringTable.Get(18932), "").Replace(StringTable.Get(18938), "");
+                        description = description.Replace(Table.Lookup(18932), "").Replace(Table.Lookup(18938), "");
                         string[] parts = new string[]
                         {
                             csvLine,
-                            StringTable.Get(18944),
-                            title.Replace(StringTable.Get(18950), StringTable.Get(18956)),
-                            StringTable.Get(18964),
+                            Table.Lookup(18944),
+                            title.Replace(Table.Lookup(18950), Table.Lookup(18956)),
+                            Table.Lookup(18964),
                             categoryId,
-                            StringTable.Get(18972),
+                            Table.Lookup(18972),
                             itemStatus,
-                            StringTable.Get(18984),
+                            Table.Lookup(18984),
                             province,
-                            StringTable.Get(18992),
+                            Table.Lookup(18992),
                             city,
-                            StringTable.Get(19002),
+                            Table.Lookup(19002),
                             itemType,
-                            StringTable.Get(19012),
+                            Table.Lookup(19012),
                             FormatValue(price),
-                            StringTable.Get(19020),
+                            Table.Lookup(19020),
                             FormatValue(increment),
-                            StringTable.Get(19026),
+                            Table.Lookup(19026),
                             amount,
-                            StringTable.Get(19032),
+                            Table.Lookup(19032),
                             validDays,
-                            StringTable.Get(19042),
+                            Table.Lookup(19042),
                             FormatValue(postFee),
-                            StringTable.Get(19048),
+                            Table.Lookup(19048),
                             FormatValue(emsFee),
-                            StringTable.Get(19054),
+                            Table.Lookup(19054),
                             FormatValue(expressFee),
-                            StringTable.Get(19060),
+                            Table.Lookup(19060),
                             hasInvoice,
-                            StringTable.Get(19066),
+                            Table.Lookup(19066),
                             hasWarranty,
-                            StringTable.Get(19072),
+                            Table.Lookup(19072),
                             soldFlag,
-                            StringTable.Get(19090),
+                            Table.Lookup(19090),
                             description,
-                            StringTable.Get(19148),
+                            Table.Lookup(19148),
                             picture,
-                            StringTable.Get(19156),
+                            Table.Lookup(19156),
                             cateProps,
-                            StringTable.Get(19164),
+                            Table.Lookup(19164),
                             null,
-                            StringTable.Get(19172),
+                            Table.Lookup(19172),
                             inputValues,
-                            StringTable.Get(19178),
+                            Table.Lookup(19178),
                             autoFill,
-                            StringTable.Get(19184),
+                            Table.Lookup(19184),
                             localCid,
-                            StringTable.Get(19190),
+                            Table.Lookup(19190),
                             modifiedTime,
-                            StringTable.Get(19198),
+                            Table.Lookup(19198),
                             syncStatus,
-                            StringTable.Get(19206),
+                            Table.Lookup(19206),
                             outerId,
-                            StringTable.Get(19212),
+                            Table.Lookup(19212),
                             navigationType,
-                            StringTable.Get(19218),
+                            Table.Lookup(19218),
                             pictureHash,
                             pictures,
                             extraText,
-                            StringTable.Get(19226),
+                            Table.Lookup(19226),
                             wirelessDesc,
-                            StringTable.Get(19236),
+                            Table.Lookup(19236),
                             features,
-                            StringTable.Get(19246),
+                            Table.Lookup(19246),
                             skuProps,
-                            StringTable.Get(19256),
-                            propAlias.Replace(StringTable.Get(19266), StringTable.Get(19272)),
-                            StringTable.Get(19280),
+                            Table.Lookup(19256),
+                            propAlias.Replace(Table.Lookup(19266), Table.Lookup(19272)),
+                            Table.Lookup(19280),
                             foodParams,
-                            StringTable.Get(19290),
-                            itemSize.Replace(StringTable.Get(19300), StringTable.Get(19306)),
-                            StringTable.Get(19314),
-                            barcode.Replace(StringTable.Get(19328), StringTable.Get(19334)),
-                            StringTable.Get(19342),
+                            Table.Lookup(19290),
+                            itemSize.Replace(Table.Lookup(19300), Table.Lookup(19306)),
+                            Table.Lookup(19314),
+                            barcode.Replace(Table.Lookup(19328), Table.Lookup(19334)),
+                            Table.Lookup(19342),
                             csvTail
                         };
                         // The slot at extraFieldIndex is left null when the array is built and
@@ -535,8 +536,8 @@ namespace CopyPP
                         {
                             try
                             {
-                                DataBase saveBase = new DataBase(StringTable.Get(19350));
-                                OleDbCommand insertCmd = new OleDbCommand(StringTable.Get(19374) + itemId.Replace("'", "''") + StringTable.Get(19440));
+                                DataBase saveBase = new DataBase(Table.Lookup(19350));
+                                OleDbCommand insertCmd = new OleDbCommand(Table.Lookup(19374) + itemId.Replace("'", "''") + Table.Lookup(19440));
                                 saveBase.ExecuteCmdNonQuery(insertCmd);
                             }
                             catch (Exception)
@@ -548,12 +549,12 @@ namespace CopyPP
                     }
                     catch (Exception ex)
                     {
-                        fPutLineForMsg(StringTable.Get(19448) + title + StringTable.Get(19462) + itemUrl + StringTable.Get(19470) + ex.Message + StringTable.Get(19482) + step.ToString(), 1);
+                        fPutLineForMsg(Table.Lookup(19448) + title + Table.Lookup(19462) + itemUrl + Table.Lookup(19470) + ex.Message + Table.Lookup(19482) + step.ToString(), 1);
                         // For errors whose message contains either marker, the row is retried.
                         // selectedCount is 1 here and serves as the run's one retry.
-                        if (ex.Message.IndexOf(StringTable.Get(19498)) > 0 || ex.Message.ToLower().IndexOf(StringTable.Get(19506)) > 0)
+                        if (ex.Message.IndexOf(Table.Lookup(19498)) > 0 || ex.Message.ToLower().IndexOf(Table.Lookup(19506)) > 0)
                         {
-                            fPutLineForMsg(StringTable.Get(19524), 1);
+                            fPutLineForMsg(Table.Lookup(19524), 1);
                             if (selectedCount-- > 0)
                             {
                                 row--;
@@ -563,7 +564,7 @@ namespace CopyPP
                         // its next check, which closes it again and returns.
                         if (stopRequested)
                         {
-                            fPutLineForMsg(StringTable.Get(19554), 1);
+                            fPutLineForMsg(Table.Lookup(19554), 1);
                             streamWriter.Close();
                         }
                     }
@@ -572,7 +573,7 @@ namespace CopyPP
                 // itemIndex starts at 1 and rises once per written line, so it is decremented to
                 // report the count of items written.
                 itemIndex--;
-                fPutLineForMsg(itemIndex + StringTable.Get(19646), 1);
+                fPutLineForMsg(itemIndex + Table.Lookup(19646), 1);
             }
         }
 	}

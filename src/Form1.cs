@@ -126,7 +126,7 @@ namespace CopyPP
         private string savedText1="";
         private string savedText2 = "";
         private string savedText3 = "";
-        private string configText = i8ZMilaSgNIYA6yKpo.tXFgUpHdrTVydiieH0.dESSSle51(582);
+        private string configText = HiddenStrings.Table.Lookup(582);
         #endregion
         #region 函数定义
         /// <summary>

@@ -1,33 +1,16 @@
-// Stand-in for the program's hidden-string tables: each hands its key back unchanged as text.
-namespace i8ZMilaSgNIYA6yKpo
+// Stand-in for the program's hidden-string table: each lookup hands its key back unchanged as text.
+namespace HiddenStrings
 {
-    public static class tXFgUpHdrTVydiieH0
+    public static class Table
     {
-        public static string dESSSle51(int id)
+        public static string Lookup(int id)
         {
             return id.ToString();
         }
-    }
-}
 
-namespace g7SSggyoE
-{
-    public static class fwIi0ZcbvJ5irEtr
-    {
-        public static string wwFnvmcP129(string s)
+        public static string Lookup(string key)
         {
-            return s;
-        }
-    }
-}
-
-namespace CopyPP
-{
-    public static class StringTable
-    {
-        public static string Get(int id)
-        {
-            return id.ToString();
+            return key;
         }
     }
 }
