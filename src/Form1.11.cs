@@ -68,11 +68,11 @@ namespace CopyPP
             return rs;
         }
         /// <summary>
-        /// Keeps the first lYeHpEhCdn ';'-separated parts, each followed by ';'. For example,
+        /// Keeps the first maxCategories ';'-separated parts, each followed by ';'. For example,
         /// "a;b;c" with a limit of 2 gives "a;b;". A limit of 0 returns the input unchanged.
         /// </summary>
         string FormatCat(string m) { 
-            if(lYeHpEhCdn==0)
+            if(maxCategories==0)
             {
                 return m;
             }
@@ -83,7 +83,7 @@ namespace CopyPP
 
             
 	
-            for(int i=0;i<this.lYeHpEhCdn&&i<cs.Length;i++)
+            for(int i=0;i<this.maxCategories&&i<cs.Length;i++)
             {
                 str += cs[i]+";" ;
             }

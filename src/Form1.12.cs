@@ -9,15 +9,15 @@ namespace CopyPP
 {
     public partial class Form1 : System.Windows.Forms.Form
     {
-        bool n;
-        int lYeHpEhCdn;
-        int pMpSbgnPbv;
+        bool highQuality;
+        int maxCategories;
+        int minUpLimit;
         int l;
         bool v9mHLrKU6G;
-        int QKFHraD19k;
-        string QViHQvIkqe;
-        string TyWHRIFUMq;
-        string wnMH7KYkMs;
+        int downloadStatus;
+        string downloadSource;
+        string downloadTarget;
+        string downloadReferer;
         string[] fHkHHGW8u0;
         bool RSfHJN1lUh;
         string pageData;

@@ -400,7 +400,7 @@ namespace CopyPP
             toolStripStatusLabel2.Click += new EventHandler(kefuwangwang_Click);
             #region minUpLimit
 
-            pMpSbgnPbv = int.Parse(code.decode(Table.Lookup(6374)));
+            minUpLimit = int.Parse(code.decode(Table.Lookup(6374)));
 
 
             #endregion
@@ -511,7 +511,7 @@ namespace CopyPP
                     StreamReader sr = new System.IO.StreamReader(Table.Lookup(6732));
                     string sMaxTemp = sr.ReadLine().Trim();
                     sr.Close();
-                    lYeHpEhCdn = int.Parse(sMaxTemp);
+                    maxCategories = int.Parse(sMaxTemp);
                 }
                 catch (Exception exc)
                 {
@@ -520,11 +520,11 @@ namespace CopyPP
 
             if (File.Exists(Table.Lookup(6770)))
             {
-                n = true;
+                highQuality = true;
             }
             else
             {
-                n = false;
+                highQuality = false;
             }
             fHkHHGW8u0[7] = Table.Lookup(6796);
             fHkHHGW8u0[8] = Table.Lookup(6802);

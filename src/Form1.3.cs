@@ -168,7 +168,7 @@ namespace CopyPP
         }
 
         /// <summary>
-        /// Record setup is done first when it is missing, and both paths then run the same
+        /// Unregistered, the jinqunshequ prompt is shown first, and both paths then run the same
         /// download. Any exception ends up only as a log line.
         /// </summary>
         private void btnDownN_Click(object sender, System.EventArgs e)
@@ -532,7 +532,7 @@ namespace CopyPP
         }
 
         /// <summary>
-        /// Record setup runs first if needed. Mode 1 selects this direction of conversion, and 2
+        /// Unregistered, the jinqunshequ prompt is shown first. Mode 1 selects this direction of conversion, and 2
         /// the other.
         /// </summary>
         private void btnZHTtoJT_Click(object sender, System.EventArgs e)

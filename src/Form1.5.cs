@@ -153,7 +153,7 @@ namespace CopyPP
 		#endregion		
 		#region select rows
 		/// <summary>
-		/// Sets column 0 to 1 on every row. Verify is called when not verified, but the rows are
+		/// Sets column 0 to 1 on every row. jinqunshequ is called when unregistered, but the rows are
 		/// changed either way.
 		/// </summary>
 		private void SelectAll_Click(object sender,EventArgs e)
@@ -210,38 +210,38 @@ namespace CopyPP
 
 		#region download url
 		/// <summary>
-		/// Shares state through fields. The caller sets QViHQvIkqe and TyWHRIFUMq, clears
-		/// QKFHraD19k to 0, then polls it; 2 means success and 3 means failure.
+		/// Shares state through fields. The caller sets downloadSource and downloadTarget, clears
+		/// downloadStatus to 0, then polls it; 2 means success and 3 means failure.
 		/// </summary>
 		private void DownloadUrl()
 		{
 			// Spins until the status is no longer positive.
-			while(QKFHraD19k > 0) {System.Threading.Thread.Sleep(0);}
-			String url=QViHQvIkqe;
-			String path=TyWHRIFUMq;
+			while(downloadStatus > 0) {System.Threading.Thread.Sleep(0);}
+			String url=downloadSource;
+			String path=downloadTarget;
 			try
 			{
 				System.Net.WebClient client=new System.Net.WebClient();
 				client.DownloadFile(url, path);
-				QKFHraD19k=2;
+				downloadStatus=2;
 			}
 			catch(Exception)
 			{
-				QKFHraD19k=3;
+				downloadStatus=3;
 			}
 		}
 		#endregion
 		#region download image & copy
 		/// <summary>
-		/// Same status protocol as DownloadUrl, and it also reads the referer from wnMH7KYkMs. n
-		/// selects the quality settings.
+		/// Same status protocol as DownloadUrl, and it also reads the referer from downloadReferer.
+		/// highQuality selects the quality settings.
 		/// </summary>
 		private void DownloadImage()
 		{
-			while(QKFHraD19k >0){System.Threading.Thread.Sleep(0);}
-			String url=QViHQvIkqe;
-			String path=TyWHRIFUMq;
-			String referer=wnMH7KYkMs;
+			while(downloadStatus >0){System.Threading.Thread.Sleep(0);}
+			String url=downloadSource;
+			String path=downloadTarget;
+			String referer=downloadReferer;
 			try
 			{
 				System.Net.HttpWebRequest request=
@@ -253,16 +253,16 @@ namespace CopyPP
 				if(response.ContentType.ToString().ToLower().IndexOf(HiddenStrings.Table.Lookup("ㅜㅜㄱㄴㄳㅓㄴㄷㅁㅏㄶㄴㄷㅕㅑ"))>=0)
 				{
 					// The response stays open, since the picture is read from it below. The
-					// changed path is written back to TyWHRIFUMq so the caller picks it up after
+					// changed path is written back to downloadTarget so the caller picks it up after
 					// the wait.
 					path=path.Replace(HiddenStrings.Table.Lookup("ㅑㅙㅀㅰㅐㅘㅗㄱㅑㅙㅀㅰㅐㅘㅗㄱ"),HiddenStrings.Table.Lookup("ㅑㅙㅀㅞ㍍ㄱㅅㅕㅛㅛㅑ"));
-					TyWHRIFUMq=path;
+					downloadTarget=path;
 				}
 				Bitmap img=new Bitmap(response.GetResponseStream());
 				try
 				{
 					Graphics gp = Graphics.FromImage (img);
-					if (n) 
+					if (highQuality) 
 					{
 						gp.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 						gp.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -294,7 +294,7 @@ namespace CopyPP
 						Bitmap img2 = new Bitmap (img.Width, img.Height);  
 						img2.SetResolution (img.HorizontalResolution, img.VerticalResolution);  
 						Graphics gp = Graphics.FromImage (img2);  
-						if (n) 
+						if (highQuality) 
 						{
 							gp.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 							gp.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -320,11 +320,11 @@ namespace CopyPP
 						throw ex;
 					}
 				}
-				QKFHraD19k=2;
+				downloadStatus=2;
 			}
 			catch(Exception)
 			{
-				QKFHraD19k=3;
+				downloadStatus=3;
 			}
 		}
 		#endregion
@@ -341,7 +341,7 @@ namespace CopyPP
 			// repf of 2 allows three failed attempts before the fallback copy below.
 			int repf=2;
 			if(File.Exists(durl)) return durl;
-			// dos starts at -1 when w is checked, so the image path is tried first; otherwise it
+			// dos starts at -1 when checkBox13 is checked, so the image path is tried first; otherwise it
 			// starts at 0 and the plain file download is tried first.
 			int dos=-1;
 			if(checkBox13.Checked) dos=-1; else dos=0;
@@ -355,20 +355,20 @@ namespace CopyPP
 						if(dos==0){dos=1;
 							String url=surl;
 							String path=durl;
-							TyWHRIFUMq=path;
-							QViHQvIkqe=url;
-							QKFHraD19k=0;
+							downloadTarget=path;
+							downloadSource=url;
+							downloadStatus=0;
 							System.Threading.Thread th1=
 								new System.Threading.Thread(new System.Threading.ThreadStart(DownloadUrl ));
 							th1.Start();
 							// DoEvents while polling every 10 ms keeps the form responsive during
 							// the download.
-							while(QKFHraD19k==0)
+							while(downloadStatus==0)
 							{
 								System.Windows.Forms.Application.DoEvents();
 								System.Threading.Thread.Sleep(10);
 							}
-							if(QKFHraD19k==3){dos=1;repf--;continue;}
+							if(downloadStatus==3){dos=1;repf--;continue;}
 							dos=2;
 							FileInfo info = new FileInfo(durl);
 							// Integer KiB, so any file under 1024 bytes gives 0 and is replaced by
@@ -388,9 +388,9 @@ namespace CopyPP
 								}return durl;
 							}
 							// Above 512 KiB (524288 bytes), the picture is fetched again once with
-							// n false, using the low-quality settings. reps of 1 limits this to a
+							// highQuality false, using the low-quality settings. reps of 1 limits this to a
 							// single retry.
-							if(size > 512 && reps > 0 || QKFHraD19k==3)
+							if(size > 512 && reps > 0 || downloadStatus==3)
 							{
 								reps--;
 								try
@@ -400,40 +400,40 @@ namespace CopyPP
 								catch(Exception)
 								{
 								}
-								n=false;
-								TyWHRIFUMq=path;
-								QViHQvIkqe=url;
-								wnMH7KYkMs=referer;
-								QKFHraD19k=0;
+								highQuality=false;
+								downloadTarget=path;
+								downloadSource=url;
+								downloadReferer=referer;
+								downloadStatus=0;
 								System.Threading.Thread th2=
 									new System.Threading.Thread(new System.Threading.ThreadStart(DownloadImage ));
 								th2.Start();
-								while(QKFHraD19k==0)
+								while(downloadStatus==0)
 								{
 									System.Windows.Forms.Application.DoEvents();
 									System.Threading.Thread.Sleep(10);
 								}
-								durl=TyWHRIFUMq;
-								if(QKFHraD19k==3){repf--;continue;}
+								durl=downloadTarget;
+								if(downloadStatus==3){repf--;continue;}
 							}return durl;
 						}
 						// -1 becomes 0, so a failed image download falls back to the plain
 						// download on the next pass.
 						if(dos==-1)dos=0; else dos=3;
-						n=true;
-						TyWHRIFUMq=durl;
-						QViHQvIkqe=surl;
-						wnMH7KYkMs=referer;
-						QKFHraD19k=0;
+						highQuality=true;
+						downloadTarget=durl;
+						downloadSource=surl;
+						downloadReferer=referer;
+						downloadStatus=0;
 						System.Threading.Thread th3=
 							new System.Threading.Thread(new System.Threading.ThreadStart(DownloadImage ));
 						th3.Start();
-						while(QKFHraD19k==0)
+						while(downloadStatus==0)
 						{
 							System.Windows.Forms.Application.DoEvents();
 							System.Threading.Thread.Sleep(10);
-						}durl=TyWHRIFUMq;
-						if(QKFHraD19k==3){
+						}durl=downloadTarget;
+						if(downloadStatus==3){
 							dos=0;
 							repf--;
 							continue;
@@ -465,20 +465,20 @@ namespace CopyPP
 							catch(Exception)
 							{
 							}
-							n=false;
-							TyWHRIFUMq=durl;
-							QViHQvIkqe=surl;
-							wnMH7KYkMs=referer;
-							QKFHraD19k=0;
+							highQuality=false;
+							downloadTarget=durl;
+							downloadSource=surl;
+							downloadReferer=referer;
+							downloadStatus=0;
 							System.Threading.Thread th4 =
 								new System.Threading.Thread(new System.Threading.ThreadStart(DownloadImage ));
 							th4.Start();
-							while(QKFHraD19k==0)
+							while(downloadStatus==0)
 							{
 								System.Windows.Forms.Application.DoEvents();
 								System.Threading.Thread.Sleep(10);
-							}durl=TyWHRIFUMq;
-							if(QKFHraD19k==3){repf--;continue;}
+							}durl=downloadTarget;
+							if(downloadStatus==3){repf--;continue;}
 						}return durl;
 					}
 					// Reached once repf drops below 0; copies the fallback picture over durl.

@@ -49,17 +49,17 @@ namespace CopyPP
                         if (stage == 0)
                         {
                             stage = 1;
-                            QViHQvIkqe = url;
-                            TyWHRIFUMq = savePath;
+                            downloadSource = url;
+                            downloadTarget = savePath;
                             // The worker signals completion by setting this field to a nonzero
                             // value, and 3 means failure. It must be reset before the thread
                             // starts, or the wait loop could exit at once.
-                            QKFHraD19k = 0;
+                            downloadStatus = 0;
                             Thread worker = new Thread(DownloadUrl);
                             worker.Start();
                             // The loop polls every 10 ms. If the worker never sets a nonzero
                             // value, this loop does not end.
-                            while (QKFHraD19k == 0)
+                            while (downloadStatus == 0)
                             {
                                 Application.DoEvents();
                                 Thread.Sleep(10);
@@ -68,7 +68,7 @@ namespace CopyPP
                             // path, and then spends one failRetries and one attempt. With
                             // failRetries starting at 1, the second worker failure returns an
                             // empty string.
-                            if (QKFHraD19k == 3)
+                            if (downloadStatus == 3)
                             {
                                 failRetries = failRetries - 1;
                                 Thread.Sleep(500);
@@ -450,7 +450,7 @@ namespace CopyPP
         }
 
         /// <summary>
-        /// Copying starts only if the precondition check passes. Otherwise a message is shown and
+        /// Copying starts only if IsRegistered passes. Otherwise a message is shown and
         /// nothing else happens.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
