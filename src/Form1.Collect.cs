@@ -75,8 +75,7 @@ namespace CopyPP
                 // The output is UTF-16 and overwrites any existing file. Every early exit below
                 // must close this writer.
                 StreamWriter streamWriter = new StreamWriter(fileName, false, encoding);
-                string header = Table.Lookup(16464);
-                streamWriter.WriteLine(header);
+                streamWriter.WriteLine(Table.Lookup(16464));
                 int itemIndex = 1;
                 // The markup defaults to 0 and the rate to 1, which together leave prices
                 // unchanged; unreadable input falls back to these values.
@@ -127,8 +126,7 @@ namespace CopyPP
                     Thread.Sleep(1000);
                     string title = (dataGrid1.DataSource as DataTable).Rows[row][2].ToString();
                     title = FormatTitle(title);
-                    string url = (dataGrid1.DataSource as DataTable).Rows[row][1].ToString();
-                    string itemUrl = url;
+                    string itemUrl = (dataGrid1.DataSource as DataTable).Rows[row][1].ToString();
                     string itemId = "";
                     // Duplicate check: the item id is the text after a marker in the URL, cut at a
                     // second marker, and the lookup is quoted by doubling single quotes. A
@@ -310,7 +308,7 @@ namespace CopyPP
                         fileBase = fileBase.Substring(0, fileBase.IndexOf(Table.Lookup(18384)));
                         string folderName = "";
                         string baseName = fileBase;
-                        match = Regex.Match(url, Table.Lookup(18390), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                        match = Regex.Match(itemUrl, Table.Lookup(18390), RegexOptions.IgnoreCase | RegexOptions.Singleline);
                         if (match.Success)
                         {
                             folderName = match.Groups[1].Value;

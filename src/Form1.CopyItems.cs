@@ -56,8 +56,7 @@ namespace CopyPP
 				fPutLineForMsg("请复制要发布的源代码!",1);
 				return;
 			}
-			string allText=sourceCode;
-			string[] lines=allText.Split('\n');
+			string[] lines=sourceCode.Split('\n');
 			int linkCount=0;
 			// This loop only confirms that at least one product link is present. It stops at the
 			// first match, and the lines it does not reach stay untrimmed.
@@ -106,8 +105,7 @@ namespace CopyPP
 					UnicodeEncoding encoding=new UnicodeEncoding();
 					StreamWriter writer=new StreamWriter(saveFileName,false, encoding);
 
-					string header=csvHeader;
-					writer.WriteLine (header);
+					writer.WriteLine(csvHeader);
 
 
 					int retry=5;
@@ -149,8 +147,7 @@ namespace CopyPP
 							System.Threading.Thread.Sleep(500);
 
 							String itemUrl=lines[i].Trim();
-							String line=lines[i];
-							string url=line;
+							string url=lines[i];
 							//检查发布过的产品
 							string productId="";
 							if (checkBox1.Checked)
@@ -535,7 +532,6 @@ namespace CopyPP
 								
 								
 								Application.DoEvents();
-								html.IndexOf(@"奖");
 
 
 								Application.DoEvents();

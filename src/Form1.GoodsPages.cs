@@ -57,7 +57,7 @@ namespace CopyPP
 					{
 						step=3;
 						nextPage=html.Substring(0,pos);
-						nextPage=nextPage.Substring(nextPage.LastIndexOf(HiddenStrings.Table.Lookup("ㅂㅐㅓㅜㅃㅐㅅㅘㅗㅕㅛㄷㅑㅔㄸ").ToString()));
+						nextPage=nextPage.Substring(nextPage.LastIndexOf(HiddenStrings.Table.Lookup("ㅂㅐㅓㅜㅃㅐㅅㅘㅗㅕㅛㄷㅑㅔㄸ")));
 						// When this marker is present the next-page link is discarded, which ends
 						// the paging.
 						if(nextPage.IndexOf(HiddenStrings.Table.Lookup("ㅈㄱㄱㅜㄲㄱㅃㄸㅆㄷㅔㄸㄴㄳㅓㅔㅃㅏㅂ"))> 0) nextPage=""; else nextPage=nextPage.Substring(0,nextPage.IndexOf(HiddenStrings.Table.Lookup("ㄷㅆㅝㅂㅆㄱㅘㅄㅑㅏㄶㅚㅓㅔㄸㄴㅏㅛㅛㅒㄷㅒㅛㅑ")));
@@ -373,7 +373,7 @@ namespace CopyPP
 							FileInfo info = new FileInfo(durl);
 							// Integer KiB, so any file under 1024 bytes gives 0 and is replaced by
 							// the fallback picture.
-							long size=info.Length/1024;
+							long size=info.Length/KiloBytes;
 							if(size==0)
 							{
 								try
@@ -440,7 +440,7 @@ namespace CopyPP
 						}
 						// Same size rules as the plain-download branch.
 						FileInfo info2 = new FileInfo(durl);
-						long size2=info2.Length/1024;
+						long size2=info2.Length/KiloBytes;
 						if(size2==0)
 						{
 							try

@@ -85,7 +85,7 @@ namespace CopyPP
                             // Integer division means a file under 1024 bytes counts as 0 KB and is
                             // treated as failed. For example, 900 bytes gives 0, and 1500 bytes
                             // gives 1.
-                            long sizeKb = fileInfo.Length / 1024;
+                            long sizeKb = fileInfo.Length / KiloBytes;
                             if (sizeKb == 0)
                             {
                                 return "";

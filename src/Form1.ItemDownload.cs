@@ -493,11 +493,10 @@ namespace CopyPP
             db.Close();
             // This reuses the same command object. The parameters must be cleared first, or the
             // select's parameter would be sent along with the insert's two.
-            OleDbCommand dbcmd2 = dbcmd;
-            dbcmd2.CommandText = "insert into comType(fCode,fName) values(?,?)";
-            dbcmd2.Parameters.Clear();
-            dbcmd2.Parameters.AddWithValue("?", Code);
-            dbcmd2.Parameters.AddWithValue("?", Name);
+            dbcmd.CommandText = "insert into comType(fCode,fName) values(?,?)";
+            dbcmd.Parameters.Clear();
+            dbcmd.Parameters.AddWithValue("?", Code);
+            dbcmd.Parameters.AddWithValue("?", Name);
             db.ExecuteCmdNonQuery(dbcmd);
             this.treeView1.Nodes.Add(new TreeNode(Code));
 
