@@ -20,8 +20,8 @@ namespace CopyPP
 
         /// <summary>
         /// Splits page text into "$label$value" fields and matches each field against the rule
-        /// tables. Returns three strings: kk[0] holds matched categories, kk[1] holds details and
-        /// kk[2] holds plans. The state column of each field records how far it got, from 0
+        /// tables. Returns three strings: results[0] holds matched categories, results[1] holds details and
+        /// results[2] holds plans. The state column of each field records how far it got, from 0
         /// (unmatched value) through 7.
         /// </summary>
         private string[] ParseItemData(string m, string sheetName, int mode)
@@ -49,9 +49,9 @@ namespace CopyPP
             }
             m=m.Replace("<del>","<");
 
-            // strOK keeps a snapshot of the text before the label rewrites. The final "推广须知"
+            // originalText keeps a snapshot of the text before the label rewrites. The final "推广须知"
             // checks search this copy, not the changed m.
-            string strOK=m.Substring(0);
+            string originalText=m;
             DataBase dba = new DataBase();
             OleDbCommand cmd = new OleDbCommand();
 
@@ -60,15 +60,15 @@ namespace CopyPP
                 cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"'";
                 dba.Open();
                 OleDbDataReader rd=dba.ExecuteCmd4Reader(cmd);
-                int reb=0;
-                // reb becomes 1 when the sheet already has rows. With 0, the rows for this sheet
+                int sheetHasRows=0;
+                // sheetHasRows becomes 1 when the sheet already has rows. With 0, the rows for this sheet
                 // are copied in from 宝贝.xls first.
                 if(rd.Read()){
-                	reb=1;
+                	sheetHasRows=1;
                 }
                 rd.Close();
                 dba.Close();
-                if(reb==0){
+                if(sheetHasRows==0){
                 	// These four copy statements must run in this order. Copy宝贝 runs after them
                 	// and relies on the rows they copied.
                 	cmd.CommandText = "SELECT * INTO 工作表格 IN '' 'Excel 8.0;hdr=yes;database=宝贝.xls' FROM [工作表格$] WHERE [工作表]='"+SqlValue(sheetName)+"'";
@@ -93,197 +93,197 @@ namespace CopyPP
                     }
             }
             
-            string[] kk=new string[]{"","",""};
-            int gh=0;
+            string[] results=new string[]{"","",""};
+            int parseStep=0;
             // The spaced form of the title label is collapsed so the "$宝贝标题" search below can find
             // it.
             m=m.Replace("宝贝  标  题","宝贝标题");
-             gh=111;
-            int intMCount=CountItems(m);
-            gh=110;
-            // bbArray has one slot per counted item. ge is the next free slot, and every later
-            // loop only reads indexes below ge.
-            string[][] bbArray = new string[intMCount][];
-            int ge=0;
+             parseStep=111;
+            int maxFieldCount=CountItems(m);
+            parseStep=110;
+            // itemFields has one slot per counted item. fieldCount is the next free slot, and every later
+            // loop only reads indexes below fieldCount.
+            string[][] itemFields = new string[maxFieldCount][];
+            int fieldCount=0;
             try{
-            int imId=m.IndexOf("$宝贝标题");
-            gh=1;
+            int markerPos=m.IndexOf("$宝贝标题");
+            parseStep=1;
             // The loop continues while the marker is found past index 0. A marker at index 0 is
             // never processed, and neither is a missing one.
-            while (imId > 0)
+            while (markerPos > 0)
             {
-                m = m.Substring(imId);
-                // The text is consumed forward: m is cut past the next '$'. mData is the part up
+                m = m.Substring(markerPos);
+                // The text is consumed forward: m is cut past the next '$'. fieldText is the part up
                 // to the '$' after the next one, which holds "label$value".
-                gh=2;m= m.Substring(m.IndexOf("$")+1);
-                gh=3;
-                string mData = m.Substring(0, m.IndexOf("$", m.IndexOf("$")+1));
-                gh=4;
-                int imId0 = mData.IndexOf("$");
-                gh=5;
-                string m0 = mData.Substring(0, imId0).Trim();
-                gh=6;
-                string m1 = mData.Substring(imId0+1).Replace("%", "").Trim();
-                gh=7;
-                if(m1.StartsWith("cs"))
+                parseStep=2;m= m.Substring(m.IndexOf("$")+1);
+                parseStep=3;
+                string fieldText = m.Substring(0, m.IndexOf("$", m.IndexOf("$")+1));
+                parseStep=4;
+                int separatorPos = fieldText.IndexOf("$");
+                parseStep=5;
+                string fieldLabel = fieldText.Substring(0, separatorPos).Trim();
+                parseStep=6;
+                string fieldValue = fieldText.Substring(separatorPos+1).Replace("%", "").Trim();
+                parseStep=7;
+                if(fieldValue.StartsWith("cs"))
                 {
                 	// A value that starts with "cs" loses its first six characters. A value
                 	// shorter than six characters throws here, and the outer catch logs it with
-                	// gh=7.
-                	m1=m1.Substring(6);
+                	// parseStep=7.
+                	fieldValue=fieldValue.Substring(6);
                 }
-                gh=8;
-                if (sheetName.Equals("宝贝总数") && m0.IndexOf("合计")>=0)
+                parseStep=8;
+                if (sheetName.Equals("宝贝总数") && fieldLabel.IndexOf("合计")>=0)
                 {
-                    // Skipped fields move imId to the next bare '$' and not to "$宝贝标题". The next
+                    // Skipped fields move markerPos to the next bare '$' and not to "$宝贝标题". The next
                     // pass then starts from whatever field comes after it.
-                    imId = m.IndexOf("$");
+                    markerPos = m.IndexOf("$");
                     continue;
                 }
                 if (mode == 1)
                 {
                     // In mode 1 these labels are dropped. The two 7-day counts are dropped only
                     // while checkBox1 is unchecked.
-                    if (m0.Equals("今日降价") || m0.Equals("即将下架") || (!checkBox1.Checked && (m0.Equals("7日收藏") || m0.Equals("7日售出"))) || (m0.Equals("7日收入") || m0.Equals("7日推广费")))
+                    if (fieldLabel.Equals("今日降价") || fieldLabel.Equals("即将下架") || (!checkBox1.Checked && (fieldLabel.Equals("7日收藏") || fieldLabel.Equals("7日售出"))) || (fieldLabel.Equals("7日收入") || fieldLabel.Equals("7日推广费")))
                     {
-                    gh=10;
-                        imId = m.IndexOf("$");
+                    parseStep=10;
+                        markerPos = m.IndexOf("$");
                         continue;
                     }
                 }
-                if (sheetName.Equals("推广须知") && m0.IndexOf("出价")>=0)
+                if (sheetName.Equals("推广须知") && fieldLabel.IndexOf("出价")>=0)
                 {
-                gh=11;
-                    // "出价" and "商家自编号" fields are not stored, so ge does not grow for them.
-                    imId = m.IndexOf("$");
-                }else if (m0.IndexOf("商家自编号")>=0)
+                parseStep=11;
+                    // "出价" and "商家自编号" fields are not stored, so fieldCount does not grow for them.
+                    markerPos = m.IndexOf("$");
+                }else if (fieldLabel.IndexOf("商家自编号")>=0)
                 {
-                gh=12;
-                    imId = m.IndexOf("$");
+                parseStep=12;
+                    markerPos = m.IndexOf("$");
                 }
                 else
                 {
-                gh=13;
-                    if (m0.IndexOf("<table>")>= 0)
+                parseStep=13;
+                    if (fieldLabel.IndexOf("<table>")>= 0)
                     {
-                        m1 = m1.Replace("<table>", "").Replace("<tr>", "").Trim();
+                        fieldValue = fieldValue.Replace("<table>", "").Replace("<tr>", "").Trim();
                     }
                     else
                     {
-                        m1 = m1.Replace("<table><tr>", "").Trim();
+                        fieldValue = fieldValue.Replace("<table><tr>", "").Trim();
                     }
-                    gh=14;
+                    parseStep=14;
                     // Each entry holds three slots: [0] is the label, [1] is the cleaned value and
                     // [2] is the state code as a string.
-                    bbArray[ge]=new string[3];
-                    bbArray[ge][0] = m0.Replace("※", "");
-                    gh=20;
-                    bbArray[ge][1]=FormatValue(m1.Replace("&nbsp;&nbsp;&nbsp;", " ").Replace("</td><td>", " ").Replace("<tr>", " ")).Replace("&nbsp;", "").Replace("&nbsp", "");
-                    gh=21;
+                    itemFields[fieldCount]=new string[3];
+                    itemFields[fieldCount][0] = fieldLabel.Replace("※", "");
+                    parseStep=20;
+                    itemFields[fieldCount][1]=FormatValue(fieldValue.Replace("&nbsp;&nbsp;&nbsp;", " ").Replace("</td><td>", " ").Replace("<tr>", " ")).Replace("&nbsp;", "").Replace("&nbsp", "");
+                    parseStep=21;
                     // Any value still holding a closing anchor tag is blanked, whichever branch is
                     // taken.
-                    if (bbArray[ge][1].IndexOf("</a")>= 0)
+                    if (itemFields[fieldCount][1].IndexOf("</a")>= 0)
                     {
-                        if (bbArray[ge][1] == "</a>")
+                        if (itemFields[fieldCount][1] == "</a>")
                         {
-                            bbArray[ge][1] = "";
+                            itemFields[fieldCount][1] = "";
                         }
                         else
                         {
-                            bbArray[ge][1] = "";
+                            itemFields[fieldCount][1] = "";
                         }
                     }
-                    gh=150;
+                    parseStep=150;
                     if (sheetName.Equals("新宝贝"))
                     {
-                        if (bbArray[ge][0].IndexOf("基本信息")>= 0 && bbArray[ge][1].Equals("基本信息"))
+                        if (itemFields[fieldCount][0].IndexOf("基本信息")>= 0 && itemFields[fieldCount][1].Equals("基本信息"))
                         {
-                            bbArray[ge][1] = ("基本信息*");
+                            itemFields[fieldCount][1] = ("基本信息*");
                         }
                     }
                     else if(sheetName.Equals("推广须知") || sheetName.Equals("搜索优化"))
                     {
-                        if (bbArray[ge][0].IndexOf("http://www.taobao.com/go/chn/tbk_app/selepreview.php")>= 0)
+                        if (itemFields[fieldCount][0].IndexOf("http://www.taobao.com/go/chn/tbk_app/selepreview.php")>= 0)
                         {
-                            bbArray[ge][0] = bbArray[ge][0].Replace("http://www.taobao.com/go/chn/tbk_app/selepreview.php", "");
-                        }else if (bbArray[ge][0].IndexOf(".asp")>= 0)
+                            itemFields[fieldCount][0] = itemFields[fieldCount][0].Replace("http://www.taobao.com/go/chn/tbk_app/selepreview.php", "");
+                        }else if (itemFields[fieldCount][0].IndexOf(".asp")>= 0)
                         {
-                            bbArray[ge][1] = bbArray[ge][1] + ".asp";
+                            itemFields[fieldCount][1] = itemFields[fieldCount][1] + ".asp";
                         }
                     }
-                    gh=15;
+                    parseStep=15;
                     // State starts at "0" for a non-empty value and "1" for an empty one. On the
-                    // "工作表格" sheet an empty value becomes "4" and also adds ☆ to kk[0].
-                    if(bbArray[ge][1].Length>0)
+                    // "工作表格" sheet an empty value becomes "4" and also adds ☆ to results[0].
+                    if(itemFields[fieldCount][1].Length>0)
                     {
-                        bbArray[ge][2] = "0";
+                        itemFields[fieldCount][2] = "0";
                     }else{
-                        bbArray[ge][2] = "1";
+                        itemFields[fieldCount][2] = "1";
                     }
-                    gh=16;
+                    parseStep=16;
                     if (sheetName.Equals("工作表格")){
-                    	if(bbArray[ge][1].Trim().Equals("")){
-                       		kk[0]+=("☆");
-                    		bbArray[ge][2] = "4";
+                    	if(itemFields[fieldCount][1].Trim().Equals("")){
+                       		results[0]+=("☆");
+                    		itemFields[fieldCount][2] = "4";
                 		}
-                    }else if (sheetName.Equals("宝贝总数") && bbArray[ge][0].IndexOf("速卖通") >= 0)
+                    }else if (sheetName.Equals("宝贝总数") && itemFields[fieldCount][0].IndexOf("速卖通") >= 0)
                     {
-                        bbArray[ge][1] += ("小时");
+                        itemFields[fieldCount][1] += ("小时");
                     }else if (sheetName.Equals("机会宝贝原因") || sheetName.Equals("出售中宝贝原因") || sheetName.Equals("闲置宝贝原因") || sheetName.Equals("24小时已下架"))
                     {
-                        if(bbArray[ge][0].IndexOf("计划禁限状态")>=0)
+                        if(itemFields[fieldCount][0].IndexOf("计划禁限状态")>=0)
                         {
-                            bbArray[ge][1] += ("原因");
-                            bbArray[ge][1]=bbArray[ge][1].Replace("计划不足","").Replace("计划情况","");
+                            itemFields[fieldCount][1] += ("原因");
+                            itemFields[fieldCount][1]=itemFields[fieldCount][1].Replace("计划不足","").Replace("计划情况","");
                         }
                     }
                     
-                    gh=17;
-                    if (bbArray[ge][0].IndexOf("卖家服务") >= 0)
+                    parseStep=17;
+                    if (itemFields[fieldCount][0].IndexOf("卖家服务") >= 0)
                     {
-                        bbArray[ge][0] = "开通卖家服务";
+                        itemFields[fieldCount][0] = "开通卖家服务";
                     }
-                    else if (bbArray[ge][0].IndexOf("品牌设置") >= 0)
+                    else if (itemFields[fieldCount][0].IndexOf("品牌设置") >= 0)
                     {
-                    gh=18;
-                        bbArray[ge][0] = "指数品牌共享";
-                        if (bbArray[ge][1].IndexOf("元)")>0)
+                    parseStep=18;
+                        itemFields[fieldCount][0] = "指数品牌共享";
+                        if (itemFields[fieldCount][1].IndexOf("元)")>0)
                         {
-                            bbArray[ge][1] = bbArray[ge][1].Substring(0, bbArray[ge][1].IndexOf("元)"));
+                            itemFields[fieldCount][1] = itemFields[fieldCount][1].Substring(0, itemFields[fieldCount][1].IndexOf("元)"));
                         }
                     }
-                    else if (bbArray[ge][0].IndexOf("一肆零柒贰伍捌") > 0)
+                    else if (itemFields[fieldCount][0].IndexOf("一肆零柒贰伍捌") > 0)
                     {
-                    gh=19;
-                        if (bbArray[ge][1].IndexOf("(安全")>0)
+                    parseStep=19;
+                        if (itemFields[fieldCount][1].IndexOf("(安全")>0)
                         {
-                            bbArray[ge][1] = bbArray[ge][1].Replace("(安全", "");
+                            itemFields[fieldCount][1] = itemFields[fieldCount][1].Replace("(安全", "");
                         }
                     }
-                    ge++;
-                gh=9;
+                    fieldCount++;
+                parseStep=9;
                     // Only stored fields search for the next title marker. This is what ends the
                     // loop once none remain.
-                    imId = m.IndexOf("$宝贝标题");
+                    markerPos = m.IndexOf("$宝贝标题");
                 }
             }
-            gh=1000;
-            string strBBC="";
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=1000;
+            string planName="";
+            for (int gg = 0; gg < fieldCount; gg++)
             {
                 // Pass 1, which runs only when today is 1. A value with a rule in 属性表格 is promoted
-                // from 0 to 3 and adds the rule to kk[0], kk[1] and kk[2].
-                if (bbArray[gg][2].Equals("0") && today==1)
+                // from 0 to 3 and adds the rule to results[0], results[1] and results[2].
+                if (itemFields[gg][2].Equals("0") && today==1)
                 {
                     dba.Open();
-                    cmd.CommandText = "SELECT 属性原则 FROM 属性表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(bbArray[gg][0])+"'";
+                    cmd.CommandText = "SELECT 属性原则 FROM 属性表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(itemFields[gg][0])+"'";
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        kk[0] += (rd.GetString(0)+" ");
-                        kk[2] += (rd.GetString(0) + "☆");
-                        kk[1] += bbArray[gg][1]+"☆";
-                        bbArray[gg][2] = "3";
+                        results[0] += (rd.GetString(0)+" ");
+                        results[2] += (rd.GetString(0) + "☆");
+                        results[1] += itemFields[gg][1]+"☆";
+                        itemFields[gg][2] = "3";
                         rd.Close();
                         dba.Close();
                     }else{
@@ -293,23 +293,23 @@ namespace CopyPP
 
                 }
             }
-            gh=2000;
+            parseStep=2000;
             string strGO="http://bao.taobao.com/go/chn/bsp/item_detail.php?id=";
             string strGO0="http://item.taobao.com/auction/item_detail_0_p.jhtml?id=";
-            for (int gg = 0; gg < ge; gg++)
+            for (int gg = 0; gg < fieldCount; gg++)
             {
-                if (bbArray[gg][2].Equals("0"))
+                if (itemFields[gg][2].Equals("0"))
                 {
                     // strGO starts with another host, so the first branch never runs on entry. The
                     // else branch sets strGO to "0" after the first query, which changes the
                     // exclusions used for later fields.
                     if(strGO.StartsWith("http://dc.taobao.com"))
                     {
-                        cmd.CommandText = "SELECT bboss_user_id,商旺url FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(bbArray[gg][0])+"' AND sheetUploadTime='"+SqlValue(bbArray[gg][1])+"' ORDER BY sheetUploadTime DESC";
+                        cmd.CommandText = "SELECT bboss_user_id,商旺url FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(itemFields[gg][0])+"' AND sheetUploadTime='"+SqlValue(itemFields[gg][1])+"' ORDER BY sheetUploadTime DESC";
                     }
                     else
                     {
-                        cmd.CommandText = "SELECT bboss_user_id,商旺url FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(bbArray[gg][0])+"' AND sheetUploadTime='"+SqlValue(bbArray[gg][1])+"' AND 工作表='"+SqlValue(sheetName)+"' AND 商旺url<>'"+SqlValue(strGO0)+"' AND bboss_user_id<>'"+SqlValue(strGO)+"' ORDER BY sheetUploadTime DESC";
+                        cmd.CommandText = "SELECT bboss_user_id,商旺url FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(itemFields[gg][0])+"' AND sheetUploadTime='"+SqlValue(itemFields[gg][1])+"' AND 工作表='"+SqlValue(sheetName)+"' AND 商旺url<>'"+SqlValue(strGO0)+"' AND bboss_user_id<>'"+SqlValue(strGO)+"' ORDER BY sheetUploadTime DESC";
                         strGO = "0";
                     }
                     dba.Open();
@@ -323,144 +323,144 @@ namespace CopyPP
                             strGO = rd.GetString(1);
                             strGO0 = rd.GetString(0);
                         }
-                        kk[0] += rd.GetString(0) + "=" + rd.GetString(1) + " ";
-                        bbArray[gg][2] = "1";
+                        results[0] += rd.GetString(0) + "=" + rd.GetString(1) + " ";
+                        itemFields[gg][2] = "1";
                     }
                     rd.Close();
                     dba.Close();
                 }
             }
-            gh=3000;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=3000;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
-                if (bbArray[gg][2].Equals("1"))
+                if (itemFields[gg][2].Equals("1"))
                 {
-                    cmd.CommandText = ("SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0]) + "' AND sheetUploadTime='" + SqlValue(bbArray[gg][1]) + "'");
+                    cmd.CommandText = ("SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(itemFields[gg][0]) + "' AND sheetUploadTime='" + SqlValue(itemFields[gg][1]) + "'");
                     dba.Open();
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        kk[0] += rd.GetString(0) + "=" + rd.GetString(1) + " ";
+                        results[0] += rd.GetString(0) + "=" + rd.GetString(1) + " ";
                         // From here on, a match promotes a state-1 field to 2 only when its value
                         // has no space. Values with spaces stay at 1 for the next passes.
-                        if (bbArray[gg][1].IndexOf(" ")<0)
+                        if (itemFields[gg][1].IndexOf(" ")<0)
                         {
-                            bbArray[gg][2] = "2";
+                            itemFields[gg][2] = "2";
                         }
                     }
                     rd.Close();
                     dba.Close();
                 }
             }
-            gh=3001;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=3001;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
-                if (bbArray[gg][2].Equals("1"))
+                if (itemFields[gg][2].Equals("1"))
                 {
-                    cmd.CommandText = ("SELECT * FROM 属性表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0]) + "' AND sheetUploadTime='" + SqlValue(bbArray[gg][1]) + "'");
+                    cmd.CommandText = ("SELECT * FROM 属性表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(itemFields[gg][0]) + "' AND sheetUploadTime='" + SqlValue(itemFields[gg][1]) + "'");
                     dba.Open();
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        kk[0] += rd.GetString(0) + "=" + rd.GetString(1) + " ";
-                        if (bbArray[gg][1].IndexOf(" ")<0)
+                        results[0] += rd.GetString(0) + "=" + rd.GetString(1) + " ";
+                        if (itemFields[gg][1].IndexOf(" ")<0)
                         {
-                            bbArray[gg][2] = "2";
+                            itemFields[gg][2] = "2";
                         }
                     }
                     rd.Close();
                     dba.Close();
                 }
             }
-            gh=4000;gh=6000;gh=5000;gh=7000;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=4000;parseStep=6000;parseStep=5000;parseStep=7000;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
-                if (bbArray[gg][2].Equals("1"))
+                if (itemFields[gg][2].Equals("1"))
                 {
                     // This lookup matches the value, not the label, against 宝贝标题.
-                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(bbArray[gg][1])+"'";
+                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 宝贝标题='"+SqlValue(itemFields[gg][1])+"'";
                     dba.Open();
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        kk[0] += (rd.GetString(0)+ "=" + rd.GetString(1) + " ");
-                        bbArray[gg][2] = "2";
+                        results[0] += (rd.GetString(0)+ "=" + rd.GetString(1) + " ");
+                        itemFields[gg][2] = "2";
                     }
                     rd.Close();
                     dba.Close();
                 }
 
             }
-            gh=8000;gh=9000;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=8000;parseStep=9000;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
                 // A value holding '?' is split on it, and each part is tried as an upload time.
                 // For example "a?b" queries "a" and then "b".
-                if (bbArray[gg][2].Equals("2") && bbArray[gg][1].IndexOf("?")>0)
+                if (itemFields[gg][2].Equals("2") && itemFields[gg][1].IndexOf("?")>0)
                 {
-                    string[] sh1 = Regex.Split(bbArray[gg][1], "\\?", RegexOptions.IgnoreCase);
+                    string[] sh1 = Regex.Split(itemFields[gg][1], "\\?", RegexOptions.IgnoreCase);
                     foreach(string s1 in sh1){
-                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0]) + "' AND sheetUploadTime='"+SqlValue(s1.Trim())+"'";
+                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(itemFields[gg][0]) + "' AND sheetUploadTime='"+SqlValue(s1.Trim())+"'";
                     dba.Open();
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        kk[0] += (rd.GetString(0)+ "=" + rd.GetString(1) + " ");
-                        bbArray[gg][2] = "2";
+                        results[0] += (rd.GetString(0)+ "=" + rd.GetString(1) + " ");
+                        itemFields[gg][2] = "2";
                     }
                     rd.Close();
                     dba.Close();
                     }
                 }
             }
-            gh=10000;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=10000;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
-                if (bbArray[gg][2].Equals("2") && bbArray[gg][1].IndexOf("-")>0)
+                if (itemFields[gg][2].Equals("2") && itemFields[gg][1].IndexOf("-")>0)
                 {
-                    string[] sh1 = Regex.Split(bbArray[gg][1], "-", RegexOptions.IgnoreCase);
+                    string[] sh1 = Regex.Split(itemFields[gg][1], "-", RegexOptions.IgnoreCase);
                     foreach(string s1 in sh1){
                     cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(s1.Trim()) + "'";
                     dba.Open();
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        kk[0] += (rd.GetString(0)+ "=" + rd.GetString(1) + " ");
+                        results[0] += (rd.GetString(0)+ "=" + rd.GetString(1) + " ");
                         // A value holding '-' is split, and each part is looked up as a title. The
                         // state is set to 2 whether or not the lookup matches.
-                        bbArray[gg][2] = "2";
+                        itemFields[gg][2] = "2";
                     }
-                    bbArray[gg][2] = "2";
+                    itemFields[gg][2] = "2";
                     rd.Close();
                     dba.Close();
                     }
                 }
             }
-            gh=11000;
-            gh=12000;
-            int sg=0;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=11000;
+            parseStep=12000;
+            int planAdded=0;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
-                // For each state-2 field, its plan name (strBBC) is read. Plans other than "方案 2"
+                // For each state-2 field, its plan name (planName) is read. Plans other than "方案 2"
                 // then search every field for a row of that plan.
-                if (bbArray[gg][2].Equals("2"))
+                if (itemFields[gg][2].Equals("2"))
                 {
-                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0])+"'";
+                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题='" + SqlValue(itemFields[gg][0])+"'";
                     dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     if (rd.Read())
                     {
-                        strBBC = rd.GetString(0);
+                        planName = rd.GetString(0);
                         rd.Close();
                         dba.Close();
-                        if (!strBBC.Equals("方案 2"))
+                        if (!planName.Equals("方案 2"))
                         {
                             string gridView0 = "";
                             string mtime="";
-                    for (int hh = 0; hh < ge; hh++)
+                    for (int hh = 0; hh < fieldCount; hh++)
                     {
-                        cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 方案='" + SqlValue(strBBC) + "' AND 宝贝标题='" + SqlValue(bbArray[hh][0]) + "' AND sheetUploadTime='" + SqlValue(bbArray[hh][1]) + "' ORDER BY sheetUploadTime DESC";
+                        cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 方案='" + SqlValue(planName) + "' AND 宝贝标题='" + SqlValue(itemFields[hh][0]) + "' AND sheetUploadTime='" + SqlValue(itemFields[hh][1]) + "' ORDER BY sheetUploadTime DESC";
                         dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                         OleDbDataReader rd0 = dba.ExecuteCmd4Reader(cmd);
@@ -468,10 +468,10 @@ namespace CopyPP
                         {
                             // The first field whose label and value both match the plan is marked
                             // 4, and its row and value are kept.
-                            gridView0 = rd0.GetString(0);mtime=bbArray[hh][1];
+                            gridView0 = rd0.GetString(0);mtime=itemFields[hh][1];
                             rd0.Close();
                             dba.Close();
-                            bbArray[hh][2] = "4";
+                            itemFields[hh][2] = "4";
                             break;
                         }
                         rd0.Close();
@@ -482,25 +482,25 @@ namespace CopyPP
                     if (gridView0.Length < 1)
                     {
                         gridView0 = "*";
-                        for (int hh = 0; hh < ge; hh++)
+                        for (int hh = 0; hh < fieldCount; hh++)
                         {
-                            cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 方案='" + SqlValue(strBBC) +"' AND 宝贝标题='" +SqlValue(bbArray[hh][0]) +"'";
+                            cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='"+SqlValue(sheetName)+"' AND 方案='" + SqlValue(planName) +"' AND 宝贝标题='" +SqlValue(itemFields[hh][0]) +"'";
                             dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                             OleDbDataReader rd0 = dba.ExecuteCmd4Reader(cmd);
                             if (rd0.Read())
                             {
-                                 mtime=bbArray[hh][1];
+                                 mtime=itemFields[hh][1];
                                 rd0.Close();
                                 dba.Close();
-                                bbArray[hh][2] = "5";
+                                itemFields[hh][2] = "5";
                                 break;
                             }
                             rd0.Close();
                             dba.Close();
                         }
                     }
-                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 方案<>'" + SqlValue(strBBC) + "' AND 宝贝属性='" + SqlValue(gridView0) + "' AND 宝贝标题='" + SqlValue(bbArray[gg][0]) +"' ORDER BY 日期 DESC";
+                    cmd.CommandText = "SELECT * FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 方案<>'" + SqlValue(planName) + "' AND 宝贝属性='" + SqlValue(gridView0) + "' AND 宝贝标题='" + SqlValue(itemFields[gg][0]) +"' ORDER BY 日期 DESC";
                     dba.Open();fPutLineForMsg(cmd.CommandText,3);
 
                     OleDbDataReader rd1 = dba.ExecuteCmd4Reader(cmd);
@@ -513,34 +513,34 @@ namespace CopyPP
                     }
                      rd1.Close();
                      dba.Close();
-                     kk[0] += (strPlan+" ");
-                     // sg makes sure each call adds at most one plan name to kk[2] in this pass.
-                     if (kk[2].Length < 1 && sg == 0)
+                     results[0] += (strPlan+" ");
+                     // planAdded makes sure each call adds at most one plan name to results[2] in this pass.
+                     if (results[2].Length < 1 && planAdded == 0)
                      {
-                         kk[2] = "☆" + strBBC;
-                         sg = 1;
+                         results[2] = "☆" + planName;
+                         planAdded = 1;
                      }
-                     else if (kk[2].IndexOf("☆" + strBBC) < 0 && kk[2].IndexOf("方案 2") < 0 && sg == 0)
+                     else if (results[2].IndexOf("☆" + planName) < 0 && results[2].IndexOf("方案 2") < 0 && planAdded == 0)
                      {
-                         fPutLineForMsg("kk2:" + kk[2], 3);
-                         kk[2] += "☆" + strBBC + "☆";
-                         fPutLineForMsg("kk2:" + kk[2], 3);
-                         sg = 1;
+                         fPutLineForMsg("kk2:" + results[2], 3);
+                         results[2] += "☆" + planName + "☆";
+                         fPutLineForMsg("kk2:" + results[2], 3);
+                         planAdded = 1;
                      }
-                     fPutLineForMsg("kk1:" + kk[1], 3);
-                     // mtime is added to kk[1] only when it is not already there followed by ☆, a
+                     fPutLineForMsg("kk1:" + results[1], 3);
+                     // mtime is added to results[1] only when it is not already there followed by ☆, a
                      // comma or a semicolon.
-                     if (kk[1].IndexOf("☆" + mtime + "☆") < 0 && kk[1].IndexOf("☆" + mtime + ",") < 0 && kk[1].IndexOf("☆" + mtime + ";") < 0)
+                     if (results[1].IndexOf("☆" + mtime + "☆") < 0 && results[1].IndexOf("☆" + mtime + ",") < 0 && results[1].IndexOf("☆" + mtime + ";") < 0)
                      {
-                         kk[1] += "☆" + mtime + "☆";
-                         fPutLineForMsg("kk1:" + kk[1], 3);
+                         results[1] += "☆" + mtime + "☆";
+                         fPutLineForMsg("kk1:" + results[1], 3);
                      }
-                     fPutLineForMsg("kk1:" + kk[1], 3);
-                     kk[1] = kk[1].TrimEnd(new char[]{',',';'}) + "☆" + FormatValue(bbArray[gg][0]) + "," + FormatValue(bbArray[gg][1]) + "☆";
-                     fPutLineForMsg("kk1:" + kk[1], 3);
+                     fPutLineForMsg("kk1:" + results[1], 3);
+                     results[1] = results[1].TrimEnd(new char[]{',',';'}) + "☆" + FormatValue(itemFields[gg][0]) + "," + FormatValue(itemFields[gg][1]) + "☆";
+                     fPutLineForMsg("kk1:" + results[1], 3);
                      // State 6 marks fields given a plan here. The next loop looks these up by id,
                      // using the label as the parameter.
-                     bbArray[gg][2] = "6";
+                     itemFields[gg][2] = "6";
                         }
                     }
                     else
@@ -550,15 +550,15 @@ namespace CopyPP
                     }
                 }
             }
-            for(int gg=0;gg<ge;gg++)
+            for(int gg=0;gg<fieldCount;gg++)
             {
-                if (bbArray[gg][2].Equals("6"))
+                if (itemFields[gg][2].Equals("6"))
                 {
                     // This is the only parameterised query. The parameters are cleared before and
                     // after it so that later string-built commands carry none.
                     cmd.CommandText ="SELECT * FROM 工作表格 WHERE id=?";
                     cmd.Parameters.Clear();
-                    cmd.Parameters.AddWithValue("?", bbArray[gg][0]);
+                    cmd.Parameters.AddWithValue("?", itemFields[gg][0]);
                     dba.Open();
                     OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                     cmd.Parameters.Clear();
@@ -569,22 +569,22 @@ namespace CopyPP
                         String strOK2 = rd.GetString(2);
                         rd.Close();
                         dba.Close();
-                        kk[0] += strOK0 + " ";
+                        results[0] += strOK0 + " ";
                         if (strOK1.Equals("物流主题"))
                         {
-                            if (bbArray[gg][0].IndexOf("运费") >= 0)
+                            if (itemFields[gg][0].IndexOf("运费") >= 0)
                             {
-                                // On a logistics row, freight values are put in front of kk[1] and
+                                // On a logistics row, freight values are put in front of results[1] and
                                 // all other values are appended.
-                                kk[1] = "☆" + FormatValue(bbArray[gg][1]) + kk[1].TrimEnd(new char[]{';',','});
+                                results[1] = "☆" + FormatValue(itemFields[gg][1]) + results[1].TrimEnd(new char[]{';',','});
                             }
                             else
                             {
-                                kk[1] = kk[1].TrimEnd(new char[]{';',','}) + "☆" + FormatValue(bbArray[gg][1]) + "☆";
+                                results[1] = results[1].TrimEnd(new char[]{';',','}) + "☆" + FormatValue(itemFields[gg][1]) + "☆";
                             }
                             if (!strOK0.Equals("方案 2"))
                             {
-                                kk[2] = kk[2].TrimEnd(new char[]{';',','}) + "☆" + strOK0 + "☆";
+                                results[2] = results[2].TrimEnd(new char[]{';',','}) + "☆" + strOK0 + "☆";
                             }
                         }
                         else
@@ -600,22 +600,22 @@ namespace CopyPP
                             }
                             rd0.Close();
                             dba0.Close();
-                            kk[1] = kk[1].TrimEnd(new char[]{';',','}) + "☆" + strInfo + FormatValue(bbArray[gg][0]) + "," + FormatValue(bbArray[gg][1]) + "☆";
-                            // strBBC here is the last plan read in the earlier loop, not a value
+                            results[1] = results[1].TrimEnd(new char[]{';',','}) + "☆" + strInfo + FormatValue(itemFields[gg][0]) + "," + FormatValue(itemFields[gg][1]) + "☆";
+                            // planName here is the last plan read in the earlier loop, not a value
                             // from this row.
-                            if (!strBBC.Equals("方案 2"))
+                            if (!planName.Equals("方案 2"))
                             {
-                                if (kk[2].Length < 1)
+                                if (results[2].Length < 1)
                                 {
-                                    kk[2] = "☆" + kk[2] + strBBC;
+                                    results[2] = "☆" + results[2] + planName;
                                 }
                                 else
                                 {
-                                    kk[2] += strBBC + "☆";
+                                    results[2] += planName + "☆";
                                 }
                             }
                         }
-                        bbArray[gg][2] = "3";
+                        itemFields[gg][2] = "3";
                     }
                     else
                     {
@@ -624,153 +624,153 @@ namespace CopyPP
                     }
                 }
             }
-            gh=13000;
-            gh=14000;
-            for (int gg = 0; gg < ge; gg++)
+            parseStep=13000;
+            parseStep=14000;
+            for (int gg = 0; gg < fieldCount; gg++)
             {
                 // Fields still at state 1 are finished here. 宝贝状态 flags an error (state 3), 备注 is
                 // appended as-is, and all others become 7.
-                if (bbArray[gg][2].Equals("1"))
+                if (itemFields[gg][2].Equals("1"))
                 {
-                    if (bbArray[gg][0].Equals("宝贝状态"))
+                    if (itemFields[gg][0].Equals("宝贝状态"))
                     {
-                        if (kk[2].Length > 1)
+                        if (results[2].Length > 1)
                         {
-                            kk[0] += "☆宝贝状态异常☆";
-                            kk[2] += "☆宝贝状态☆";
-                            kk[1] += bbArray[gg][0] + "=" + bbArray[gg][1] + "☆";
-                            bbArray[gg][2] = "3";
+                            results[0] += "☆宝贝状态异常☆";
+                            results[2] += "☆宝贝状态☆";
+                            results[1] += itemFields[gg][0] + "=" + itemFields[gg][1] + "☆";
+                            itemFields[gg][2] = "3";
                         }
                         else
                         {
-                            kk[0] += "☆宝贝状态异常☆";
-                            kk[2] += "☆宝贝状态☆";
-                            kk[1] += bbArray[gg][1] + "☆";
-                            bbArray[gg][2] = "3";
+                            results[0] += "☆宝贝状态异常☆";
+                            results[2] += "☆宝贝状态☆";
+                            results[1] += itemFields[gg][1] + "☆";
+                            itemFields[gg][2] = "3";
                         }
                     }
-                    else if (bbArray[gg][0].Equals("备注"))
+                    else if (itemFields[gg][0].Equals("备注"))
                     {
-                        kk[1] = kk[1].TrimEnd(new char[]{','}) + "☆" + bbArray[gg][0] + "=" + bbArray[gg][1];
+                        results[1] = results[1].TrimEnd(new char[]{','}) + "☆" + itemFields[gg][0] + "=" + itemFields[gg][1];
                     }
                     else
                     {
-                        bbArray[gg][2] = "7";
+                        itemFields[gg][2] = "7";
                     }
                 }
             }
             }catch(Exception e1)
             {
-                // gh records the last step reached. It is written in front of the message so the
+                // parseStep records the last step reached. It is written in front of the message so the
                 // log shows where parsing stopped. A lookup that failed leaves dba open, so it is
                 // closed here.
-                fPutLineForMsg(""+gh.ToString()+e1.Message,1);
+                fPutLineForMsg(""+parseStep.ToString()+e1.Message,1);
                 dba.Close();
             }
             if (sheetName.Equals("推广须知"))
             {
-                if (strOK.IndexOf("淘宝网") < 0)
+                if (originalText.IndexOf("淘宝网") < 0)
                 {
-                    kk[0] = "淘宝网☆" + kk[0];
+                    results[0] = "淘宝网☆" + results[0];
                 }
 
-                if (strOK.IndexOf("可以") < 0)
+                if (originalText.IndexOf("可以") < 0)
                 {
-                    kk[0] += "可以☆";
+                    results[0] += "可以☆";
                 }
             }
-            // kk[1] and kk[2] always leave this method starting with ☆, with trailing commas and
+            // results[1] and results[2] always leave this method starting with ☆, with trailing commas and
             // semicolons removed.
-            if (!kk[1].StartsWith("☆"))
+            if (!results[1].StartsWith("☆"))
             {
-                kk[1]="☆"+kk[1];
+                results[1]="☆"+results[1];
             }
-            if (!kk[2].StartsWith("☆"))
+            if (!results[2].StartsWith("☆"))
             {
-                kk[2]="☆"+kk[2];
+                results[2]="☆"+results[2];
             }
-            kk[1]=kk[1].TrimEnd(new char[]{','});
-            kk[2]=kk[2].TrimEnd(new char[]{','});
-            kk[1]=kk[1].TrimEnd(new char[]{';'});
-            kk[2]=kk[2].TrimEnd(new char[]{';'});
+            results[1]=results[1].TrimEnd(new char[]{','});
+            results[2]=results[2].TrimEnd(new char[]{','});
+            results[1]=results[1].TrimEnd(new char[]{';'});
+            results[2]=results[2].TrimEnd(new char[]{';'});
             {
-            	if(sheetName.Equals("营销日志") && kk[2].Equals("☆☆④方案执行日志=已成功保存①")){
-                	kk[2]="☆☆方案执行日志=已成功保存方案【企划】①";
-                	// This assumes kk[1] contains ◆. Without one, LastIndexOf returns -1 and
+            	if(sheetName.Equals("营销日志") && results[2].Equals("☆☆④方案执行日志=已成功保存①")){
+                	results[2]="☆☆方案执行日志=已成功保存方案【企划】①";
+                	// This assumes results[1] contains ◆. Without one, LastIndexOf returns -1 and
                 	// Substring throws outside any catch.
-                	string ss4=kk[1].Substring(kk[1].LastIndexOf("◆"));
-                	kk[1]=ss4+kk[1].Substring(0,kk[1].LastIndexOf("◆")).TrimStart(new char[]{','});
+                	string ss4=results[1].Substring(results[1].LastIndexOf("◆"));
+                	results[1]=ss4+results[1].Substring(0,results[1].LastIndexOf("◆")).TrimStart(new char[]{','});
             	}
-            	if(kk[2].IndexOf("三扩F2扩现")>=0 && kk[0].IndexOf("☆三扩F1%非所有问题☆")<0)
+            	if(results[2].IndexOf("三扩F2扩现")>=0 && results[0].IndexOf("☆三扩F1%非所有问题☆")<0)
             	{
-            		kk[0]="☆三扩F1%非所有问题☆"+kk[0];
+            		results[0]="☆三扩F1%非所有问题☆"+results[0];
             	}
-                if(kk[2].StartsWith("☆☆倾向性或诱导性词语") && kk[2].EndsWith("☆☆"))
+                if(results[2].StartsWith("☆☆倾向性或诱导性词语") && results[2].EndsWith("☆☆"))
                 {
             		// This trims six characters, which removes the last six characters of the
             		// text.
-            		kk[2]=kk[2].Substring(0,kk[2].Length-6);
+            		results[2]=results[2].Substring(0,results[2].Length-6);
             	}
-            	if(kk[2].EndsWith("☆☆") && kk[2].IndexOf("☆☆☆")>0)
+            	if(results[2].EndsWith("☆☆") && results[2].IndexOf("☆☆☆")>0)
             	{
-            		kk[2]="☆☆"+kk[2].Substring(0,kk[2].Length-6);
+            		results[2]="☆☆"+results[2].Substring(0,results[2].Length-6);
             	}
 
             if (sheetName.Equals("出售中宝贝"))
             {
-                if (kk[0].IndexOf("☆宝贝分数低☆")<0)
+                if (results[0].IndexOf("☆宝贝分数低☆")<0)
                 {
-                    kk[0] = ("☆宝贝分数低☆"+kk[0]);
+                    results[0] = ("☆宝贝分数低☆"+results[0]);
                 }
             }
             else if (sheetName.Equals("机会宝贝"))
             {
-                if (kk[0].IndexOf("☆宝贝分数低☆")<0)
+                if (results[0].IndexOf("☆宝贝分数低☆")<0)
                 {
-                    kk[0] = ("☆宝贝分数低☆"+kk[0]);
+                    results[0] = ("☆宝贝分数低☆"+results[0]);
                 }
             }
             else if (sheetName.Equals("闲置宝贝"))
             {
-                if (kk[0].IndexOf("☆宝贝分数低☆")<0)
+                if (results[0].IndexOf("☆宝贝分数低☆")<0)
                 {
-                    kk[0] = ("☆宝贝分数低☆"+kk[0]);
+                    results[0] = ("☆宝贝分数低☆"+results[0]);
                 }
             }
             else  if (sheetName.Equals("今日特价"))
             {
-                if (kk[0].IndexOf("☆广告类禁忌词☆")<0)
+                if (results[0].IndexOf("☆广告类禁忌词☆")<0)
                 {
-                    kk[0] = ("☆广告类禁忌词☆"+kk[0]);
+                    results[0] = ("☆广告类禁忌词☆"+results[0]);
                 }
             }
-            else  if (sheetName.Equals("宝贝总数") && kk[1].IndexOf("◆◆◆")>0 && kk[2].Length<3)
+            else  if (sheetName.Equals("宝贝总数") && results[1].IndexOf("◆◆◆")>0 && results[2].Length<3)
             {
-                // This block runs only when kk[1] has "◆◆◆" after its first character and kk[2] is
-                // shorter than three characters. It rebuilds kk[2] from the forced-upgrade field.
-                for (int gg = 0; gg < ge; gg++)
+                // This block runs only when results[1] has "◆◆◆" after its first character and results[2] is
+                // shorter than three characters. It rebuilds results[2] from the forced-upgrade field.
+                for (int gg = 0; gg < fieldCount; gg++)
                 {
-                    if (bbArray[gg][0].Equals("强制提升成中级版状态"))
+                    if (itemFields[gg][0].Equals("强制提升成中级版状态"))
                     {
-                        kk[2] = "☆倾向性或诱导性词语=初级版状态=强制提升成中级版状态=☆";
-                        cmd.CommandText = "SELECT * FROM 属性表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题 IN (SELECT 宝贝标题 FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "') AND 宝贝标题='" + SqlValue(bbArray[gg][0]) + "' AND 属性原则='" + SqlValue(bbArray[gg][1]) + "'";
+                        results[2] = "☆倾向性或诱导性词语=初级版状态=强制提升成中级版状态=☆";
+                        cmd.CommandText = "SELECT * FROM 属性表格 WHERE 工作表='" + SqlValue(sheetName) + "' AND 宝贝标题 IN (SELECT 宝贝标题 FROM 工作表格 WHERE 工作表='" + SqlValue(sheetName) + "') AND 宝贝标题='" + SqlValue(itemFields[gg][0]) + "' AND 属性原则='" + SqlValue(itemFields[gg][1]) + "'";
                         dba.Open();
                         OleDbDataReader rd = dba.ExecuteCmd4Reader(cmd);
                         if (rd.Read())
                         {
                             string strName = rd.GetString(0);
-                            kk[1] = "☆" + bbArray[gg][1] + "=" + kk[1].TrimStart(new char[]{','});
-                            kk[0] += strName + "☆" + strName + " ";
+                            results[1] = "☆" + itemFields[gg][1] + "=" + results[1].TrimStart(new char[]{','});
+                            results[0] += strName + "☆" + strName + " ";
                         }
-                        else if (bbArray[gg][1].Equals("初级版状态"))
+                        else if (itemFields[gg][1].Equals("初级版状态"))
                         {
-                            kk[1] = "☆" + kk[1].TrimStart(new char[]{','});
-                            kk[0] += "☆倾向性或诱导性词语☆";
+                            results[1] = "☆" + results[1].TrimStart(new char[]{','});
+                            results[0] += "☆倾向性或诱导性词语☆";
                         }
                         else
                         {
-                            kk[1] = "☆" + bbArray[gg][1] + "=" + kk[1].TrimStart(new char[]{','});
-                            kk[0] += "☆强制提升成中级版状态☆";
+                            results[1] = "☆" + itemFields[gg][1] + "=" + results[1].TrimStart(new char[]{','});
+                            results[0] += "☆强制提升成中级版状态☆";
                         }
                         rd.Close();
                         dba.Close();
@@ -778,14 +778,14 @@ namespace CopyPP
                 }
             }else if (sheetName.Equals("搜索优先级"))
             {
-                if (kk[0].IndexOf("☆精确匹配原则☆")<0)
+                if (results[0].IndexOf("☆精确匹配原则☆")<0)
                 {
-                    kk[0] = ("☆精确匹配原则☆"+kk[0]);
+                    results[0] = ("☆精确匹配原则☆"+results[0]);
                 }
             }
             }
 
-            return kk;
+            return results;
         }
     }
 }
