@@ -15,8 +15,8 @@ namespace CopyPP
 	{
 		private int GetLCount(string strLCount)
 		{
-			int ib = 0;
-			int d = 0;
+			int matchState = 0;
+			int liCount = 0;
 				
 			// Characters are taken from the ASCII bytes, so any non-ASCII character becomes '?'
 			// and breaks a match in progress.
@@ -31,30 +31,30 @@ namespace CopyPP
 				{
 					// A '<' always restarts the match, so "<<li" still counts once.
 					case '<':
-						ib = 1;
+						matchState = 1;
 						continue;
 					case 'l':
-						if (ib == 1)
-							ib = 2;
+						if (matchState == 1)
+							matchState = 2;
 						else
-							ib =0;
+							matchState =0;
 						continue;
 					case 'i':
-						if (ib==2)
+						if (matchState==2)
 						{
-							d=d+1;
-							ib =0;
+							liCount=liCount+1;
+							matchState =0;
 						}
 						else
-							ib =0;
+							matchState =0;
 						continue;
 					
 					default:
-						ib =0;
+						matchState =0;
 						continue;
 				}
 			}
-			return d;
+			return liCount;
 		}
 
 		private void srhCategoryMenu1_Click(object sender, System.EventArgs e)
@@ -64,8 +64,8 @@ namespace CopyPP
             HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
             Stream myStream = HttpWResp.GetResponseStream();
             StreamReader sr = new StreamReader(myStream, System.Text.Encoding.GetEncoding("gb2312"));
-            string PagePageRegion = "";
-            PagePageRegion = sr.ReadToEnd();
+            string pageRegion = "";
+            pageRegion = sr.ReadToEnd();
             sr.Close();
 
             DataBase DB = new DataBase();
@@ -78,23 +78,23 @@ namespace CopyPP
 
             // Everything before the first "<tr" and after the first "/table" is dropped. If either
             // marker is missing, IndexOf returns -1 and the Substring throws.
-            PagePageRegion=PagePageRegion.Substring(PagePageRegion.IndexOf("<tr"));
-			PagePageRegion=PagePageRegion.Substring(0,PagePageRegion.IndexOf("/table"));
+            pageRegion=pageRegion.Substring(pageRegion.IndexOf("<tr"));
+			pageRegion=pageRegion.Substring(0,pageRegion.IndexOf("/table"));
 
-			int mint1 = PagePageRegion.IndexOf("<tr");
+			int rowPos = pageRegion.IndexOf("<tr");
 			// The region begins with "<tr", so the first match is at index 0 and is read too.
-			while(mint1 >= 0)
+			while(rowPos >= 0)
 			{
                 // Skips seven characters past the row start before reading the row text.
-                PagePageRegion = PagePageRegion.Substring(mint1 + 7);
-				string PageHTML = PagePageRegion.Substring(0,PagePageRegion.IndexOf("</tr>"));
+                pageRegion = pageRegion.Substring(rowPos + 7);
+				string PageHTML = pageRegion.Substring(0,pageRegion.IndexOf("</tr>"));
 
                 string spurl = "";
 
-                #region get upId  from  PagePageRegion
+                #region get upId  from  pageRegion
                 // upId is the text between the first '>' and the next '<' after that point.
-                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf(">") + 1);
-                string upId = PagePageRegion.Substring(0, PagePageRegion.IndexOf("<"));
+                pageRegion = pageRegion.Substring(pageRegion.IndexOf(">") + 1);
+                string upId = pageRegion.Substring(0, pageRegion.IndexOf("<"));
                 #endregion
 
                 string imgUrl = "";
@@ -118,7 +118,7 @@ namespace CopyPP
                     // A failed insert ends the run and keeps the rows already inserted.
                     return;
                 }
-                mint1 = PagePageRegion.IndexOf("<tr");
+                rowPos = pageRegion.IndexOf("<tr");
 			}
 			fPutLineForMsg("流程结束",1);
 		}
@@ -130,8 +130,8 @@ namespace CopyPP
             HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
             Stream myStream = HttpWResp.GetResponseStream();
             StreamReader sr = new StreamReader(myStream,Encoding.UTF8);
-            string PagePageRegion = "";
-            PagePageRegion = sr.ReadToEnd();
+            string pageRegion = "";
+            pageRegion = sr.ReadToEnd();
             sr.Close();
 
             DataBase DB = new DataBase();
@@ -140,28 +140,28 @@ namespace CopyPP
             DB.ExecuteCmdNonQuery(DBCmd);
             fPutLineForMsg("流程开始", 1);
 
-            PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<tr"));
+            pageRegion = pageRegion.Substring(pageRegion.IndexOf("<tr"));
             // Row parsing stops at the first "<OUTCATALOG" marker.
-            PagePageRegion = PagePageRegion.Substring(0, PagePageRegion.IndexOf("<OUTCATALOG"));
+            pageRegion = pageRegion.Substring(0, pageRegion.IndexOf("<OUTCATALOG"));
 
-            int mint1 = PagePageRegion.IndexOf("<tr");
-            while (mint1 >= 0)
+            int rowPos = pageRegion.IndexOf("<tr");
+            while (rowPos >= 0)
             {
-                PagePageRegion = PagePageRegion.Substring(mint1 + 5);
-                string PageHTML = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</tr>"));
+                pageRegion = pageRegion.Substring(rowPos + 5);
+                string PageHTML = pageRegion.Substring(0, pageRegion.IndexOf("</tr>"));
 
-                #region get upId & spurl  from  PagePageRegion
-                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("background=") + 11);
-                string spurl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("width=\""));
+                #region get upId & spurl  from  pageRegion
+                pageRegion = pageRegion.Substring(pageRegion.IndexOf("background=") + 11);
+                string spurl = pageRegion.Substring(0, pageRegion.IndexOf("width=\""));
 
-                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("target=") + 7);
-                string upId = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</A>"));
+                pageRegion = pageRegion.Substring(pageRegion.IndexOf("target=") + 7);
+                string upId = pageRegion.Substring(0, pageRegion.IndexOf("</A>"));
 
-                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<IMG border=") + 12);
-                string imgUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf(" "));
+                pageRegion = pageRegion.Substring(pageRegion.IndexOf("<IMG border=") + 12);
+                string imgUrl = pageRegion.Substring(0, pageRegion.IndexOf(" "));
 
-                PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<a href=\"") + 9);
-                string upUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
+                pageRegion = pageRegion.Substring(pageRegion.IndexOf("<a href=\"") + 9);
+                string upUrl = pageRegion.Substring(0, pageRegion.IndexOf("\""));
                 #endregion
 
                 fPutLineForMsg("[" + PageHTML + "] " + upId + " ", 1);
@@ -182,7 +182,7 @@ namespace CopyPP
                     fPutLineForMsg(ex.Message, 1);
                     return;
                 }
-                mint1 = PagePageRegion.IndexOf("<tr");
+                rowPos = pageRegion.IndexOf("<tr");
             }
             fPutLineForMsg("流程结束", 1);
  
@@ -196,18 +196,18 @@ namespace CopyPP
 		}
 
 		/// <summary>
-		/// tt == 0 clears the rows marked 'aaa' and scrapes every catalog row not marked 'aaa'. Any
+		/// mode == 0 clears the rows marked 'aaa' and scrapes every catalog row not marked 'aaa'. Any
 		/// other value scrapes only the rows marked 'aaa'. The catch below sets that mark, so mode
 		/// 1 re-runs the catalogs that failed.
 		/// </summary>
-		private void srhProdMenu(int tt)
+		private void srhProdMenu(int mode)
 		{
 
             fPutLineForMsg("开始",1);
             tabControl1.SelectedTab = tabPage2;
             DataBase DB = new DataBase();
             System.Data.OleDb.OleDbCommand DBCmd = new System.Data.OleDb.OleDbCommand();
-            if (tt == 0)
+            if (mode == 0)
             {
                 DBCmd.CommandText = "delete from product where xxx1='aaa'";
                 DB.ExecuteCmdNonQuery(DBCmd);
@@ -242,38 +242,38 @@ namespace CopyPP
                     HttpWebResponse HttpWResp = (HttpWebResponse)myReq.GetResponse();
                     Stream myStream = HttpWResp.GetResponseStream();
                     StreamReader sr = new StreamReader(myStream,Encoding.UTF8);
-                    string PagePageRegion = "";
-                    PagePageRegion = sr.ReadToEnd();
+                    string pageRegion = "";
+                    pageRegion = sr.ReadToEnd();
                     sr.Close();
 
                     #endregion
 
                     #region  进行 处理
                    
-                    int mint1 = PagePageRegion.IndexOf("<TR>");
+                    int rowPos = pageRegion.IndexOf("<TR>");
                     // The loop stops when no "<TR>" remains. It also stops when the only match is
                     // at index 0, because the test is > 0.
-                    while(mint1 > 0)
+                    while(rowPos > 0)
                     {
                         // The offset 5 skips "<TR>" plus one more character.
-                        PagePageRegion = PagePageRegion.Substring(mint1 + 5);
-                        string LinkObj = PagePageRegion.Substring(0,PagePageRegion.IndexOf("</TR>"));
+                        pageRegion = pageRegion.Substring(rowPos + 5);
+                        string LinkObj = pageRegion.Substring(0,pageRegion.IndexOf("</TR>"));
 
                         // Each field is cut from the text left after the previous marker, so the
                         // markers must appear in this order within a row. A missing marker makes
                         // IndexOf return -1 and the Substring throw, which fails the whole catalog
                         // row.
-                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("background=") + 11);
-                        string spurl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("width=\""));
+                        pageRegion = pageRegion.Substring(pageRegion.IndexOf("background=") + 11);
+                        string spurl = pageRegion.Substring(0, pageRegion.IndexOf("width=\""));
 
-                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("target=") + 7);
-                        string tPName = PagePageRegion.Substring(0, PagePageRegion.IndexOf("</A>"));
+                        pageRegion = pageRegion.Substring(pageRegion.IndexOf("target=") + 7);
+                        string tPName = pageRegion.Substring(0, pageRegion.IndexOf("</A>"));
 
-                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<IMG border=") + 12);
-                        string tImgurl = PagePageRegion.Substring(0, PagePageRegion.IndexOf(" "));
+                        pageRegion = pageRegion.Substring(pageRegion.IndexOf("<IMG border=") + 12);
+                        string tImgurl = pageRegion.Substring(0, pageRegion.IndexOf(" "));
 
-                        PagePageRegion = PagePageRegion.Substring(PagePageRegion.IndexOf("<a href=\"") + 9);
-                        string tProdUrl = PagePageRegion.Substring(0, PagePageRegion.IndexOf("\""));
+                        pageRegion = pageRegion.Substring(pageRegion.IndexOf("<a href=\"") + 9);
+                        string tProdUrl = pageRegion.Substring(0, pageRegion.IndexOf("\""));
 
                         fPutLineForMsg("[" + upId + "][" + imgURL + "] " + LinkObj + " : " + tPName + " ", 1);
 
@@ -301,7 +301,7 @@ namespace CopyPP
                             return;
                         }
 
-                        mint1 = PagePageRegion.IndexOf("<TR>");
+                        rowPos = pageRegion.IndexOf("<TR>");
 
                     }
 
@@ -449,13 +449,13 @@ namespace CopyPP
             // The page is decoded with the system default code page, unlike the request body,
             // which is encoded as gb2312.
             StreamReader sr = new StreamReader(myStream, System.Text.Encoding.Default);
-            string PagePageRegion = "";
-            PagePageRegion = sr.ReadToEnd();
+            string pageRegion = "";
+            pageRegion = sr.ReadToEnd();
             sr.Close();
 
             // The flag is set only when the marker text appears after index 0 of the returned
             // page.
-            if (PagePageRegion.IndexOf("语音拉单") > 0)
+            if (pageRegion.IndexOf("语音拉单") > 0)
                 RSfHJN1lUh = true;
             else
                 RSfHJN1lUh = false;
@@ -487,13 +487,10 @@ namespace CopyPP
                 if (treeView1.SelectedNode.Parent.Parent == null)
                 {
                     key = treeView1.SelectedNode.Parent.Text;
-                    String fak = treeView1.SelectedNode.Text;
                 }
                 else
                 {
                     key = treeView1.SelectedNode.Parent.Parent.Text;
-                    String fak = treeView1.SelectedNode.Parent.Text;
-                    String fang = treeView1.SelectedNode.Text;
                 }
             }
 

@@ -398,7 +398,7 @@ namespace CopyPP
         /// matching type and name in the tree. If either tree node is missing, only the database
         /// changes. Any error, including a failed insert, is logged, and the tree stays as it was.
         /// </summary>
-        private void InsertCategoryDescSmallImgDate(string temp, string temp2, string SmallURL, string SmallIMGHTML, int Hide)
+        private void InsertCategoryDescSmallImgDate(string descType, string descName, string SmallURL, string SmallIMGHTML, int Hide)
         {
             try
             {
@@ -408,21 +408,21 @@ namespace CopyPP
                 // Hide is an int and is joined straight into the SQL. The four text values go in
                 // as positional OLE DB parameters, so their order must match the column list.
                 dbcmd = new OleDbCommand("insert into comDesc(fType,fName,fSmallURL,fSmallIMGHtm,fIsHide) values(?,?,?,?," + Hide + ")");
-                dbcmd.Parameters.AddWithValue("?", temp);
-                dbcmd.Parameters.AddWithValue("?", temp2);
+                dbcmd.Parameters.AddWithValue("?", descType);
+                dbcmd.Parameters.AddWithValue("?", descName);
                 dbcmd.Parameters.AddWithValue("?", SmallURL);
                 dbcmd.Parameters.AddWithValue("?", SmallIMGHTML);
                 db.ExecuteCmdNonQuery(dbcmd);
                 int i;
                 for (i = 0; i < this.treeView1.Nodes.Count; i++)
                 {
-                    if (this.treeView1.Nodes[i].Text.Equals(temp))
+                    if (this.treeView1.Nodes[i].Text.Equals(descType))
                     {
                         TreeNode n = this.treeView1.Nodes[i];
                         int j;
                         for (j = 0; j < n.Nodes.Count; j++)
                         {
-                            if (n.Nodes[j].Text.Equals(temp2))
+                            if (n.Nodes[j].Text.Equals(descName))
                             {
                                 n.Nodes[j].Nodes.Add(new TreeNode(SmallURL));
                                 break;
@@ -442,7 +442,7 @@ namespace CopyPP
         /// Same pattern as above, one level up: the row goes into comDesc, and a child node is
         /// added under the type node only if one with that exact text exists. Errors are logged.
         /// </summary>
-        private void InsertCategoryDescImgDate(string temp, string temp2, string strImgHTML, int Hide)
+        private void InsertCategoryDescImgDate(string descType, string descName, string strImgHTML, int Hide)
         {
             try
             {
@@ -450,16 +450,16 @@ namespace CopyPP
                 OleDbCommand dbcmd;
                 db = new DataBase();
                 dbcmd = new OleDbCommand("insert into comDesc(fType,fName,fIMGHtm,fIsHide) values(?,?,?," + Hide + ")");
-                dbcmd.Parameters.AddWithValue("?", temp);
-                dbcmd.Parameters.AddWithValue("?", temp2);
+                dbcmd.Parameters.AddWithValue("?", descType);
+                dbcmd.Parameters.AddWithValue("?", descName);
                 dbcmd.Parameters.AddWithValue("?", strImgHTML);
                 db.ExecuteCmdNonQuery(dbcmd);
                 int i;
                 for (i = 0; i < this.treeView1.Nodes.Count; i++)
                 {
-                    if (this.treeView1.Nodes[i].Text.Equals(temp))
+                    if (this.treeView1.Nodes[i].Text.Equals(descType))
                     {
-                        this.treeView1.Nodes[i].Nodes.Add(new TreeNode(temp2));
+                        this.treeView1.Nodes[i].Nodes.Add(new TreeNode(descName));
                         break;
                     }
                 }

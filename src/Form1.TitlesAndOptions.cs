@@ -76,16 +76,15 @@ namespace CopyPP
             {
                 return m;
             }
-			string ss = m;
-			string[] cs = ss.Split(';');
+			string[] categories = m.Split(';');
 
             string str = "";
 
             
 	
-            for(int i=0;i<this.maxCategories&&i<cs.Length;i++)
+            for(int i=0;i<this.maxCategories&&i<categories.Length;i++)
             {
-                str += cs[i]+";" ;
+                str += categories[i]+";" ;
             }
             return str;
         }
@@ -110,7 +109,7 @@ namespace CopyPP
         /// Returns true when no t_copy row matches all three values, meaning the item is new. Null
         /// arguments are compared as empty strings.
         /// </summary>
-        bool CheckRepead(string name, string 采集标题,string f)
+        bool CheckRepead(string name, string 采集标题,string category)
         {
             bool flag=true;
             DataBase db = new DataBase();
@@ -119,7 +118,7 @@ namespace CopyPP
             OleDbCommand cmd = new OleDbCommand("select content from t_copy where 采集类目=? and 标题=? and 类目=?");
             cmd.Parameters.AddWithValue("@采集类目", name ?? "");
             cmd.Parameters.AddWithValue("@标题", 采集标题 ?? "");
-            cmd.Parameters.AddWithValue("@类目", f ?? "");
+            cmd.Parameters.AddWithValue("@类目", category ?? "");
             db.Open();
             OleDbDataReader reader = db.ExecuteCmd4Reader(cmd);
             if(reader.Read())
@@ -132,131 +131,131 @@ namespace CopyPP
         }
         /// <summary>
         /// Scans m for item links and rewrites each matching link into fetched content, copying the
-        /// surrounding text as is. i records the step reached, so the message in the outer catch
+        /// surrounding text as is. step records how far parsing got, so the message in the outer catch
         /// shows where parsing stopped.
         /// </summary>
-        string FMDL(string name, string m, string sql) {
-            int i = 9000;
-            string rs;
+        string FMDL(string name, string m, string referer) {
+            int step = 9000;
+            string result;
             try {
-                string rss ="";
-                int p0 = m.IndexOf("http://item.taobao.com/item.htm?id=");
-                // Each pass cuts everything up to and including the link sm from m. sm always
+                string output ="";
+                int linkPos = m.IndexOf("http://item.taobao.com/item.htm?id=");
+                // Each pass cuts everything up to and including itemLink from m. itemLink always
                 // starts with the link prefix, so it is never empty and the loop always moves
                 // forward.
-                while(p0>=0) {
-                    i = 9001;
-                    rss += m.Substring(0,p0);
-                    i = 9002;
-                    m = m.Substring(p0);
-                    i = 9003;
-                    int ix = m.IndexOf('\"');
-                    string sm = "";
-                    if (ix > 0) {
-                        sm = m.Substring(0, ix);
+                while(linkPos>=0) {
+                    step = 9001;
+                    output += m.Substring(0,linkPos);
+                    step = 9002;
+                    m = m.Substring(linkPos);
+                    step = 9003;
+                    int linkEnd = m.IndexOf('\"');
+                    string itemLink = "";
+                    if (linkEnd > 0) {
+                        itemLink = m.Substring(0, linkEnd);
                     } else {
-                        ix = m.IndexOf("<");
-                        if (ix > 0) {
-                            sm = m.Substring(0, ix);
+                        linkEnd = m.IndexOf("<");
+                        if (linkEnd > 0) {
+                            itemLink = m.Substring(0, linkEnd);
                         } else {
-                            sm = m.Substring(0);
+                            itemLink = m.Substring(0);
                         }
                     }
-                    i = 9004;
-                    string s = sm.ToLower();
+                    step = 9004;
+                    string lowerLink = itemLink.ToLower();
                     // A link is rewritten only if it names one of these sub-pages and either
                     // checkBox4 is checked, or checkBox3 is checked and the link also contains
                     // "charset" or "const". Any other link is copied unchanged.
-                    if ((s.IndexOf("detail") > 0
-                        || s.IndexOf("desc") > 0
-                        || s.IndexOf("album") > 0
-                        || s.IndexOf("ratesum") > 0
-                        || s.IndexOf("view_count") > 0
-                        || s.IndexOf("recommend") > 0
-                        || s.IndexOf("freight") > 0)
-                        && (this.checkBox4.Checked || (this.checkBox3.Checked && (s.IndexOf("charset") > 0 || s.IndexOf("const") > 0)))) {
-                        int ii = sm.IndexOf(">");
-                        if (ii > 0) {
-                            sm = sm.Substring(0, ii);
+                    if ((lowerLink.IndexOf("detail") > 0
+                        || lowerLink.IndexOf("desc") > 0
+                        || lowerLink.IndexOf("album") > 0
+                        || lowerLink.IndexOf("ratesum") > 0
+                        || lowerLink.IndexOf("view_count") > 0
+                        || lowerLink.IndexOf("recommend") > 0
+                        || lowerLink.IndexOf("freight") > 0)
+                        && (this.checkBox4.Checked || (this.checkBox3.Checked && (lowerLink.IndexOf("charset") > 0 || lowerLink.IndexOf("const") > 0)))) {
+                        int tagEnd = itemLink.IndexOf(">");
+                        if (tagEnd > 0) {
+                            itemLink = itemLink.Substring(0, tagEnd);
                         }
                         // The suffix is the text from the last '/', cut at the first ':'. A
                         // query-style "/?id=" suffix becomes "/01.htm", and any other suffix longer
                         // than 4 characters becomes "/full.htm".
-                        string iii = sm.Substring(sm.LastIndexOf("/"));
-                        int iiii = iii.IndexOf(":");
-                        if (iiii > 0) {
-                            iii = iii.Substring(0, iiii);
+                        string fileSuffix = itemLink.Substring(itemLink.LastIndexOf("/"));
+                        int colonPos = fileSuffix.IndexOf(":");
+                        if (colonPos > 0) {
+                            fileSuffix = fileSuffix.Substring(0, colonPos);
                         }
-                        if (iii.ToLower().StartsWith("/?id=")) {
-                            iii = "/01.htm";
+                        if (fileSuffix.ToLower().StartsWith("/?id=")) {
+                            fileSuffix = "/01.htm";
                         }
-                        else if (iii.Length > 4) {
-                            iii = "/full.htm";
+                        else if (fileSuffix.Length > 4) {
+                            fileSuffix = "/full.htm";
                         }
 
                         // DateTime.Now.Ticks goes into the hash so the same link gives a different
-                        // name on each call. The result is name + "-" + hash + suffix.
-                        string sss = name+"-"+GetMD5(sm,DateTime.Now.Ticks.ToString())+iii;
+                        // name on each call. The result is name + "-" + hash + fileSuffix.
+                        string localName = name+"-"+GetMD5(itemLink,DateTime.Now.Ticks.ToString())+fileSuffix;
 
                         try {
 
                             // The link is shown in the status first and cleared afterwards. If the
                             // fetch throws, the catch leaves the raw link in the status, and
                             // nothing is added to the output for that link.
-                            fPutLineForMsg(sm, 1);
+                            fPutLineForMsg(itemLink, 1);
 
-                            string sContent = DownloadImage(sm, sss, sql);
+                            string sContent = DownloadImage(itemLink, localName, referer);
 
                             fPutLineForMsg("" ,1);
 
                             // A one-character or empty result adds nothing. Otherwise quotes are
                             // escaped so the content can sit inside a getAlbum(" string literal.
                             if (sContent.Length > 1)
-                                rss += "getAlbum(\"" + sContent.Replace("\"", "\\\"");
+                                output += "getAlbum(\"" + sContent.Replace("\"", "\\\"");
                             else {
-                                rss+= "" ;
+                                output+= "" ;
                             }
                             
 
                         } catch (System.Exception) {
-                            fPutLineForMsg(sm, 1);
+                            fPutLineForMsg(itemLink, 1);
                         }
                     }else 
                     {
-                        rss += sm;
+                        output += itemLink;
                     }
-                    m = m.Substring(sm.Length);
-                    p0 = m.IndexOf("http://item.taobao.com/item.htm?id=");
+                    m = m.Substring(itemLink.Length);
+                    linkPos = m.IndexOf("http://item.taobao.com/item.htm?id=");
                 }
-                rss += m;
-                rs = rss;
-            } catch(System.Exception mm) {
-                // The error text is the step number from i followed by the exception message, e.g.
+                output += m;
+                result = output;
+            } catch(System.Exception ex) {
+                // The error text is the step number followed by the exception message, e.g.
                 // "9003-起...".
-                fPutLineForMsg(i.ToString()+"-起"+mm.Message, 1);
-                rs = m;
+                fPutLineForMsg(step.ToString()+"-起"+ex.Message, 1);
+                result = m;
             }
-            return rs;
+            return result;
         }
         /// <summary>
-        /// Removes each occurrence of `to` together with the text up to and including the following
-        /// "&lt;/a&gt;"; with no "&lt;/a&gt;" after it, only `to` is removed. The loop ends only when `to`
+        /// Removes each occurrence of `startMarker` together with the text up to and including the following
+        /// "&lt;/a&gt;"; with no "&lt;/a&gt;" after it, only `startMarker` is removed. The loop ends only when `startMarker`
         /// is no longer found.
         /// </summary>
-        string DeleteMSG(string sex, string to)
+        string DeleteMSG(string text, string startMarker)
         {
             while (true)
             {
-                int num = sex.IndexOf(to);
-                if (num < 0)
+                int startPos = text.IndexOf(startMarker);
+                if (startPos < 0)
                 {
                     break;
                 }
-                string s1 = sex.Substring(0, num);
-                string s2 = sex.Substring(num);
-                sex = s1 + (s2.IndexOf("</a>") < 0 ? s2.Substring(to.Length) : s2.Substring(s2.IndexOf("</a>") + 4));
+                string s1 = text.Substring(0, startPos);
+                string s2 = text.Substring(startPos);
+                text = s1 + (s2.IndexOf("</a>") < 0 ? s2.Substring(startMarker.Length) : s2.Substring(s2.IndexOf("</a>") + 4));
             }
-            return sex;
+            return text;
         }
 		/// <summary>
 		/// Each option is kept between runs as an empty marker file in the startup folder. The file
