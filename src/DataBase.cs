@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
-using System.Runtime.CompilerServices;
 using HiddenStrings;
 using System.Windows.Forms;
 
@@ -20,36 +19,35 @@ namespace CopyPP
         /// <summary>
         /// (DataBase.cs)构造函数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase() { connectionString = Table.Lookup(0) + Application.StartupPath + Table.Lookup(102); connection = new OleDbConnection(connectionString); }
+        public DataBase() { connectionString = Table.Lookup(0) + Application.StartupPath + Table.Lookup(102); connection = new OleDbConnection(connectionString); }
         /// <summary>
         /// (DataBase.cs)构造函数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase(string conStr) { connectionString = Table.Lookup(214) + Application.StartupPath + Table.Lookup(316) + conStr + Table.Lookup(322); connection = new OleDbConnection(connectionString); }
+        public DataBase(string conStr) { connectionString = Table.Lookup(214) + Application.StartupPath + Table.Lookup(316) + conStr + Table.Lookup(322); connection = new OleDbConnection(connectionString); }
         /// <summary>
         /// (DataBase.cs)构造函数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public DataBase(string conStr, string pwd) { connectionString = Table.Lookup(412) + Application.StartupPath + Table.Lookup(514) + conStr + Table.Lookup(520) + pwd; connection = new OleDbConnection(connectionString); }
+        public DataBase(string conStr, string pwd) { connectionString = Table.Lookup(412) + Application.StartupPath + Table.Lookup(514) + conStr + Table.Lookup(520) + pwd; connection = new OleDbConnection(connectionString); }
         /// <summary>
         /// (DataBase.cs)打开数据库
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public void Open() { connection.Open(); }
+        public void Open() { connection.Open(); }
         /// <summary>
         /// (DataBase.cs)关闭数据库
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public void Close() { connection.Close(); }
+        public void Close() { connection.Close(); }
         /// <summary>
         /// (DataBase.cs)获取数据读取器
         /// </summary>
         /// <param name="cmd">数据库访问命令</param>
         /// <returns>数据读取器</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)] public OleDbDataReader ExecuteCmd4Reader(OleDbCommand cmd) { cmd.Connection = connection; return cmd.ExecuteReader(); }
+        public OleDbDataReader ExecuteCmd4Reader(OleDbCommand cmd) { cmd.Connection = connection; return cmd.ExecuteReader(); }
         /// <summary>
         /// (DataBase.cs)执行SQL语句
         /// </summary>
         /// <param name="cmd">数据库访问命令</param>
         /// <returns>受影响的行数, 失败抛出异常</returns>
         /// <exception cref="Exception">执行出错</exception>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int ExecuteCmdNonQuery(OleDbCommand cmd)
         {
             cmd.Connection = connection;
@@ -75,7 +73,6 @@ namespace CopyPP
             }
             return rp_r;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DataSet ExecuteCmd4DataSet(OleDbCommand cmd, string dataMember)
         {
             cmd.Connection = connection;
@@ -93,7 +90,6 @@ namespace CopyPP
             }
             return ds;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object ExecuteCmdScalar(OleDbCommand cmd)
         {
             // Uses a fresh connection, so this works whether or not the shared connection is open.
@@ -112,7 +108,6 @@ namespace CopyPP
             }
             return o;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int ExecuteCmds(OleDbCommand[] cmds)
         {
             OleDbConnection conn = new OleDbConnection(connectionString);
@@ -159,7 +154,6 @@ namespace CopyPP
         /// </summary>
         /// <param name="strOleDb">SQL语句</param>
         /// <returns>成功执行返回 0, 失败抛出异常</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int ExecuteNonQuery(string strOleDb)
         {
             OleDbConnection conn = new OleDbConnection(connectionString);
@@ -177,7 +171,6 @@ namespace CopyPP
             }
             return 0;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int ExecuteOleDbs(string[] strOleDbs)
         {
             OleDbConnection conn = new OleDbConnection(connectionString);
@@ -217,7 +210,6 @@ namespace CopyPP
                 conn.Close();
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DataSet Execute4DataSet(string strOleDb)
         {
             // Opening first keeps the connection open after Fill; an adapter given a closed

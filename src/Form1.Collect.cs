@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -14,7 +13,6 @@ namespace CopyPP
 {
 	public partial class Form1 : System.Windows.Forms.Form
 	{
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartCollect()
         {
             int step = 0;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System.Web;
 using System.Security.Cryptography;
-using System.Runtime.CompilerServices;
 using utils;
 using ValredorCom;
 using Solib;
@@ -25,7 +24,6 @@ namespace CopyPP
 	/// </summary>
 	public partial class Form1 : System.Windows.Forms.Form
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void CopyItems()
 		{
 			int doneCount=0;

@@ -19,7 +19,6 @@ namespace CopyPP
 	{
 		#region aaa
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void LoadCopyList(int mode)
         {
             int level = 0; string copyName = "", tbName = ""; string sellerName = "";
@@ -270,7 +269,6 @@ namespace CopyPP
         }
 
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int FetchOfferPage(int mode, string copyId, string tbId, string sellerId, string url, int page)
         {
             if (page > 1)

@@ -19,7 +19,6 @@ namespace CopyPP
         /// the saved file is empty. A file that already exists at savePath is returned as is,
         /// without any network access.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string DownloadImage(string url, string savePath, string referer)
         {
             // The budgets are independent. resizeRetries limits the re-fetch of oversized files to
@@ -232,7 +231,6 @@ namespace CopyPP
         /// matters if one prefix begins another, since the earlier one wins. Returns an empty
         /// string when nothing matches. A null value throws.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string LookupByPrefix(string value)
         {
             if (value.StartsWith(HiddenStrings.Table.Lookup(15476)))
@@ -384,7 +382,6 @@ namespace CopyPP
         /// returns -1. The cut then happens at -1 + 4, which gives offset 3, and the loop goes on.
         /// Any exception returns the input as it stood at that point.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string RemoveTagBlocks(string html)
         {
             try
@@ -414,7 +411,6 @@ namespace CopyPP
         /// its content, and a fixed replacement string is inserted. On any exception, the html as
         /// modified so far is returned.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string RewriteTagAttributes(string html)
         {
             string result = "";
@@ -453,7 +449,6 @@ namespace CopyPP
         /// Copying starts only if IsRegistered passes. Otherwise a message is shown and
         /// nothing else happens.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ActionButton_Click(object sender, EventArgs e)
         {
             if (IsRegistered())

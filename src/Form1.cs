@@ -3,7 +3,6 @@ using System.Net;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 namespace CopyPP
 {
@@ -11,7 +10,6 @@ namespace CopyPP
 	{
         public ValredorCom.frmHelp myfh;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Form1()
 		{
             InitializeComponent();
@@ -24,7 +22,6 @@ namespace CopyPP
 		/// <summary>
 		/// 清理所有正在使用的资源。
 		/// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose( bool disposing )
 		{
             // components is null when the form holds no designer components, so the check avoids a
