@@ -17,7 +17,7 @@ namespace CopyPP
 {
 	public partial class Form1 : System.Windows.Forms.Form
 	{
-		#region aaa
+		#region copy list
 
         private void LoadCopyList(int mode)
         {
